@@ -1,0 +1,25 @@
+using System;
+using System.Windows;
+using System.Windows.Input;
+
+namespace ZENLAVO.AR
+{
+    /// <summary>
+    /// Opens the restored file list; the main window must be a MainWindow or the cast throws.
+    /// </summary>
+    public class ShowRestoredFilesCommand :
+        ICommand
+    {
+        public bool CanExecute(object parameter)
+        {
+            return true;
+        }
+
+        public void Execute(object parameter)
+        {
+            ((MainWindow)(Application.Current.MainWindow)).ShowRestoredFiles();
+        }
+
+        public event EventHandler CanExecuteChanged = delegate { };
+    }
+}

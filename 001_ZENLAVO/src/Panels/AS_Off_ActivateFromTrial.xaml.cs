@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+using ZENLAVO.Properties;
+using ZENLAVO.Toast;
+using ZENLAVO.Utils;
+
+namespace ZENLAVO.Panels {
+	public partial class AS_Off_ActivateFromTrial :UserControl {
+		/// <summary>
+		/// The buy-now button has no click handler in its markup.
+		/// </summary>
+		public AS_Off_ActivateFromTrial() {
+			InitializeComponent();
+		}
+	}
+}

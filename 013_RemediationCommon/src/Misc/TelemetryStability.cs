@@ -1,0 +1,16 @@
+using System;
+
+namespace RemediationCommon.Misc
+{
+    /// <summary>
+    /// Stability event codes are reserved from 21000 through LastSavedNumber.
+    /// </summary>
+    public enum TelemetryStability
+    {
+        Crash = 21000,
+        Exception = 21001,
+        Ping = 21002,
+
+        LastSavedNumber = 21999
+        }
+}

@@ -1,0 +1,132 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Pipes;
+using System.Security.AccessControl;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Principal;
+using System.Threading;
+
+namespace WcfSecuredHelper
+{
+    class RawPipeProcessSelector
+    {
+        static readonly string WeldeVelCN = "Northwind Trusted Publisher Inc";
+
+        string _authentication;
+        string _pipeAddress;
+
+        [System.Runtime.InteropServices.DllImport("kernel32.dll", SetLastError = true)]
+        static extern bool GetNamedPipeClientProcessId(IntPtr Pipe, out uint ClientProcessId);
+
+        public RawPipeProcessSelector(string authentication, string pipeAddress)
+        {
+            _authentication = authentication;
+            _pipeAddress = pipeAddress;
+        }
+        public void Start(int numOfThreads)
+        {
+            // Create the worker threads.
+            for (var i = 0; i < numOfThreads; i++)
+            {
+                Thread worker = new Thread(new ParameterizedThreadStart(RawPipeThread));
+                worker.Start(_pipeAddress);
+            }
+        }
+
+        private void RawPipeThread(Object parm)
+        {
+            Thread.CurrentThread.IsBackground = true;
+
+            StreamWriter writer = null;
+            try
+            {
+                // Create a security identifier for the Everyone account.
+                SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+
+                // Translate the SID into a username.
+                IdentityReference acc = sid.Translate(typeof(NTAccount));
+
+                // Create the pipe security object.
+                PipeSecurity ps = new PipeSecurity();
+
+                // Allow for the Everyone account read/write access.
+                ps.AddAccessRule(new PipeAccessRule(acc, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+
+                // Allow the account running this host full access, so it can create further pipe instances.
+                using (WindowsIdentity current = WindowsIdentity.GetCurrent())
+                {
+                    ps.AddAccessRule(new PipeAccessRule(current.User, PipeAccessRights.FullControl, AccessControlType.Allow));
+                }
+
+                var pipeName = parm as String;
+                NamedPipeServerStream pipeServer =
+                    new NamedPipeServerStream(pipeName, PipeDirection.InOut, 254, PipeTransmissionMode.Message,
+                        PipeOptions.Asynchronous, int.MaxValue, int.MaxValue, ps, HandleInheritability.None);
+
+                writer = new StreamWriter(pipeServer);
+                while (true)
+                {
+                    try
+                    {
+                        pipeServer.WaitForConnection();
+
+                        int pid = (int)getNamedPipeClientProcID(pipeServer);
+
+                        var path = Process.GetProcessById(pid).MainModule.FileName;
+
+                        string subjectName = null;
+                        try
+                        {
+                            X509Certificate2 certFile = new X509Certificate2(X509Certificate.CreateFromSignedFile(path));
+                            if (certFile.Verify())
+                            {
+                                subjectName = certFile.GetNameInfo(X509NameType.SimpleName, false);
+                            }
+                        }
+                        catch { }
+                        if (subjectName != WeldeVelCN)
+                            throw new Exception("Unauthorized access detected.");
+
+                        writer.AutoFlush = true;
+                        writer.WriteLine(_authentication);
+                        pipeServer.WaitForPipeDrain();
+
+                        if (pipeServer.IsConnected)
+                        {
+                            pipeServer.WaitForPipeDrain();
+                            pipeServer.Disconnect();
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        pipeServer = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 254,
+                            PipeTransmissionMode.Message, PipeOptions.Asynchronous, int.MaxValue, int.MaxValue,
+                            ps, HandleInheritability.None);
+                        if (writer != null)
+                            writer.Dispose();
+                        writer = new StreamWriter(pipeServer);
+                    }
+                }
+            }
+            catch(Exception)
+            {
+            }
+            finally
+            {
+                if (writer != null)
+                    writer.Dispose();
+            }
+        }
+
+        static uint getNamedPipeClientProcID(NamedPipeServerStream pipeServer)
+        {
+            uint processId;
+            var safePipeHandle = pipeServer.SafePipeHandle.DangerousGetHandle();
+            return
+                GetNamedPipeClientProcessId(safePipeHandle, out processId)
+                    ? processId
+                    : 0; 
+        }
+    }
+}
