@@ -112,6 +112,16 @@ namespace RemediationServiceContractLib
         EFR = 5,
         [Description("Anti Malware")]
         AM = 6,
+        NGAV = 7,
+
+        // Names the callers use for the same clients.
+        All = Master,
+        RemediationSvc = Internal,
+        TEST = UI,
+        AntibotSP = AB,
+        SandBlastSP = TE,
+        ForensicsSP = EFR,
+        AntimalwareSP = AM,
     }
 
     /// <summary>
@@ -122,7 +132,8 @@ namespace RemediationServiceContractLib
     {
         Backup = 0,
         Delete = 1,
-        Quarantine = 2
+        Quarantine = 2,
+        QuarantineAndDelete = 3
     }
 
     /// <summary>
@@ -136,6 +147,7 @@ namespace RemediationServiceContractLib
         None = 0,
         QuarantineAndDelete = 1,
         IgnoreReputation = 2,
+        DeleteOriginalFile = QuarantineAndDelete,
     }
 
     /// <summary>
@@ -148,6 +160,10 @@ namespace RemediationServiceContractLib
         None = 0x00,
         OverwriteIfExists = 0x01,
         DeleteQuarantinedFile = 0x02,
+        FullPath = 0x04,
+        OverrideExisting = OverwriteIfExists,
+        DeleteEntryOnSuccess = DeleteQuarantinedFile,
+        RemoveFromQuarantine = DeleteQuarantinedFile,
     }
 
     /// <summary>
@@ -166,7 +182,21 @@ namespace RemediationServiceContractLib
         ProcessNotExists,
         RebootRequired,
         FalsePositive,
-        PartialFailure
+        PartialFailure,
+        FailedNoChanges,
+        CompletedBeforeShutdown,
+
+        // Names the callers use for the same states.
+        Unprocessed = Pending,
+        Enqueued = Pending,
+        Processing = InProgress,
+        Done = InProgress,
+        Completed = Success,
+        Failed = Failure,
+        Cancelled = Canceled,
+        FileNotFound = FileNotExist,
+        ProcessNotExist = ProcessNotExists,
+        ProcessingRepairTask = CompletedBeforeShutdown
     }
 
     /// <summary>
@@ -180,7 +210,16 @@ namespace RemediationServiceContractLib
         Restore,
         DeleteQuarantinedFile,
         Terminate,
-        DeleteAllQuarantineFiles
+        DeleteAllQuarantineFiles,
+
+        // Names the callers use for the same types.
+        Deletion = Delete,
+        QuarantineFile = Quarantine,
+        RESTORE = Restore,
+        QuarantineDeletion = DeleteQuarantinedFile,
+        PermanentDelete = DeleteQuarantinedFile,
+        TERMINATE_PROCESS = Terminate,
+        QuarantinesDeletion = DeleteAllQuarantineFiles
     }
 
     /// <summary>

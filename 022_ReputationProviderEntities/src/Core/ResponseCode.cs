@@ -8,6 +8,18 @@ namespace ReputationProvider.Entities.Core
         NotPresent,
         Present,
         FatalError,
-        TemporaryError
+        TemporaryError,
+
+        // Names the callers use for the same codes.
+        OK = Present,
+        SUCCESS = Present,
+        Success = Present,
+        Unknown = NotPresent,
+        NOT_FOUND = NotPresent,
+        HashDoesNotExist = NotPresent,
+        ServiceFailure = FatalError,
+        FAIL = FatalError,
+        ErroredOut = FatalError,
+        Being_Analyzed = TemporaryError
     }
 }

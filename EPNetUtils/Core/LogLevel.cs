@@ -1,0 +1,12 @@
+namespace EPNetUtils.Core
+{
+    public enum LogLevel
+    {
+        Trace,
+        Debug,
+        Info,
+        Warn,
+        Error,
+        Fatal
+    }
+}

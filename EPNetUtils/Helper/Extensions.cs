@@ -1,0 +1,27 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace EPNetUtils.Helper
+{
+    public static class Extensions
+    {
+        /// <summary>
+        /// The names of the members a (flags) value holds; a null value gives an empty list.
+        /// </summary>
+        public static IEnumerable<string> ToIEnumerableString<T>(this T? value) where T : struct
+        {
+            if (value == null)
+                return Enumerable.Empty<string>();
+            var actual = (Enum)(object)value.Value;
+            var numeric = Convert.ToUInt64(actual);
+            if (numeric == 0 || !typeof(T).IsDefined(typeof(FlagsAttribute), false))
+                return new[] { actual.ToString() };
+            return Enum.GetValues(typeof(T)).Cast<Enum>()
+                .Where(f => Convert.ToUInt64(f) != 0 && (numeric & Convert.ToUInt64(f)) == Convert.ToUInt64(f))
+                .Select(f => Enum.GetName(typeof(T), f))
+                .Distinct()
+                .ToList();
+        }
+    }
+}
