@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Text;
 
 namespace EPNetUtils.Helper
 {
@@ -22,6 +25,23 @@ namespace EPNetUtils.Helper
                 .Select(f => Enum.GetName(typeof(T), f))
                 .Distinct()
                 .ToList();
+        }
+    
+        /// <summary>
+        /// The object's text, "" for null.
+        /// </summary>
+        public static string ToSafeString(this object value)
+        {
+            return value == null ? string.Empty : value.ToString();
+        }
+
+        public static T DataContractDeserializeObject<T>(this string xml)
+        {
+            var serializer = new DataContractSerializer(typeof(T));
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
+            {
+                return (T)serializer.ReadObject(stream);
+            }
         }
     }
 }

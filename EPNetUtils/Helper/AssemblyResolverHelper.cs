@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+
+namespace EPNetUtils.Helper
+{
+    /// <summary>
+    /// Resolves assemblies the runtime cannot find from a list of extra folders.
+    /// </summary>
+    public static class AssemblyResolverHelper
+    {
+        private static readonly List<string> _directories = new List<string>();
+
+        static AssemblyResolverHelper()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve += Resolve;
+        }
+
+        public static void AddDirectory(string directory)
+        {
+            lock (_directories)
+            {
+                if (!string.IsNullOrEmpty(directory) && !_directories.Contains(directory))
+                    _directories.Add(directory);
+            }
+        }
+
+        private static Assembly Resolve(object sender, ResolveEventArgs args)
+        {
+            var fileName = new AssemblyName(args.Name).Name + ".dll";
+            string[] directories;
+            lock (_directories) { directories = _directories.ToArray(); }
+            foreach (var directory in directories)
+            {
+                var path = Path.Combine(directory, fileName);
+                if (File.Exists(path))
+                    return Assembly.LoadFrom(path);
+            }
+            return null;
+        }
+    }
+}

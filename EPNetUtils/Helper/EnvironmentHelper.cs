@@ -1,0 +1,31 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+
+namespace EPNetUtils.Helper
+{
+    public static class EnvironmentHelper
+    {
+        /// <summary>
+        /// The user of the interactive session (the owner of explorer.exe on Windows); empty when
+        /// nobody is logged on.
+        /// </summary>
+        public static string GetLogonUserName()
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return Environment.UserName;
+            try
+            {
+                using (var searcher = new System.Management.ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem"))
+                {
+                    var user = searcher.Get().Cast<System.Management.ManagementObject>().Select(o => o["UserName"] as string).FirstOrDefault();
+                    return user == null ? string.Empty : user.Split('\\').Last();
+                }
+            }
+            catch
+            {
+                return string.Empty;
+            }
+        }
+    }
+}

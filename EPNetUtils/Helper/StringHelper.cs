@@ -1,0 +1,45 @@
+using System.Security.Cryptography;
+using System.Text;
+
+namespace EPNetUtils.Helper
+{
+    public static class StringHelper
+    {
+        public static bool IsNullOrWhiteSpace(this string value)
+        {
+            return string.IsNullOrWhiteSpace(value);
+        }
+
+        /// <summary>
+        /// Hex MD5 of the UTF-8 text.
+        /// </summary>
+        public static string StringToMD5(string value, bool upper = false)
+        {
+            using (var md5 = MD5.Create())
+            {
+                var hex = ByteArrayToHexString(md5.ComputeHash(Encoding.UTF8.GetBytes(value ?? string.Empty)));
+                return upper ? hex.ToUpperInvariant() : hex;
+            }
+        }
+
+        /// <summary>
+        /// Inserts ins after every step characters, times times: ("AABBCCDDEEFF", "-", 5, 2) gives
+        /// "AA-BB-CC-DD-EE-FF".
+        /// </summary>
+        public static string StringInsertString(string value, string ins, int times, int step)
+        {
+            var builder = new StringBuilder(value);
+            for (int i = 1, at = step; i <= times && at < builder.Length; i++, at += step + ins.Length)
+                builder.Insert(at, ins);
+            return builder.ToString();
+        }
+
+        public static string ByteArrayToHexString(byte[] bytes)
+        {
+            var builder = new StringBuilder(bytes.Length * 2);
+            foreach (var b in bytes)
+                builder.Append(b.ToString("x2"));
+            return builder.ToString();
+        }
+    }
+}

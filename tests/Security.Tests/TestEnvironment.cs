@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using Microsoft.Win32;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace Security.Tests
+{
+    [TestClass]
+    public class TestEnvironment
+    {
+        public static string Root;
+
+        /// <summary>
+        /// Gives the run its own ProgramData and (under Mono) registry folder unless the caller set them.
+        /// </summary>
+        [AssemblyInitialize]
+        public static void Init(TestContext context)
+        {
+            Root = Path.Combine(Path.GetTempPath(), "security-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Root);
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("ProgramData")) || Path.DirectorySeparatorChar == '/')
+                Environment.SetEnvironmentVariable("ProgramData", Path.Combine(Root, "ProgramData"));
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH")))
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+        }
+
+        public static void SetSoftwareValue(string keyPath, string name, object value)
+        {
+            using (var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).CreateSubKey(@"SOFTWARE\" + keyPath))
+                key.SetValue(name, value);
+        }
+    }
+}
