@@ -1,8 +1,6 @@
 using FR.Entities.Core;
 using FR.Entities.DTOs;
 using FR.Entities.Enum;
-using FR.Entities.Model;
-using FR.Entities.Model.TotalClean;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ReputationProvider.Entities.Core;

@@ -1,8 +1,6 @@
 using Autofac;
 using FR.Entities.DTOs;
 using FR.Entities.Enum;
-using FR.Entities.Model;
-using FR.WAL.Entities;
 using ReputationProvider.Core;
 using ReputationProvider.Entities.Core;
 using ReputationProvider.Entities.Core.Enum;
@@ -10,8 +8,6 @@ using ReputationProvider.Entities.TC;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using ReputationProvider.Core.FC;
-using ReputationProvider.Entities.FC;
 using FR.Entities.Core;
 using EPNetUtils.Helper;
 

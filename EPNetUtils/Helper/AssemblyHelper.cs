@@ -7,6 +7,12 @@ namespace EPNetUtils.Helper
     public static class AssemblyHelper
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string GetCallingAssemblyPath()
+        {
+            return Assembly.GetCallingAssembly().Location;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetCallingAssemblyDirectoryPath()
         {
             return Path.GetDirectoryName(Assembly.GetCallingAssembly().Location);

@@ -26,6 +26,19 @@ namespace EPNetUtils.Helper
             }
         }
 
+        /// <summary>
+        /// Adds the folder named by a registry value; the key is under HKLM\SOFTWARE or given in
+        /// full. A missing key or value adds nothing.
+        /// </summary>
+        public static void AddDirectoryFromSoftwareRegistry(string keyPath, string valueName)
+        {
+            const string hklm = @"HKEY_LOCAL_MACHINE\SOFTWARE\";
+            if (keyPath.StartsWith(hklm, StringComparison.OrdinalIgnoreCase))
+                keyPath = keyPath.Substring(hklm.Length);
+            using (var software = RegistryHelper.OpenKey_Software_x86())
+                AddDirectory(RegistryHelper.GetValueByPath(software, keyPath, valueName) as string);
+        }
+
         private static Assembly Resolve(object sender, ResolveEventArgs args)
         {
             var fileName = new AssemblyName(args.Name).Name + ".dll";

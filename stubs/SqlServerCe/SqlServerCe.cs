@@ -24,7 +24,7 @@ namespace System.Data.SqlServerCe
             set
             {
                 _connectionString = value ?? string.Empty;
-                Inner = new SqliteConnection("Data Source=" + FilePath(_connectionString));
+                Inner = new SqliteConnection("Data Source=" + FilePath(_connectionString) + ";Enlist=False");
             }
         }
 
@@ -47,8 +47,21 @@ namespace System.Data.SqlServerCe
         public override ConnectionState State { get { return Inner.State; } }
 
         public override void ChangeDatabase(string databaseName) { throw new NotSupportedException(); }
-        public override void Open() { Inner.Open(); }
+        /// <summary>
+        /// Like SQL CE, opening a file that does not exist fails.
+        /// </summary>
+        public override void Open()
+        {
+            if (!IO.File.Exists(DataSource))
+                throw new InvalidOperationException("The database file cannot be found: " + DataSource);
+            Inner.Open();
+        }
         public override void Close() { Inner.Close(); }
+
+        /// <summary>
+        /// SQLite takes no part in an ambient transaction; work runs in its own local ones.
+        /// </summary>
+        public override void EnlistTransaction(Transactions.Transaction transaction) { }
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
         {

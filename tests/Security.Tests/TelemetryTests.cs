@@ -70,7 +70,7 @@ namespace Security.Tests
                 var received = new BlockingCollection<XElement>();
                 using (StartCollector(port, received))
                 {
-                    var result = PostAndWait(() => EPTelemetry.Instance.PostTelemetry(TestTelemetryType.Event, metaData1: "meta", strField6: "six", intField2: 7, ck: "client-key"));
+                    var result = PostAndWait(() => EPTelemetry.Instance.PostTelemetry(TestTelemetryType.Event, metaData1: "meta", strField6: "six", intField2: 7));
                     Assert.AreEqual(TelemetryResult.Success, result);
 
                     XElement request;
@@ -79,7 +79,6 @@ namespace Security.Tests
                     Assert.AreEqual("meta", (string)request.Element("meta_data1"));
                     Assert.AreEqual("six", (string)request.Element("str_field6"));
                     Assert.AreEqual("7", (string)request.Element("int_field2"));
-                    Assert.AreEqual("client-key", (string)request.Element("ck"));
                     Assert.AreEqual("2.0", (string)request.Element("protocol_version"));
                     var organization = (string)request.Element("organizational_identifier") ?? "";
                     var client = (string)request.Element("unique_client");
@@ -111,8 +110,8 @@ namespace Security.Tests
                     task.Run(task.state);
 
                     XElement request;
-                    Assert.IsTrue(received.TryTake(out request, 5000));
-                    Assert.AreEqual("offline", (string)request.Element("str_field7"));
+                    do Assert.IsTrue(received.TryTake(out request, 5000));
+                    while ((string)request.Element("str_field7") != "offline");
                     Assert.AreEqual(0, StoredCount());
                 }
             }

@@ -22,6 +22,17 @@ namespace Security.Tests
                 Environment.SetEnvironmentVariable("ProgramData", Path.Combine(Root, "ProgramData"));
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH")))
                 Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+            // Telemetry goes to this machine only: a closed port until a test starts the collector.
+            SetSoftwareValue(@"WeldeVelRW\Endpoint Security\Telemetry", "URL", "http://127.0.0.1:" + TestPorts.Free() + "/");
+        }
+
+        /// <summary>
+        /// The telemetry thread is a foreground thread: the process ends only once it is disposed.
+        /// </summary>
+        [AssemblyCleanup]
+        public static void Cleanup()
+        {
+            Telemetry.EPTelemetry.Instance.Dispose();
         }
 
         public static void SetSoftwareValue(string keyPath, string name, object value)

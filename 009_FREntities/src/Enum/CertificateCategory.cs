@@ -37,6 +37,9 @@ namespace FR.Entities.Enum
         /// </summary>
         /// <value>4</value>
         [StringAttribute("Good root")]
-        GoodRoot = 4
+        GoodRoot = 4,
+        [StringAttribute("Self signed")]
+        SelfSigned = 5,
+        NONE = Unknown
     }
 }

@@ -59,5 +59,14 @@ namespace FR.Entities.Enum
         [Description("the thumbprint (sha1) has been found in the certificate local DB")]
         [StringAttribute("ThumbprintFoundLocalDB")]
         ThumbprintFoundLocalDB = 256,
+
+        // Names the callers use for the same flags.
+        FileNotFoundOnDisk = FileNotFound,
+        ChainVerifiedByCertificate = Verified,
+        FileNotCertified = NotSigned,
+        IsCertificateTrusted = Trusted,
+        CertificateNamesDoNotMatch = SubjectNameNotFoundLocalDB,
+        CertificateExistInDBVerifiedByThumbprint = ThumbprintFoundLocalDB,
+        CertificateExistInDBVerifiedByName = SubjectNameFoundLocalDB,
     }
 }

@@ -9,6 +9,9 @@ namespace FR.Entities.Telemetry
         ReputationException = 23000,
         ReputationServerException = 23001,
         ReputationCrash = 23002,
+        FRServ_GeneralError = 23003,
+        FRServ_UnhandledException = 23004,
+        ReputationProviderError = 23005,
         LastSavedNumber = 23999
 
     }

@@ -17,6 +17,8 @@ namespace ReputationProvider.Entities.TC
 
         public string ResourceName { get; set; }
 
+        public string Resource { get { return ResourceName; } set { ResourceName = value; } }
+
         public JReputationDataDTO ReputationData { get; set; }
 
         public JFindingsDataDTO Findings { get; set; }

@@ -21,6 +21,10 @@ namespace ReputationProvider.Entities.Core.Enum
         /// <summary>
         /// All leaves out VirusTotal, so a check against All never matches it.
         /// </summary>
-        All = Bit9 | TreatCloud
+        All = Bit9 | TreatCloud,
+
+        // Names the callers use for the same provider.
+        TotalCloud = TreatCloud,
+        TC_FileInfo = TreatCloud
     }
 }

@@ -15,6 +15,8 @@ namespace ReputationProvider.Entities.TC.Enum
         [StringAttribute("Medium")]
         Medium = 2,
         [StringAttribute("High")]
-        High = 3
+        High = 3,
+        HIGH = High,
+        MEDIUM = Medium
     }
 }

@@ -22,6 +22,18 @@ namespace ReputationProvider.Entities.TC.Enum
         [StringAttribute("Malware")]
         Malware = 5,
         [StringAttribute("Benign")]
-        Benign = 6
+        Benign = 6,
+        [StringAttribute("Malicious")]
+        Malicious = 7,
+        [StringAttribute("Suspicious")]
+        Suspicious = 8,
+        NotTrustedwithout3rduse = 9,
+        NotTrustedwith3rduse = 10,
+        SuspiciousUnkownMalicioususage = 11,
+        TrustedusedongeneralMalicioususage = 12,
+
+        // Names the callers use for the same classification.
+        CLEAN = Benign,
+        Trusted = Benign
     }
 }

@@ -19,7 +19,10 @@ namespace ReputationProvider.Entities.TC.Enum
         PartialSucess = 2002,
 
         [StringAttribute("FAILED"),Description("No available vendors")]
-        Failed = 2003
+        Failed = 2003,
+
+        [StringAttribute("ML_ENGINE_ERROR")]
+        MLEngineError = 2004
 
     }
 }

@@ -1,0 +1,6 @@
+namespace ReputationProvider.Core
+{
+    public interface IHttpConfigurationGet : IHttpConfiguration
+    {
+    }
+}
