@@ -1,7 +1,8 @@
 // Stand-in for the telemetry collector server, which can't be had here: it listens on
 // 127.0.0.1, accepts the XML <request> that 006 Telemetry posts, keeps each one as a file and
 // answers <response><status>SUCCESS</status></response>; anything that is not a request is
-// answered with a FAILURE status.
+// answered with a FAILURE status. It also takes the update service's ET1 events: a GET whose
+// query is the Base64 of "Module=...&Action=...", kept as an <et1> element of those fields.
 using System;
 using System.IO;
 using System.Net;
@@ -60,8 +61,11 @@ namespace TelemetryCollector
             XElement request = null;
             try
             {
+                var query = context.Request.Url.Query.TrimStart('?');
+                if (context.Request.HttpMethod == "GET" && query.Length > 0)
+                    body = ToEt1Xml(Encoding.ASCII.GetString(Convert.FromBase64String(Uri.UnescapeDataString(query))));
                 request = XElement.Parse(body);
-                if (context.Request.HttpMethod != "POST" || request.Name != "request" || request.Element("type") == null)
+                if (request.Name == "et1" ? request.Element("Action") == null : context.Request.HttpMethod != "POST" || request.Name != "request" || request.Element("type") == null)
                 {
                     status = "FAILURE";
                     description = "not a telemetry request";
@@ -77,7 +81,7 @@ namespace TelemetryCollector
             {
                 var n = Interlocked.Increment(ref _count);
                 File.WriteAllText(Path.Combine(_folder, DateTime.UtcNow.ToString("yyyyMMddHHmmssfff") + "-" + n + ".xml"), body);
-                Console.WriteLine("request type {0} from {1}", (string)request.Element("type"), (string)request.Element("unique_client"));
+                Console.WriteLine("{0} {1} from {2}", request.Name, (string)request.Element("type") ?? (string)request.Element("Action"), (string)request.Element("unique_client") ?? (string)request.Element("submodule"));
                 var handler = Received;
                 if (handler != null)
                     handler(request);
@@ -88,6 +92,18 @@ namespace TelemetryCollector
             context.Response.ContentType = "application/xml";
             context.Response.OutputStream.Write(answer, 0, answer.Length);
             context.Response.Close();
+        }
+
+        private static string ToEt1Xml(string query)
+        {
+            var et1 = new XElement("et1");
+            foreach (var pair in query.Split('&'))
+            {
+                var at = pair.IndexOf('=');
+                if (at > 0)
+                    et1.Add(new XElement(pair.Substring(0, at), pair.Substring(at + 1)));
+            }
+            return et1.ToString();
         }
 
         public void Dispose()

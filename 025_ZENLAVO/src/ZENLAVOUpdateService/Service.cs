@@ -6,6 +6,7 @@ using System.IO;
 using System.Threading;
 using System.Diagnostics;
 using System.Collections.Generic;
+using ZENLAVO;
 using ZENLAVO.Utils;
 using System.Management;
 using System.Linq;
@@ -133,7 +134,11 @@ namespace ZENLAVOUpdateService {
             pipeSecurity.AddAccessRule(accessRule);
 
             // Only one server instance is allowed (max instances 1), so a second client waits
-            // until this one is disconnected.
+            // until this one is disconnected. Message mode and pipe ACLs are Windows-only; elsewhere
+            // the pipe is a byte stream that only this user's processes reach.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                PipeStream = new NamedPipeServerStream(PIPE_NAME, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, BUFFER_SIZE, BUFFER_SIZE);
+            else
             PipeStream = new NamedPipeServerStream(
                 PIPE_NAME,
                 PipeDirection.InOut,
@@ -202,8 +207,8 @@ namespace ZENLAVOUpdateService {
         private void ExecuteUpdate() {
             Logger.Debug("UpdaterFullPath={0}", UpdaterFullPath);
 
-            // The same dictionary is reused across telemetry submissions in this method; adding
-            // "Reason" twice would throw, so only one branch below may add it before a return.
+            // The same dictionary is reused across telemetry submissions in this method, so a
+            // later step sets "Reason" and "Description" over what an earlier one added.
             Dictionary<string, string> data = new Dictionary<string, string>();
 
             // Installer should be present
@@ -267,8 +272,8 @@ namespace ZENLAVOUpdateService {
                 Process[] processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(UpdaterFullPath));
                 if (processes != null && processes.Length > 0) {
                     Logger.Error("Updater appears to be running already. Exiting...");
-                    data.Add("Reason", "AlreadyUpdating");
-                    data.Add("Description", "The installer appears to be updating already.");
+                    data["Reason"] = "AlreadyUpdating";
+                    data["Description"] = "The installer appears to be updating already.";
                     Telemetry.Submit(Telemetry.ClientEventSubtype.ZAUS_AlreadyUpdating, data);
                     return;
                 }

@@ -19,7 +19,10 @@ namespace ZENLAVO.Utils
         private static string OS = null;
         private static string Architecture = null;
 
-        private static readonly string ET1_BASE_URL = "et1.evnonia.example/V1";
+        /// <summary>
+        /// The registry value ET1 under the ZENLAVO key, where set, else the default host.
+        /// </summary>
+        private static string ET1_BASE_URL { get { return (string)Registry.GetValue(ZENLAVO_LM_REG_KEY, "ET1", null) ?? "et1.evnonia.example/V1"; } }
 
         private static readonly string ZENLAVO_LM_REG_KEY = @"HKEY_LOCAL_MACHINE\Software\WeldeVel\Zenlavo";
 
@@ -145,7 +148,7 @@ namespace ZENLAVO.Utils
 
             string errors;
             string content;
-            if (Net.GetWebStringSynchronous(fullUrl, out errors, out content))
+            if (Net.GetWebStringSynchronous(fullUrl, out content, out errors))
             {
                 Logger.Debug("ET1 Response: {0}", content);
             }
