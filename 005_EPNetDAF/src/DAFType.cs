@@ -7,6 +7,10 @@ namespace EPNetDAF
         Dummy,
         Real,
         Cipolla,
+
+        // Names the callers use for the same connectors.
+        StandAeloneSBA = Cipolla,
+        Lib = Real,
     }
 
     /// <summary>

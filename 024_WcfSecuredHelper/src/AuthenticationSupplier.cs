@@ -48,7 +48,8 @@ namespace WcfSecuredHelper
                     var authenticationString = String.Empty;
                     using (StreamReader reader = new StreamReader(client))
                     {
-                        client.WaitForPipeDrain();
+                        if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                            client.WaitForPipeDrain();
                         authenticationString = reader.ReadLine();
                     }
                     _AuthenticationString = authenticationString;

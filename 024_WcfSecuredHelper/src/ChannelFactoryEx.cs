@@ -1,3 +1,4 @@
+using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using WcfSecuredHelper;
@@ -13,7 +14,7 @@ namespace WcfSecuredHelper
         {
 
             _factory = factory;
-            var endpointAddress = _factory.Endpoint.Address.ToString().Replace("net.pipe://localhost/",string.Empty);
+            var endpointAddress = _factory.Endpoint.Address.Uri.Segments.Last().Trim('/');
             _authenticationSupplier = new AuthenticationSupplier(endpointAddress);
         }
 

@@ -37,6 +37,11 @@ namespace WcfSecuredHelper
         private void RawPipeThread(Object parm)
         {
             Thread.CurrentThread.IsBackground = true;
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                UnixPipeThread((string)parm);
+                return;
+            }
 
             StreamWriter writer = null;
             try
@@ -116,6 +121,30 @@ namespace WcfSecuredHelper
             {
                 if (writer != null)
                     writer.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Off Windows a pipe is a socket file that only this user's processes can open, which
+        /// stands for the signer check; there is no message mode, ACL or drain.
+        /// </summary>
+        private void UnixPipeThread(string pipeName)
+        {
+            while (true)
+            {
+                try
+                {
+                    using (var pipeServer = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 254, PipeTransmissionMode.Byte, PipeOptions.None))
+                    {
+                        pipeServer.WaitForConnection();
+                        using (var writer = new StreamWriter(pipeServer) { AutoFlush = true })
+                            writer.WriteLine(_authentication);
+                    }
+                }
+                catch (Exception)
+                {
+                    Thread.Sleep(100);
+                }
             }
         }
 

@@ -19,7 +19,7 @@ namespace WcfSecuredHelper
 
             host.Opened += (sender, e) =>
             {
-                var baseAddress = host.Description.Endpoints.FirstOrDefault().Address.ToString().Replace("net.pipe://localhost/", string.Empty);
+                var baseAddress = host.Description.Endpoints.FirstOrDefault().Address.Uri.Segments.Last().Trim('/');
 
                 var w = new RawPipeProcessSelector(authentication, baseAddress);
                 w.Start(10);

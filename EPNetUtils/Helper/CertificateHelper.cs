@@ -44,6 +44,14 @@ namespace EPNetUtils.Helper
         }
 
         /// <summary>
+        /// True when none of the unwanted flags is set.
+        /// </summary>
+        public static bool ValidateByCheckingFlags(X509ChainStatusFlags actual, X509ChainStatusFlags unwanted)
+        {
+            return (actual & unwanted) == X509ChainStatusFlags.NoError;
+        }
+
+        /// <summary>
         /// True when no flag is set besides the ignored ones.
         /// </summary>
         public static bool ValidateByIgnoringFlags(X509ChainStatusFlags actual, X509ChainStatusFlags ignored)

@@ -18,6 +18,8 @@ namespace EPNetUtils.Helper
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern bool Wow64RevertWow64FsRedirection(IntPtr oldValue);
 
+        public static bool Is64BitOperatingSystem { get { return Environment.Is64BitOperatingSystem; } }
+
         public WowHelper(string path)
         {
             if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.Is64BitOperatingSystem && !Environment.Is64BitProcess)

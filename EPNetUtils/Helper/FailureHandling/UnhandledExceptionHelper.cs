@@ -23,6 +23,55 @@ namespace EPNetUtils.Helper.FailureHandling
         }
     
         /// <summary>
+        /// Writes the crash to the Application event log under the source (on Windows).
+        /// </summary>
+        public static void WriteCrashEventLog(string source, string content)
+        {
+            try
+            {
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    EventLog.WriteEntry(source ?? "Application", content ?? "Unhandled exception", EventLogEntryType.Error);
+            }
+            catch (Exception ex)
+            {
+                CallbackLogManager.Instance.Error(typeof(UnhandledExceptionHelper), "Failed to write the crash event", ex);
+            }
+        }
+
+        [System.Runtime.InteropServices.DllImport("dbghelp.dll", SetLastError = true)]
+        private static extern bool MiniDumpWriteDump(IntPtr process, int processId, Microsoft.Win32.SafeHandles.SafeFileHandle file, int type, IntPtr exception, IntPtr user, IntPtr callback);
+
+        /// <summary>
+        /// Writes a mini dump of this process into the folder (on Windows).
+        /// </summary>
+        public static void WriteCrashDump(string folder)
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return;
+            try
+            {
+                Directory.CreateDirectory(folder);
+                using (var process = Process.GetCurrentProcess())
+                using (var file = File.Create(Path.Combine(folder, process.ProcessName + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".dmp")))
+                    MiniDumpWriteDump(process.Handle, process.Id, file.SafeFileHandle, 2, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+            }
+            catch (Exception ex)
+            {
+                CallbackLogManager.Instance.Error(typeof(UnhandledExceptionHelper), "Failed to write the crash dump", ex);
+            }
+        }
+
+        /// <summary>
+        /// Logs the crash, writes it to the event log, and ends the process.
+        /// </summary>
+        public static void WriteCrashEventLogAndExit(string content, Exception exception)
+        {
+            CallbackLogManager.Instance.Fatal(typeof(UnhandledExceptionHelper), content ?? "Unhandled exception", exception);
+            WriteCrashEventLog(null, content ?? Convert.ToString(exception));
+            Environment.Exit(1);
+        }
+
+        /// <summary>
         /// Logs the crash and writes it to dataDir\Crash\appName_time.log; the process goes on.
         /// </summary>
         public static void HandleUnhandledException(UnhandledExceptionEventArgs e, string dataDir, string appName)
