@@ -444,7 +444,7 @@ namespace RemediationDBLib
 				{
 					yield return requestForQuarantined.Quarantine.RequestId;
 
-					accumulatedMemory += requestForQuarantined.Quarantine.ArchiveSize;
+					accumulatedMemory += (long)requestForQuarantined.Quarantine.ArchiveSize;
 					if (accumulatedMemory > quotaInBytes) 
 					{
 						// we release quarantined files only until the size of quota

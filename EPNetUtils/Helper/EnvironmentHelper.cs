@@ -7,6 +7,18 @@ namespace EPNetUtils.Helper
     public static class EnvironmentHelper
     {
         /// <summary>
+        /// The 32-bit Program Files folder.
+        /// </summary>
+        public static string ProgramFiles_x86
+        {
+            get
+            {
+                var x86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
+                return string.IsNullOrEmpty(x86) ? Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) : x86;
+            }
+        }
+
+        /// <summary>
         /// The user of the interactive session (the owner of explorer.exe on Windows); empty when
         /// nobody is logged on.
         /// </summary>

@@ -34,6 +34,12 @@ namespace EPNetUtils.Helper
             return builder.ToString();
         }
 
+        public static int ToSafeInt(string value, int defaultValue)
+        {
+            int result;
+            return int.TryParse(value, out result) ? result : defaultValue;
+        }
+
         public static string ByteArrayToHexString(byte[] bytes)
         {
             var builder = new StringBuilder(bytes.Length * 2);

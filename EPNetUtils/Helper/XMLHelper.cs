@@ -7,6 +7,20 @@ namespace EPNetUtils.Helper
 {
     public static class XMLHelper
     {
+        public static string XMLSerialize<T>(T obj, bool omitXmlDeclaration, bool indent = false)
+        {
+            var builder = new StringBuilder();
+            using (var writer = XmlWriter.Create(builder, new XmlWriterSettings { OmitXmlDeclaration = omitXmlDeclaration, Indent = indent }))
+                new System.Xml.Serialization.XmlSerializer(typeof(T)).Serialize(writer, obj);
+            return builder.ToString();
+        }
+
+        public static T XMLDeserializeObject<T>(string xml)
+        {
+            using (var reader = new StringReader(xml))
+                return (T)new System.Xml.Serialization.XmlSerializer(typeof(T)).Deserialize(reader);
+        }
+
         public static string DataContractSerialize<T>(T obj, bool indent)
         {
             var serializer = new DataContractSerializer(typeof(T));

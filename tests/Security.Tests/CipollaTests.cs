@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
 using System.Xml.Serialization;
@@ -164,6 +165,37 @@ namespace Security.Tests
             Assert.IsTrue(ui.Status.TryTake(out status, 5000));
             Assert.AreEqual("<Incident>1</Incident>", status);
             daf.FinalizeDAF();
+        }
+    
+        [TestMethod]
+        public void RemediationPolicyStartsFromTheDefaultAndTakesAPushedOne()
+        {
+            TestEnvironment.SetSoftwareValue(RemediationCommon.Constants.SBAStandaloneRegistryPath, RemediationCommon.Constants.SBAStandaloneRegistryName, RemediationCommon.Constants.SBAStandaloneRegistryValue);
+            var provider = RemediationCommon.SettingsPolicyProvider.Instance;
+            Assert.AreEqual(0, provider.SettingsPolicies.EFRPolicy.UepmPolicyInfo.policyVersion);
+            Assert.AreEqual(16, EPNetUtils.Helper.ByteHelper.GetBytes(provider.SettingsPolicies.Settings.Password).Length);
+            StringAssert.EndsWith(RemediationCommon.PathProvider.QuarantineFolder.Replace('\\', '/'), "Remediation/Quarantine");
+
+            var pushed = EPNetUtils.Helper.XMLHelper.XMLDeserializeObject<RemediationCommon.EFRPolicy>(EPNetUtils.Helper.XMLHelper.XMLSerialize(provider.SettingsPolicies.EFRPolicy, true));
+            pushed.UepmPolicyInfo.policyVersion = 7;
+            pushed.RemediationPolicy.QuarantinePolicy.AllowUsersToRestore = false;
+            pushed.RemediationPolicy.ExclusionList = new[] { new RemediationCommon.EFRPolicyRemediationPolicyEntry {
+                ListType = RemediationCommon.EFRPolicyRemediationPolicyEntryListType.SHA1,
+                ExcludedItemList = new[] { new RemediationCommon.EFRPolicyRemediationPolicyEntryExcludedItem { Value = "0123abcd" } } } };
+            var received = new System.Threading.ManualResetEventSlim();
+            provider.PolicyReceived += (s, e) => received.Set();
+
+            var root = ConnectUi(new Ui());
+            root.RegisterSBAStub("server");
+            root.SetPolicy(100, EPNetUtils.Helper.XMLHelper.XMLSerialize(pushed, true), "");
+            Assert.IsTrue(received.Wait(10000), "the pushed policy was not loaded");
+            Assert.AreEqual(7, provider.SettingsPolicies.EFRPolicy.UepmPolicyInfo.policyVersion);
+
+            RemediationCommon.Helper.RegistryHelper.UpdateHiddenButtonsUIConfiguration();
+            using (var software = EPNetUtils.Helper.RegistryHelper.OpenKey_Software_x86())
+                Assert.AreEqual("DQIP", EPNetUtils.Helper.RegistryHelper.GetValueByPath(software, RemediationCommon.Constants.RemediationInstallDirRegistryPath, RemediationCommon.Constants.DisplayHiddenButtonsRegistryName));
+            RemediationCommon.Helper.ExclusionListHelper.Instance.UpdateExclusionList(EPNetUtils.Helper.XMLHelper.XMLSerialize(provider.SettingsPolicies.EFRPolicy.RemediationPolicy, false), false);
+            Assert.AreEqual("0123abcd", RemediationCommon.Helper.ExclusionListHelper.Instance.Entries.Single().ExcludedItemList.Single().Value);
         }
     }
 }

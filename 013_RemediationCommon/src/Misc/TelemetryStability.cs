@@ -10,6 +10,13 @@ namespace RemediationCommon.Misc
         Crash = 21000,
         Exception = 21001,
         Ping = 21002,
+        ServiceStartFailure = 21003,
+        OperationalError = 21004,
+
+        // Names the callers use for the same events.
+        ExceptionInRemediationService = Exception,
+        UnhandledException = Crash,
+        ServicePing = Ping,
 
         LastSavedNumber = 21999
         }
