@@ -208,7 +208,9 @@ namespace RemediationDBLib
 		{
 			CreateDbIfNotExist();
 			UpdateDBIfNeeded();
-			SetDbFullControlToUsers();
+			// File ACLs exist on Windows only.
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+				SetDbFullControlToUsers();
 		}
 
 		public void Submit()

@@ -13,6 +13,17 @@ namespace RemediationServiceContractLib
         /// machine.
         /// </summary>
         public static string RemediationPipeUri { get { return "net.pipe://localhost/fileremediationservice"; } }
+
+        /// <summary>
+        /// Mono's WCF has no net.pipe client: there, service and clients meet on net.tcp on this
+        /// machine, at the port in the environment variable REMEDIATION_TCP_PORT (8087 if unset).
+        /// </summary>
+        public static bool UseTcp { get { return Type.GetType("Mono.Runtime") != null; } }
+
+        public static string RemediationTcpUri
+        {
+            get { return "net.tcp://127.0.0.1:" + (Environment.GetEnvironmentVariable("REMEDIATION_TCP_PORT") ?? "8087") + "/fileremediationservice"; }
+        }
     }
 
     [DataContract]

@@ -102,6 +102,27 @@ namespace RemediationServiceLib
 
 		}
 
+		/// <summary>
+		/// A client's channel is closing, closed or faulted: it gets no more notifications.
+		/// </summary>
+		private static void UnregisterClient(object sender, EventArgs e)
+		{
+			var clientChannel = sender as IRemediationClientCallback;
+			if (clientChannel == null)
+				return;
+			lock (clientChannels)
+			{
+				if (clientChannels.Remove(clientChannel))
+				{
+					NotifyClient -= clientChannel.Notify;
+					((IContextChannel)clientChannel).Closing -= UnregisterClient;
+					((IContextChannel)clientChannel).Closed -= UnregisterClient;
+					((IContextChannel)clientChannel).Faulted -= UnregisterClient;
+					CallbackLogManager.Instance.Debug(source, "Unregister a client. Now " + (NotifyClient == null ? 0 : NotifyClient.GetInvocationList().Length) + " registered clients.");
+				}
+			}
+		}
+
 		internal static void UnregisterAll()
 		{
 			lock (clientChannels)

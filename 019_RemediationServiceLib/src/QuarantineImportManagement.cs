@@ -1,3 +1,5 @@
+using Quarantine = RemediationDBLib.Quarantine;
+using Request = RemediationDBLib.Request;
 using System;
 using System.IO;
 using EPNetUtils.Helper;

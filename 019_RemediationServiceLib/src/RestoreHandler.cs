@@ -1,3 +1,4 @@
+using Quarantine = RemediationDBLib.Quarantine;
 using EPNetUtils.Core;
 using EPNetUtils.Helper;
 using EPNetUtils.Helper.Log;

@@ -9,6 +9,11 @@ namespace EPNetUtils.Helper
         /// <summary>
         /// Seconds since 1970-01-01 UTC.
         /// </summary>
+        public static long ToUnixTimeUTC(this DateTime value)
+        {
+            return ToUnixTime(value);
+        }
+
         public static long ToUnixTime(this DateTime value)
         {
             return (long)(value.ToUniversalTime() - Epoch).TotalSeconds;

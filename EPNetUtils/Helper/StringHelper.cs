@@ -40,6 +40,16 @@ namespace EPNetUtils.Helper
             return int.TryParse(value, out result) ? result : defaultValue;
         }
 
+        public static byte[] HexStringToByteArray(this string hex)
+        {
+            if (hex == null)
+                return null;
+            var bytes = new byte[hex.Length / 2];
+            for (int i = 0; i < bytes.Length; i++)
+                bytes[i] = System.Convert.ToByte(hex.Substring(i * 2, 2), 16);
+            return bytes;
+        }
+
         public static string ByteArrayToHexString(byte[] bytes)
         {
             var builder = new StringBuilder(bytes.Length * 2);

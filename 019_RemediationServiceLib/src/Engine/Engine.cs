@@ -113,9 +113,17 @@ namespace RemediationServiceLib.Engine
 		{
 			// A ReceiveTimeout of MaxValue keeps idle client sessions open, so their callback
 			// channels stay usable for notifications.
+			if (RemediationServiceContrac.UseTcp)
+			{
+				_host = new ServiceHost(typeof(RemediationService), new Uri(RemediationServiceContrac.RemediationTcpUri));
+				_host.AddServiceEndpoint(typeof(IRemediationService), new NetTcpBinding(SecurityMode.None) {ReceiveTimeout = TimeSpan.MaxValue}, "");
+			}
+			else
+			{
 			_host = new ServiceHost(typeof(RemediationService), new Uri(RemediationServiceContrac.RemediationPipeUri));
 			_host.AddServiceEndpoint(typeof(IRemediationService), new NetNamedPipeBinding {ReceiveTimeout = TimeSpan.MaxValue},
 				"");
+			}
 			_host.Open();
 		}
 

@@ -1,3 +1,4 @@
+using Quarantine = RemediationDBLib.Quarantine;
 using System;
 using EPNetUtils.Helper;
 using EPNetUtils.Helper.Log;

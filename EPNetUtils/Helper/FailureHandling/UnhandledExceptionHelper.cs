@@ -23,6 +23,22 @@ namespace EPNetUtils.Helper.FailureHandling
         }
     
         /// <summary>
+        /// Appends the crash content to the file.
+        /// </summary>
+        public static void WriteCrashLog(string file, string content, Exception exception)
+        {
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.AppendAllText(file, content + Environment.NewLine);
+            }
+            catch (Exception ex)
+            {
+                CallbackLogManager.Instance.Error(typeof(UnhandledExceptionHelper), "Failed to write the crash log", ex);
+            }
+        }
+
+        /// <summary>
         /// Writes the crash to the Application event log under the source (on Windows).
         /// </summary>
         public static void WriteCrashEventLog(string source, string content)

@@ -1,3 +1,4 @@
+using Request = RemediationDBLib.Request;
 using System;
 using System.IO;
 using System.Threading.Tasks;

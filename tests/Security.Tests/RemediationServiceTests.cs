@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using EPNetUtils.Helper;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using RemediationServiceContractLib;
+
+namespace Security.Tests
+{
+    [TestClass]
+    public class RemediationServiceTests
+    {
+        [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
+        class Client : IRemediationClientCallback
+        {
+            public readonly BlockingCollection<RequestInfo> Results = new BlockingCollection<RequestInfo>();
+            public void Notify(RequestInfo requestInfo) { if (requestInfo.Status != RequestStatus.InProgress) Results.Add(requestInfo); }
+        }
+
+        static Client _client;
+        static IRemediationService _service;
+        static DuplexChannelFactory<IRemediationService> _factory;
+        static int _next;
+
+        [ClassInitialize]
+        public static void Start(TestContext context)
+        {
+            Environment.SetEnvironmentVariable("REMEDIATION_TCP_PORT", TestPorts.Free().ToString());
+            RemediationServiceLib.Engine.Engine.Instance.Start();
+            _client = new Client();
+            _factory = new DuplexChannelFactory<IRemediationService>(new InstanceContext(_client), new NetTcpBinding(SecurityMode.None), RemediationServiceContrac.RemediationTcpUri);
+            _service = _factory.CreateChannel();
+            _service.Subscribe();
+        }
+
+        [ClassCleanup]
+        public static void Stop()
+        {
+            _factory.Abort();
+            RemediationServiceLib.Engine.Engine.Instance.Shutdown();
+        }
+
+        static long NewRequestId() { return ((long)ClientIdentifier.UI << 32) | (uint)System.Threading.Interlocked.Increment(ref _next); }
+
+        static RequestInfo Result(long requestId)
+        {
+            RequestInfo info;
+            do Assert.IsTrue(_client.Results.TryTake(out info, 30000), "no result for request " + requestId);
+            while (info.RequestId != requestId);
+            return info;
+        }
+
+        static string NewFile(string name, string content)
+        {
+            var folder = Path.Combine(TestEnvironment.Root, "files");
+            Directory.CreateDirectory(folder);
+            var path = Path.Combine(folder, name);
+            File.WriteAllText(path, content);
+            return path;
+        }
+
+        static long Quarantine(string path, RemediationType type)
+        {
+            var request = NewRequestId();
+            _service.RemediateFile(request, path, type, "incident-1");
+            var result = Result(request);
+            Assert.AreEqual(RequestStatus.Success, result.Status, result.ErrorMessage);
+            return result.QuarantineId;
+        }
+
+        [TestMethod]
+        public void QuarantineListThenRestoreToAnotherPath()
+        {
+            var path = NewFile("suspect.txt", "suspect content");
+            var quarantineId = Quarantine(path, RemediationType.Quarantine);
+            Assert.IsTrue(File.Exists(path), "plain quarantine keeps the original");
+
+            Quarantine quarantine;
+            _service.GetQuarantineById(quarantineId, out quarantine);
+            Assert.AreEqual(path, quarantine.OriginalPath);
+            Assert.AreEqual("incident-1", quarantine.IncidentId);
+            Assert.AreEqual(StringHelper.StringToMD5("suspect content"), StringHelper.ByteArrayToHexString(quarantine.MD5));
+            long[] ids;
+            _service.GetQuarantineListByIncidentId("incident-1", out ids);
+            CollectionAssert.Contains(ids, quarantineId);
+            _service.GetQuarantineListByPath(path, out ids);
+            CollectionAssert.Contains(ids, quarantineId);
+
+            var target = Path.Combine(TestEnvironment.Root, "restored.txt");
+            var request = NewRequestId();
+            _service.RestoreFileFromQuarantine(quarantineId, request, target, FileRestoreFlags.None);
+            Assert.AreEqual(RequestStatus.Success, Result(request).Status);
+            Assert.AreEqual("suspect content", File.ReadAllText(target));
+
+            request = NewRequestId();
+            _service.RestoreFileFromQuarantine(quarantineId, request, target, FileRestoreFlags.None);
+            Assert.AreNotEqual(RequestStatus.Success, Result(request).Status, "an existing file is kept without OverwriteIfExists");
+        }
+
+        [TestMethod]
+        public void QuarantineAndDeleteThenDeleteAllReportsAPartialFailureForAnArchiveItCannotDelete()
+        {
+            var first = Quarantine(NewFile("one.txt", "one"), RemediationType.QuarantineAndDelete);
+            Assert.IsFalse(File.Exists(Path.Combine(TestEnvironment.Root, "files", "one.txt")));
+            Quarantine(NewFile("two.txt", "two"), RemediationType.QuarantineAndDelete);
+
+            Quarantine quarantine;
+            _service.GetQuarantineById(first, out quarantine);
+            // An archive that can't be deleted: a folder holding a file now stands in its place.
+            var archive = RemediationCommon.PathProvider.QuarantineFullPath(quarantine.ArchivePath);
+            File.Delete(archive);
+            Directory.CreateDirectory(archive);
+            File.WriteAllText(Path.Combine(archive, "locked"), "");
+
+            var request = NewRequestId();
+            _service.DeleteAllQuarantinedFiles(request);
+            Assert.AreEqual(RequestStatus.PartialFailure, Result(request).Status);
+        }
+
+        [TestMethod]
+        public void DeleteFileAndTerminateProcess()
+        {
+            var path = NewFile("delete-me.txt", "x");
+            var request = NewRequestId();
+            _service.RemediateFile(request, path, RemediationType.Delete, "incident-2");
+            Assert.AreEqual(RequestStatus.Success, Result(request).Status);
+            Assert.IsFalse(File.Exists(path));
+
+            var process = Process.Start(new ProcessStartInfo("sleep", "60") { UseShellExecute = false });
+            request = NewRequestId();
+            _service.TerminateProcess(process.Id, process.StartTime.ToUnixTimeUTC(), request, "incident-2");
+            Assert.AreEqual(RequestStatus.Success, Result(request).Status);
+            Assert.IsTrue(process.WaitForExit(5000));
+
+            request = NewRequestId();
+            _service.TerminateProcess(process.Id, process.StartTime.ToUnixTimeUTC(), request, "incident-2");
+            Assert.AreEqual(RequestStatus.ProcessNotExists, Result(request).Status);
+        }
+    }
+}
