@@ -139,5 +139,34 @@ namespace Security.Tests
             _service.TerminateProcess(process.Id, process.StartTime.ToUnixTimeUTC(), request, "incident-2");
             Assert.AreEqual(RequestStatus.ProcessNotExists, Result(request).Status);
         }
+    
+        [TestMethod]
+        public void UploadedStreamIsQuarantinedAndAnExportedArchiveImported()
+        {
+            var request = NewRequestId();
+            _service.RemediateFileStream(request, "uploaded.bin", System.Text.Encoding.UTF8.GetBytes("uploaded"), "incident-3");
+            var uploaded = Result(request);
+            Assert.AreEqual(RequestStatus.Success, uploaded.Status, uploaded.ErrorMessage);
+
+            Quarantine quarantine;
+            _service.GetQuarantineById(uploaded.QuarantineId, out quarantine);
+            var exported = Path.Combine(TestEnvironment.Root, "exported.zip");
+            File.Copy(RemediationCommon.PathProvider.QuarantineFullPath(quarantine.ArchivePath), exported, true);
+
+            request = NewRequestId();
+            _service.QuarantineImport(request, exported);
+            long[] ids;
+            _service.GetQuarantineListByMD5(StringHelper.StringToMD5("uploaded"), out ids);
+            Assert.AreEqual(2, ids.Length);
+            var imported = ids.Single(id => id != uploaded.QuarantineId);
+
+            var target = Path.Combine(TestEnvironment.Root, "imported.bin");
+            request = NewRequestId();
+            _service.RestoreFileFromQuarantine(imported, request, target, FileRestoreFlags.None);
+            Assert.AreEqual(RequestStatus.Success, Result(request).Status);
+            Assert.AreEqual("uploaded", File.ReadAllText(target));
+
+            _service.ForceReboot();
+        }
     }
 }
