@@ -29,11 +29,15 @@ namespace RemediationProxyLib
                     if (factory_ == null)
                     {
                         var context = new InstanceContext(callback_);
-                        var binding = new NetNamedPipeBinding();
+                        // Under Mono (no net.pipe client) the service is reached on net.tcp; a short
+                        // close timeout keeps a closing duplex channel from hanging.
+                        System.ServiceModel.Channels.Binding binding = RemediationServiceContrac.UseTcp
+                            ? (System.ServiceModel.Channels.Binding)new NetTcpBinding(SecurityMode.None) { CloseTimeout = TimeSpan.FromSeconds(2) }
+                            : new NetNamedPipeBinding();
                         // An infinite receive timeout keeps the idle callback session from being
                         // dropped between notifications.
                         binding.ReceiveTimeout = TimeSpan.MaxValue;
-                        var endpointAddress = new EndpointAddress(RemediationServiceContrac.RemediationPipeUri);
+                        var endpointAddress = new EndpointAddress(RemediationServiceContrac.UseTcp ? RemediationServiceContrac.RemediationTcpUri : RemediationServiceContrac.RemediationPipeUri);
                         factory_ = new DuplexChannelFactory<IRemediationService>(context, binding, endpointAddress);
 
                         // Lets the service impersonate the calling user while it handles a

@@ -54,7 +54,9 @@ namespace System.Data.SqlServerCe
         {
             if (!IO.File.Exists(DataSource))
                 throw new InvalidOperationException("The database file cannot be found: " + DataSource);
-            Inner.Open();
+            // Mono.Data.Sqlite reads the ambient transaction on open; SQLite takes no part in it.
+            using (new Transactions.TransactionScope(Transactions.TransactionScopeOption.Suppress))
+                Inner.Open();
         }
         public override void Close() { Inner.Close(); }
 

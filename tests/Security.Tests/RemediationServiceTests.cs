@@ -29,7 +29,8 @@ namespace Security.Tests
         public static void Start(TestContext context)
         {
             Environment.SetEnvironmentVariable("REMEDIATION_TCP_PORT", TestPorts.Free().ToString());
-            RemediationServiceLib.Engine.Engine.Instance.Start();
+            // As the service's OnStart does, on a task of its own.
+            System.Threading.Tasks.Task.Run(() => RemediationServiceLib.Engine.Engine.Instance.Start()).Wait();
             _client = new Client();
             _factory = new DuplexChannelFactory<IRemediationService>(new InstanceContext(_client), new NetTcpBinding(SecurityMode.None), RemediationServiceContrac.RemediationTcpUri);
             _service = _factory.CreateChannel();
@@ -167,6 +168,40 @@ namespace Security.Tests
             Assert.AreEqual("uploaded", File.ReadAllText(target));
 
             _service.ForceReboot();
+        }
+    
+        [TestMethod]
+        public void ProxyQuarantinesAndRestoresWithTheResultInTheCallback()
+        {
+            // This test machine runs unsigned builds: the product's own SkipSignatureCheck value.
+            TestEnvironment.SetSoftwareValue(RemediationCommon.Constants.RemediationInstallDirRegistryPath, RemediationCommon.Constants.SkipSignatureRegistryName, "1");
+            var results = new BlockingCollection<RequestInfo>();
+            RemediationProxyLib.RemediationProxy.Initialize(ClientIdentifier.TEST);
+            try
+            {
+                var deadline = DateTime.Now.AddSeconds(20);
+                while (!RemediationProxyLib.RemediationProxy.IsServiceAlive() && DateTime.Now < deadline)
+                    System.Threading.Thread.Sleep(200);
+                var proxy = new RemediationProxyLib.RemediationProxy();
+                RemediationProxyLib.RemediationCallback callback = info => { if (info.Status != RequestStatus.InProgress) results.Add(info); };
+
+                var path = NewFile("proxy.txt", "through the proxy");
+                var request = proxy.RemediateFile(path, RemediationType.QuarantineAndDelete, "incident-4", false, callback);
+                RequestInfo result;
+                Assert.IsTrue(results.TryTake(out result, 30000));
+                Assert.AreEqual(request, result.RequestId);
+                Assert.AreEqual(RequestStatus.Success, result.Status, result.ErrorMessage);
+                Assert.IsFalse(File.Exists(path));
+
+                request = proxy.RestoreFileFromQuarantine(result.QuarantineId, FileRestoreFlags.RemoveFromQuarantine, callback);
+                Assert.IsTrue(results.TryTake(out result, 30000));
+                Assert.AreEqual(RequestStatus.Success, result.Status, result.ErrorMessage);
+                Assert.AreEqual("through the proxy", File.ReadAllText(path));
+            }
+            finally
+            {
+                RemediationProxyLib.RemediationProxy.Deinitialize();
+            }
         }
     }
 }

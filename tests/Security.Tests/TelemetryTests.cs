@@ -30,7 +30,10 @@ namespace Security.Tests
             return collector;
         }
 
-        static TelemetryResult PostAndWait(Action post)
+        /// <summary>
+        /// The first send attempt with the wanted result (events other parts queued may go first).
+        /// </summary>
+        static TelemetryResult PostAndWait(Action post, TelemetryResult wanted)
         {
             var results = new BlockingCollection<TelemetryResult>();
             EventHandler<EPTelemetry.RequestSentEventArgs> handler = (s, e) => results.Add(e.Result);
@@ -39,7 +42,8 @@ namespace Security.Tests
             {
                 post();
                 TelemetryResult result;
-                Assert.IsTrue(results.TryTake(out result, 30000), "no send attempt");
+                do Assert.IsTrue(results.TryTake(out result, 30000), "no send attempt with " + wanted);
+                while (result != wanted);
                 return result;
             }
             finally
@@ -49,6 +53,11 @@ namespace Security.Tests
         }
 
         static long StoredCount()
+        {
+            return System.Threading.Tasks.Task.Run(() => CountStored()).Result;
+        }
+
+        static long CountStored()
         {
             var file = Path.Combine(Environment.ExpandEnvironmentVariables(@"%ProgramData%\CheckPoint\TPCommon"), Process.GetCurrentProcess().ProcessName + ".sdf");
             using (var connection = new SqlCeConnection("Data Source = " + file))
@@ -70,11 +79,11 @@ namespace Security.Tests
                 var received = new BlockingCollection<XElement>();
                 using (StartCollector(port, received))
                 {
-                    var result = PostAndWait(() => EPTelemetry.Instance.PostTelemetry(TestTelemetryType.Event, metaData1: "meta", strField6: "six", intField2: 7));
-                    Assert.AreEqual(TelemetryResult.Success, result);
+                    PostAndWait(() => EPTelemetry.Instance.PostTelemetry(TestTelemetryType.Event, metaData1: "meta", strField6: "six", intField2: 7), TelemetryResult.Success);
 
                     XElement request;
-                    Assert.IsTrue(received.TryTake(out request, 5000));
+                    do Assert.IsTrue(received.TryTake(out request, 5000));
+                    while ((string)request.Element("meta_data1") != "meta");
                     Assert.AreEqual("23990", (string)request.Element("type"));
                     Assert.AreEqual("meta", (string)request.Element("meta_data1"));
                     Assert.AreEqual("six", (string)request.Element("str_field6"));
@@ -98,16 +107,16 @@ namespace Security.Tests
                 TestEnvironment.SetSoftwareValue(@"WeldeVelRW\Endpoint Security\Telemetry", "URL", "http://127.0.0.1:" + port + "/");
                 var before = StoredCount();
 
-                var result = PostAndWait(() => EPTelemetry.Instance.PostTelemetry(TestTelemetryType.Event, strField7: "offline"));
-                Assert.AreEqual(TelemetryResult.NetIoFailure, result);
-                Assert.AreEqual(before + 1, StoredCount());
+                PostAndWait(() => EPTelemetry.Instance.PostTelemetry(TestTelemetryType.Event, strField7: "offline"), TelemetryResult.NetIoFailure);
+                Assert.IsTrue(StoredCount() > before);
 
                 var received = new BlockingCollection<XElement>();
                 using (StartCollector(port, received))
                 {
                     var persistent = typeof(EPTelemetry).GetField("_telemetryTask", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(EPTelemetry.Instance);
                     var task = (ScheduledTask)persistent.GetType().GetField("_task", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(persistent);
-                    task.Run(task.state);
+                    // The scheduler runs the task on a pool thread.
+                    System.Threading.Tasks.Task.Run(() => task.Run(task.state)).Wait();
 
                     XElement request;
                     do Assert.IsTrue(received.TryTake(out request, 5000));
