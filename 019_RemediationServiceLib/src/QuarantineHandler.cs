@@ -27,6 +27,7 @@ namespace RemediationServiceLib
             // by the request that created it.
             _requestInfo.QuarantineId = _requestInfo.RequestId;
             _ignoreReputation = quarantineRequest.Flags.HasFlag(QuarantineFlags.IgnoreReputation);
+            _remediationType = quarantineRequest.Flags.HasFlag(QuarantineFlags.DeleteOriginalFile) ? RemediationType.QuarantineAndDelete : RemediationType.Quarantine;
             _requestInfo.IncidentId = quarantineRequest.IncidentId;
             _filePath = quarantineRequest.FilePath ?? RemediationServiceLib.Helper.RequestHandlerHelper.GetOriginalFilePath(_db, _requestInfo);
         }

@@ -139,6 +139,16 @@ namespace Security.Tests
             request = NewRequestId();
             _service.TerminateProcess(process.Id, process.StartTime.ToUnixTimeUTC(), request, "incident-2");
             Assert.AreEqual(RequestStatus.ProcessNotExists, Result(request).Status);
+
+            process = Process.Start(new ProcessStartInfo("sleep", "60") { UseShellExecute = false });
+            string executable = null;
+            // Until the child has exec'd, its executable is still the runtime's.
+            for (var tries = 0; tries < 50 && !(ProcessHelper.TryGetFullPath(Process.GetProcessById(process.Id), ref executable) && Path.GetFileName(executable) == "sleep"); tries++)
+                System.Threading.Thread.Sleep(100);
+            request = NewRequestId();
+            _service.TerminateProcessByPath(executable, process.StartTime.ToUnixTimeUTC(), request, "incident-2");
+            Assert.AreEqual(RequestStatus.Success, Result(request).Status);
+            Assert.IsTrue(process.WaitForExit(5000));
         }
     
         [TestMethod]
