@@ -353,7 +353,7 @@ namespace RemediationManagerUI {
                                 var tmpId = _proxy.QuarantineImport(f);
 
                                 Quarantine q = new Quarantine();
-                                _proxy.GetQuarantineById(tmpId, ref q);
+                                _proxy.GetQuarantineById(tmpId, out q);
                                 // Imports are tracked by their quarantine id under the entry's
                                 // original path, so later callbacks show the right file name.
                                 this._requests.Add(tmpId, new InternalRequest(q.OriginalPath, RequestType.Quarantine));
@@ -418,7 +418,7 @@ namespace RemediationManagerUI {
                     Quarantine q = default(Quarantine);
                     foreach (var id in ids) {
                         try {
-                            _proxy.GetQuarantineById(id, ref q);
+                            _proxy.GetQuarantineById(id, out q);
                             n++;
                             UpdateStatus("Fetching " + n + " / " + count, true, n * 100 / count);
                             // Rows are filtered by client here, at load time. Changing the client

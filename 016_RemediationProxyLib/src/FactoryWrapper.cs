@@ -55,7 +55,10 @@ namespace RemediationProxyLib
 
         public IRemediationService CreateChannel()
         {
-            return Factory.CreateChannel();
+            // Mono opens the factory on its first CreateChannel; two threads doing that at once
+            // make the second Open throw.
+            lock (lock_)
+                return Factory.CreateChannel();
         }
 
         

@@ -187,7 +187,6 @@ namespace Security.Tests
             TestEnvironment.SetSoftwareValue(RemediationCommon.Constants.RemediationInstallDirRegistryPath, RemediationCommon.Constants.SkipSignatureRegistryName, "1");
             var results = new BlockingCollection<RequestInfo>();
             RemediationProxyLib.RemediationProxy.Initialize(ClientIdentifier.TEST);
-            try
             {
                 var deadline = DateTime.Now.AddSeconds(20);
                 while (!RemediationProxyLib.RemediationProxy.IsServiceAlive() && DateTime.Now < deadline)
@@ -208,10 +207,44 @@ namespace Security.Tests
                 Assert.AreEqual(RequestStatus.Success, result.Status, result.ErrorMessage);
                 Assert.AreEqual("through the proxy", File.ReadAllText(path));
             }
-            finally
+        }
+    
+        [TestMethod]
+        public void ManagementWindowListsTheQuarantine()
+        {
+            TestEnvironment.SetSoftwareValue(RemediationCommon.Constants.RemediationInstallDirRegistryPath, RemediationCommon.Constants.SkipSignatureRegistryName, "1");
+            var path = NewFile("listed.txt", "listed");
+            Quarantine(path, RemediationType.Quarantine);
+
+            Exception error = null;
+            var paths = new System.Collections.Generic.List<string>();
+            var thread = new System.Threading.Thread(() =>
             {
-                RemediationProxyLib.RemediationProxy.Deinitialize();
-            }
+                try
+                {
+                    using (var window = new RemediationManagerUI.RemMgr())
+                    {
+                        window.Show();
+                        var grid = (System.Windows.Forms.DataGridView)typeof(RemediationManagerUI.RemMgr)
+                            .GetField("grdQuarantineFiles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window);
+                        var deadline = DateTime.Now.AddSeconds(20);
+                        while (grid.Rows.Count == 0 && DateTime.Now < deadline)
+                        {
+                            System.Windows.Forms.Application.DoEvents();
+                            System.Threading.Thread.Sleep(50);
+                        }
+                        foreach (System.Windows.Forms.DataGridViewRow row in grid.Rows)
+                            paths.Add(Convert.ToString(row.Cells["OriginalPath"].Value));
+                        window.Close();
+                    }
+                }
+                catch (Exception e) { error = e; }
+            });
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            Assert.IsNull(error, Convert.ToString(error));
+            CollectionAssert.Contains(paths, path);
         }
     }
 }
