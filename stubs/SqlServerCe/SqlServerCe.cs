@@ -234,5 +234,6 @@ namespace System.Data.SqlServerCe
         public override bool Read() { return _inner.Read(); }
         public override Collections.IEnumerator GetEnumerator() { return ((Collections.IEnumerable)_inner).GetEnumerator(); }
         public override void Close() { _inner.Close(); }
+        public override DataTable GetSchemaTable() { return _inner.GetSchemaTable(); }
     }
 }

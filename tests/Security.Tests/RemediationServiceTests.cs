@@ -246,5 +246,29 @@ namespace Security.Tests
             Assert.IsNull(error, Convert.ToString(error));
             CollectionAssert.Contains(paths, path);
         }
+    
+        [TestMethod]
+        public void QuarantineSizeManagementDeletesTheOldestDownToEightyPercent()
+        {
+            Quarantine(NewFile("old.txt", new string('o', 4000)), RemediationType.Quarantine);
+            var newest = Quarantine(NewFile("new.txt", new string('n', 4000)), RemediationType.Quarantine);
+            var policy = RemediationCommon.SettingsPolicyProvider.Instance.SettingsPolicies.EFRPolicy.RemediationPolicy.QuarantinePolicy;
+            var size = RemediationDBLib.RemediationDB.GetQuarantineSize();
+            policy.MaxQuarantineSizeBytes = size - 1;
+            try
+            {
+                // The scheduler runs the task on a pool thread.
+                System.Threading.Tasks.Task.Run(() => new RemediationServiceLib.Engine.QuarantineSizeManagementTask().Run(null)).Wait();
+                Assert.IsTrue(RemediationDBLib.RemediationDB.GetQuarantineSize() <= 0.8 * (size - 1));
+                Quarantine kept;
+                _service.GetQuarantineById(newest, out kept);
+                Assert.IsNull(kept.DeleteId, "the newest archive is kept");
+                Assert.IsTrue(File.Exists(RemediationCommon.PathProvider.QuarantineFullPath(kept.ArchivePath)));
+            }
+            finally
+            {
+                policy.MaxQuarantineSizeBytes = 0;
+            }
+        }
     }
 }
