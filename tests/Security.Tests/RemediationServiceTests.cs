@@ -250,17 +250,21 @@ namespace Security.Tests
         [TestMethod]
         public void QuarantineSizeManagementDeletesTheOldestDownToEightyPercent()
         {
-            Quarantine(NewFile("old.txt", new string('o', 4000)), RemediationType.Quarantine);
+            var old = Quarantine(NewFile("old.txt", new string('o', 4000)), RemediationType.Quarantine);
             var newest = Quarantine(NewFile("new.txt", new string('n', 4000)), RemediationType.Quarantine);
+            Quarantine kept;
+            _service.GetQuarantineById(newest, out kept);
             var policy = RemediationCommon.SettingsPolicyProvider.Instance.SettingsPolicies.EFRPolicy.RemediationPolicy.QuarantinePolicy;
-            var size = RemediationDBLib.RemediationDB.GetQuarantineSize();
-            policy.MaxQuarantineSizeBytes = size - 1;
+            // A maximum whose 80 % leaves room for the newest archive only: all older ones go.
+            policy.MaxQuarantineSizeBytes = (long)((kept.ArchiveSize + 1) / 0.8);
             try
             {
                 // The scheduler runs the task on a pool thread.
                 System.Threading.Tasks.Task.Run(() => new RemediationServiceLib.Engine.QuarantineSizeManagementTask().Run(null)).Wait();
-                Assert.IsTrue(RemediationDBLib.RemediationDB.GetQuarantineSize() <= 0.8 * (size - 1));
-                Quarantine kept;
+                Quarantine removed;
+                _service.GetQuarantineById(old, out removed);
+                Assert.IsNotNull(removed.DeleteId, "the older archive is deleted");
+                Assert.IsFalse(File.Exists(RemediationCommon.PathProvider.QuarantineFullPath(removed.ArchivePath)));
                 _service.GetQuarantineById(newest, out kept);
                 Assert.IsNull(kept.DeleteId, "the newest archive is kept");
                 Assert.IsTrue(File.Exists(RemediationCommon.PathProvider.QuarantineFullPath(kept.ArchivePath)));
