@@ -274,5 +274,45 @@ namespace Security.Tests
                 policy.MaxQuarantineSizeBytes = 0;
             }
         }
+    
+        static void PushPolicy(Action<RemediationCommon.EFRPolicy> change)
+        {
+            var provider = RemediationCommon.SettingsPolicyProvider.Instance;
+            var policy = XMLHelper.XMLDeserializeObject<RemediationCommon.EFRPolicy>(XMLHelper.XMLSerialize(provider.SettingsPolicies.EFRPolicy, true));
+            policy.UepmPolicyInfo.policyVersion++;
+            change(policy);
+            // What the DAF's PolicyReceived handler does with a pushed EFR policy.
+            typeof(RemediationCommon.SettingsPolicyProvider).GetMethod("UpdatePolicy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(provider, new object[] { XMLHelper.XMLSerialize(policy, true) });
+        }
+
+        [TestMethod]
+        public void PushedPolicyExcludesAFileAndSetsTheWindowsButtons()
+        {
+            var path = NewFile("excluded.exe", "trusted tool");
+            string sha1;
+            using (var hash = System.Security.Cryptography.SHA1.Create())
+                sha1 = StringHelper.ByteArrayToHexString(hash.ComputeHash(File.ReadAllBytes(path)));
+            PushPolicy(p =>
+            {
+                p.RemediationPolicy.QuarantinePolicy.AllowUsersToRestore = false;
+                p.RemediationPolicy.ExclusionList = new[] { new RemediationCommon.EFRPolicyRemediationPolicyEntry {
+                    ListType = RemediationCommon.EFRPolicyRemediationPolicyEntryListType.SHA1,
+                    ExcludedItemList = new[] { new RemediationCommon.EFRPolicyRemediationPolicyEntryExcludedItem { Value = sha1 } } } };
+            });
+            try
+            {
+                var request = NewRequestId();
+                _service.RemediateFile(request, path, RemediationType.QuarantineAndDelete, "incident-5");
+                Assert.AreEqual(RequestStatus.FalsePositive, Result(request).Status);
+                Assert.IsTrue(File.Exists(path));
+                using (var software = RegistryHelper.OpenKey_Software_x86())
+                    Assert.AreEqual("DQIP", RegistryHelper.GetValueByPath(software, RemediationCommon.Constants.RemediationInstallDirRegistryPath, RemediationCommon.Constants.DisplayHiddenButtonsRegistryName));
+            }
+            finally
+            {
+                PushPolicy(p => { p.RemediationPolicy.ExclusionList = new RemediationCommon.EFRPolicyRemediationPolicyEntry[0]; p.RemediationPolicy.QuarantinePolicy.AllowUsersToRestore = true; });
+            }
+        }
     }
 }
