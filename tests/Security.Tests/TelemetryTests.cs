@@ -59,7 +59,10 @@ namespace Security.Tests
 
         static long CountStored()
         {
-            var file = Path.Combine(Environment.ExpandEnvironmentVariables(@"%ProgramData%\CheckPoint\TPCommon"), Process.GetCurrentProcess().ProcessName + ".sdf");
+            var persistent = typeof(EPTelemetry).GetField("_telemetryTask", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(EPTelemetry.Instance);
+            var db = persistent.GetType().GetField("_db", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(persistent);
+            var folder = (string)db.GetType().GetField("_directory", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(db);
+            var file = Path.Combine(Environment.ExpandEnvironmentVariables(folder), Process.GetCurrentProcess().ProcessName + ".sdf");
             using (var connection = new SqlCeConnection("Data Source = " + file))
             using (var command = connection.CreateCommand())
             {
