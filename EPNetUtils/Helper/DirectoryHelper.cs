@@ -15,6 +15,18 @@ namespace EPNetUtils.Helper
                 File.SetAttributes(file, FileAttributes.Normal);
             Directory.Delete(path, true);
         }
+
+        /// <summary>
+        /// Copies the tree into the destination, creating the folders it lacks.
+        /// </summary>
+        public static void CopyAll(string source, string destination, bool overwrite)
+        {
+            Directory.CreateDirectory(destination);
+            foreach (var file in Directory.GetFiles(source))
+                File.Copy(file, Path.Combine(destination, Path.GetFileName(file)), overwrite);
+            foreach (var directory in Directory.GetDirectories(source))
+                CopyAll(directory, Path.Combine(destination, Path.GetFileName(directory)), overwrite);
+        }
     }
 
     public static class PathHelper

@@ -67,6 +67,38 @@ namespace EPNetUtils.Helper
         }
 
         /// <summary>
+        /// The running processes with these names ("svc.exe" or "svc").
+        /// </summary>
+        public static System.Collections.Generic.List<Process> TakeProcsSnapshot(System.Collections.Generic.List<string> names)
+        {
+            var processes = new System.Collections.Generic.List<Process>();
+            foreach (var name in names)
+                processes.AddRange(Process.GetProcessesByName(Path.GetFileNameWithoutExtension(name)));
+            return processes;
+        }
+
+        /// <summary>
+        /// True when every named process runs now and none of them ends within the period.
+        /// </summary>
+        public static bool CheckProcsPulse(System.Collections.Generic.List<string> names, TimeSpan period)
+        {
+            var watch = Stopwatch.StartNew();
+            var snapshot = TakeProcsSnapshot(names);
+            foreach (var name in names)
+            {
+                if (!snapshot.Exists(process => string.Equals(process.ProcessName, Path.GetFileNameWithoutExtension(name), StringComparison.OrdinalIgnoreCase)))
+                    return false;
+            }
+            do
+            {
+                if (snapshot.Exists(process => { process.Refresh(); return process.HasExited; }))
+                    return false;
+                System.Threading.Thread.Sleep(TimeSpan.FromSeconds(5));
+            } while (watch.Elapsed < period);
+            return true;
+        }
+
+        /// <summary>
         /// Kills the process and waits up to timeoutMs for it to end.
         /// </summary>
         public static void Terminate(Process process, int exitCode, int timeoutMs)

@@ -13,5 +13,23 @@ namespace EPNetUtils.Helper
             proxy.Credentials = CredentialCache.DefaultCredentials;
             return proxy;
         }
+
+        /// <summary>
+        /// The system proxy used for the first address that goes through one; null when all go direct.
+        /// </summary>
+        public static System.Uri GetProxyUri(System.Uri[] addresses)
+        {
+            var proxy = WebRequest.GetSystemWebProxy();
+            foreach (var address in addresses)
+            {
+                if (!proxy.IsBypassed(address))
+                {
+                    var uri = proxy.GetProxy(address);
+                    if (uri != null && uri != address)
+                        return uri;
+                }
+            }
+            return null;
+        }
     }
 }

@@ -33,6 +33,18 @@ namespace EPNetUtils.Helper
             }
         }
 
+        /// <summary>
+        /// Removes the value; a missing key or value is no error.
+        /// </summary>
+        public static void DeleteValueByPath(RegistryKey key, string keyPath, string name)
+        {
+            using (var sub = OpenWritable(key).OpenSubKey(keyPath, true))
+            {
+                if (sub != null)
+                    sub.DeleteValue(name, false);
+            }
+        }
+
         private static RegistryKey OpenWritable(RegistryKey key)
         {
             var name = key.Name;

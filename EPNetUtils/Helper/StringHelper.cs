@@ -5,6 +5,15 @@ namespace EPNetUtils.Helper
 {
     public static class StringHelper
     {
+        public static System.Security.SecureString ToSecureString(string value)
+        {
+            var secure = new System.Security.SecureString();
+            foreach (var c in value ?? string.Empty)
+                secure.AppendChar(c);
+            secure.MakeReadOnly();
+            return secure;
+        }
+
         public static bool IsNullOrWhiteSpace(this string value)
         {
             return string.IsNullOrWhiteSpace(value);

@@ -16,11 +16,11 @@ namespace EPNetUpdater.Parser
         public bool SendTelemetry { get; set; }
 
         // Key is optional
-        [Option("k", Required = false, MetaValue = "STRING", HelpText = "Contoso certificate Key.")]
+        [Option('k', Required = false, MetaValue = "STRING", HelpText = "Contoso certificate Key.")]
         public string CertificateKey { get; set; }
 
         [Option('v', "product version", Required = false, HelpText = "Specific version to run.", MetaValue = "STRING",
-            DefaultValue = "")]
+            Default = "")]
         public string ProductVersion { get; set; }
 
         //By default is FALSE
@@ -30,7 +30,6 @@ namespace EPNetUpdater.Parser
 		[Option('o', "replaceUpdaterOutputCode", Required = false, MetaValue = "STRING")]
 		public string replaceUpdaterOutputCode { get; set; }
 
-        [HelpOption("?", HelpText = "Display this help screen")]
         public string GetUsage()
         {
             var help = new HelpText
@@ -50,7 +49,7 @@ namespace EPNetUpdater.Parser
             help.AddPreOptionsLine(
                 "EPNetUpdater.exe -r                                             - Run EPNetUpdater reset factory (rollback all updates executed by EPNetUpdater)");
             help.AddPreOptionsLine("EPNetUpdater.exe ?                                              - EPNetUpdater help");
-            help.AddOptions(this);
+            help.AddOptions(new CommandLine.Parser().ParseArguments<EngineSettings>(new string[0]));
             return help;
         }
 

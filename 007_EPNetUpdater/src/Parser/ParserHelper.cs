@@ -10,7 +10,10 @@ namespace EPNetUpdater.Parser
         {
             options = new Parser.EngineSettings();
             var parser = new CommandLine.Parser();
-            bool res = parser.ParseArguments(args, options);
+            var parsed = parser.ParseArguments<Parser.EngineSettings>(args) as Parsed<Parser.EngineSettings>;
+            bool res = parsed != null;
+            if (res)
+                options = parsed.Value;
 
             if (String.IsNullOrEmpty(options.ProductVersion))
             {

@@ -60,7 +60,7 @@ namespace EPNetUpdater.WAL
 
             Fdt.FileDownloadComplete += CompleteDownloadedCollback;
 
-            Fdt.proxyURL = ProxyHelper.GetProxy();
+            Fdt.proxyURL = Helper.ProxyHelper.GetProxy();
 
             CallbackLogManager.Instance.DebugFormat(_source, "Setting proxy => {0}",
                 (Fdt.proxyURL == null) ? "ProxyNone" : Fdt.proxyURL);
@@ -92,7 +92,7 @@ namespace EPNetUpdater.WAL
             }
 
             //Validate product version
-            var localProductVersion = RegistryHelper.GetProductVersion();
+            var localProductVersion = Helper.RegistryHelper.GetProductVersion();
 
             if (localProductVersion.ToLower() != productVersion.ToLower())
             {
