@@ -5,7 +5,7 @@ using BackupAndRestoration.Entities.Policy;
 using BackupAndRestoration.Entities.Rank;
 using BackupAndRestoration.Extensions;
 using BackupAndRestoration.Globals.Constants;
-using BackupAndRestoration.Globals.Enumeratios;
+using static BackupAndRestoration.Globals.Enumeratios;
 using BackupAndRestoration.Helpers;
 using ARActivityDetection.Entities;
 using EPNetUtils.Helper.Log;
@@ -232,10 +232,8 @@ namespace ARActivityDetection.Detections
                                         fh.SetFolderIcon(false, true, string.Empty, true);
                                     }
 
-                                    // The extensions are looked up with the expanded path, while
-                                    // the loop enumerates the raw policy keys. The expanded string
-                                    // must therefore also be a key in the dictionary.
-                                    foreach (Extension pe in Policy.PolicyExtensionsPerPath[path])
+                                    // The extensions are looked up under the raw policy key.
+                                    foreach (Extension pe in Policy.PolicyExtensionsPerPath[policyPath])
                                     {
                                         RandomFileName rndPotFileName = new RandomFileName(rnd, newPath, null, pe);
                                         BaseRandomFile potRf = BaseRandomFile.CreateRandomFile(rndPotFileName, bufferManager);

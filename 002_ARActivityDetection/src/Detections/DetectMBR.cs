@@ -1,4 +1,4 @@
-using BackupAndRestoration.Globals.Enumeratios;
+using static BackupAndRestoration.Globals.Enumeratios;
 using System;
 using BackupAndRestoration.Entities.Policy;
 using BackupAndRestoration.Entities;

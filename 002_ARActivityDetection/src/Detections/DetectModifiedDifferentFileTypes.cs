@@ -1,7 +1,7 @@
 using BackupAndRestoration.Entities.Rank;
 using BackupAndRestoration.Extensions;
 using BackupAndRestoration.Globals.Constants;
-using BackupAndRestoration.Globals.Enumeratios;
+using static BackupAndRestoration.Globals.Enumeratios;
 using ARActivityDetection.Entities;
 using EPNetUtils.Helper.Log;
 using System;

@@ -102,7 +102,7 @@ namespace ARActivityDetection.Detections
             if (dictionary == null) return;
 
             // Nothing is pruned until the dictionary reaches the base class threshold.
-            if (dictionary.Count < this.MaxProcessesStartClear) return;
+            if (dictionary.Count < MaxProcessesStartClear) return;
 
             // Ordering by descending creation time removes the newest 30 percent of processes;
             // with 1000 entries, 300 go. The list copy lets the loop remove from the dictionary

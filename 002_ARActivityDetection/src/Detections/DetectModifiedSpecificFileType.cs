@@ -119,7 +119,7 @@ namespace ARActivityDetection.Detections
             if (dictionary == null) return;
 
             // Pruning starts only once the dictionary reaches the base class threshold.
-            if (dictionary.Count < this.MaxProcessesStartClear) return;
+            if (dictionary.Count < MaxProcessesStartClear) return;
 
             // Removes the newest 30 percent by process creation time; the list copy allows removal
             // during the loop.

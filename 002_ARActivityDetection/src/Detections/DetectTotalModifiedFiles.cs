@@ -87,7 +87,7 @@ namespace ARActivityDetection.Detections
             if (dictionary == null) return;
 
             // No pruning until the dictionary reaches the base class threshold.
-            if (dictionary.Count < this.MaxProcessesStartClear) return;
+            if (dictionary.Count < MaxProcessesStartClear) return;
 
             // Drops the newest 30 percent by creation time; 500 entries remove 150. The list copy
             // lets removal run during the loop.
