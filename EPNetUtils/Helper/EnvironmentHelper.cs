@@ -19,6 +19,14 @@ namespace EPNetUtils.Helper
         }
 
         /// <summary>
+        /// The Windows domain of the machine (the user domain name), empty when there is none.
+        /// </summary>
+        public static string GetDomainName()
+        {
+            return Environment.UserDomainName ?? string.Empty;
+        }
+
+        /// <summary>
         /// The user of the interactive session (the owner of explorer.exe on Windows); empty when
         /// nobody is logged on.
         /// </summary>

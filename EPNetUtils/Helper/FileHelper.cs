@@ -40,6 +40,20 @@ namespace EPNetUtils.Helper
         }
 
         /// <summary>
+        /// The total size in bytes of the files that exist.
+        /// </summary>
+        public static long GetFilesSize(System.Collections.Generic.IEnumerable<string> files)
+        {
+            long size = 0;
+            foreach (var file in files)
+            {
+                if (File.Exists(file))
+                    size += new FileInfo(file).Length;
+            }
+            return size;
+        }
+
+        /// <summary>
         /// Deletes the file, read-only or not; a missing file is no error.
         /// </summary>
         public static void DeleteFile(string path)

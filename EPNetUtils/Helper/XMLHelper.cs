@@ -21,6 +21,12 @@ namespace EPNetUtils.Helper
                 return (T)new System.Xml.Serialization.XmlSerializer(typeof(T)).Deserialize(reader);
         }
 
+        public static T XMLDeserializeObjectFromPath<T>(string path)
+        {
+            using (var reader = File.OpenRead(path))
+                return (T)new System.Xml.Serialization.XmlSerializer(typeof(T)).Deserialize(reader);
+        }
+
         public static string DataContractSerialize<T>(T obj, bool indent)
         {
             var serializer = new DataContractSerializer(typeof(T));

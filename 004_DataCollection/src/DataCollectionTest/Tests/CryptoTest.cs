@@ -17,10 +17,10 @@ namespace DataCollectionTest.Tests
         string _publicKey;
 
         /// <summary>
-        /// Fixed drive paths; Periodic.xml must exist before the test runs.
+        /// A temporary folder; Init writes Periodic.xml there before each run.
         /// </summary>
-        private const string _inputFilePath = @"D:\Test\Periodic.xml";
-        private const string _outputFilePath = @"D:\Test\NewPeriodic.xml"; 
+        private static readonly string _inputFilePath = Path.Combine(Path.GetTempPath(), "Test", "Periodic.xml");
+        private static readonly string _outputFilePath = Path.Combine(Path.GetTempPath(), "Test", "NewPeriodic.xml"); 
 
 
 
@@ -33,6 +33,7 @@ namespace DataCollectionTest.Tests
             CryptoHelper.AsymmetricGenerateKey(ref _publicKey, ref _privateKey);
 
             Directory.CreateDirectory(Path.GetDirectoryName(_inputFilePath));
+            File.WriteAllText(_inputFilePath, "<Periodic />");
         }
 
         [TestMethod]

@@ -68,7 +68,7 @@ namespace DataCollection.Entities.Interfaces
                     return;
                 }
 
-                string taskDir = Path.Combine(@"C:\ProgramData\WeldeVel\Endpoint Security\TPCommon\DataCollection", System.Guid.NewGuid().ToString());
+                string taskDir = Path.Combine(Environment.ExpandEnvironmentVariables(@"%ProgramData%\WeldeVel\Endpoint Security\TPCommon\DataCollection"), System.Guid.NewGuid().ToString());
                 string collectDir = Path.Combine(taskDir, @"CollectedData");
 
                 this.FillDataTypesList();
@@ -96,7 +96,7 @@ namespace DataCollection.Entities.Interfaces
                 // The returned symmetric key is already encrypted; it is stored as Base64 in the
                 // Key file next to CollectedData.zip, so the plain intermediate zip is removed
                 // right after.
-                byte[] encryptedSymmetricKey = CryptoHelper.EncryptZip(collectedZipFullPath, encryptionDataZipPath);
+                byte[] encryptedSymmetricKey = Helper.CryptoHelper.EncryptZip(collectedZipFullPath, encryptionDataZipPath);
                 System.IO.File.Delete(collectedZipFullPath);
                 this.SetRequestInfo(taskDir, encryptedSymmetricKey);
 
@@ -208,7 +208,8 @@ namespace DataCollection.Entities.Interfaces
         {
             // Only files directly in the DataCollection folder are counted; task subfolders still
             // being built are not, so pending result zips are what count toward the limit.
-            List<string> files = Directory.GetFiles(@"C:\ProgramData\WeldeVel\Endpoint Security\TPCommon\DataCollection", "*.*", SearchOption.TopDirectoryOnly).ToList();
+            Directory.CreateDirectory(Environment.ExpandEnvironmentVariables(@"%ProgramData%\WeldeVel\Endpoint Security\TPCommon\DataCollection"));
+            List<string> files = Directory.GetFiles(Environment.ExpandEnvironmentVariables(@"%ProgramData%\WeldeVel\Endpoint Security\TPCommon\DataCollection"), "*.*", SearchOption.TopDirectoryOnly).ToList();
             // Integer division truncates to whole megabytes: 1,572,864 bytes reads as 1 MB, so the
             // limit is exceeded only once the total is at least one full MB over it.
             long maxStorageSize = FileHelper.GetFilesSize(files) / (1024 * 1024);

@@ -84,15 +84,15 @@ namespace DataCollection.Entities.Tasks
             {
                 case EventType.EFRreportGeneration:
                     {
-                        RegistarToEvent("event.db", @"C:\programData\WeldeVel\DBStore\Events", et);
+                        RegistarToEvent("event.db", Environment.ExpandEnvironmentVariables(@"%ProgramData%\WeldeVel\DBStore\Events"), et);
                         break;
                     }
                 case EventType.AntexDumpGeneration:
                     {
                         // The dump directory is created first because the watcher cannot be given
                         // a path that does not exist.
-                        Directory.CreateDirectory(@"C:\Windows\Temp\Antex\Dumps");
-                        RegistarToEvent("*.dmp", @"C:\Windows\Temp\Antex\Dumps", et);
+                        Directory.CreateDirectory(Environment.ExpandEnvironmentVariables(@"%SystemRoot%\Temp\Antex\Dumps"));
+                        RegistarToEvent("*.dmp", Environment.ExpandEnvironmentVariables(@"%SystemRoot%\Temp\Antex\Dumps"), et);
                         break;
                     }
                 default:
@@ -207,16 +207,16 @@ namespace DataCollection.Entities.Tasks
             if (!string.IsNullOrEmpty(Archive.FileToCollect))
             {
                 // The given name is not checked for existence here.
-                filesToCollect.Add(Path.Combine(@"C:\Windows\Temp\Antex\Dumps", Archive.FileToCollect));
+                filesToCollect.Add(Path.Combine(Environment.ExpandEnvironmentVariables(@"%SystemRoot%\Temp\Antex\Dumps"), Archive.FileToCollect));
                 return;
             }
 
-            Directory.CreateDirectory(@"C:\Windows\Temp\Antex\Dumps");
+            Directory.CreateDirectory(Environment.ExpandEnvironmentVariables(@"%SystemRoot%\Temp\Antex\Dumps"));
 
             // option AllReports
             if (Archive.DataToCollect.AntexDump.AllDumps)
             {
-                string[] files = Directory.GetFiles(@"C:\Windows\Temp\Antex\Dumps", "*.dmp");
+                string[] files = Directory.GetFiles(Environment.ExpandEnvironmentVariables(@"%SystemRoot%\Temp\Antex\Dumps"), "*.dmp");
                 // Directory.GetFiles returns an empty array, not null, so an empty directory adds
                 // nothing and goes on to Collect.
                 if (files == null)
@@ -229,10 +229,10 @@ namespace DataCollection.Entities.Tasks
             }
             else
             {
-                string file = IOHelper.GetLastFileInDirectory(@"C:\Windows\Temp\Antex\Dumps", @".+\.dmp");
+                string file = IOHelper.GetLastFileInDirectory(Environment.ExpandEnvironmentVariables(@"%SystemRoot%\Temp\Antex\Dumps"), @".+\.dmp");
                 if (file == null)
                 {
-                    CallbackLogManager.Instance.ErrorFormat(_source, "Failed to find latest file in Path: {0}, Pattern: {1}", @"C:\Windows\Temp\Antex\Dumps", @".+\.dmp");
+                    CallbackLogManager.Instance.ErrorFormat(_source, "Failed to find latest file in Path: {0}, Pattern: {1}", Environment.ExpandEnvironmentVariables(@"%SystemRoot%\Temp\Antex\Dumps"), @".+\.dmp");
                     return;
                 }
 
@@ -246,7 +246,7 @@ namespace DataCollection.Entities.Tasks
         /// </summary>
         private void SetForensicsReports()
         {
-            string dir = @"C:\programData\WeldeVel\DBStore\Events";
+            string dir = Environment.ExpandEnvironmentVariables(@"%ProgramData%\WeldeVel\DBStore\Events");
 
             // file name was given, need to check tracker file in SBA TC
             if (!string.IsNullOrEmpty(Archive.FileToCollect))
