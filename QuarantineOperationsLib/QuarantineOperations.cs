@@ -192,7 +192,7 @@ namespace QuarantineOperationsLib
         /// </summary>
         public static FileMetadata Import(string archivePath, string password, string folderToRestoreImportedFiles, string quarantineFolder)
         {
-            var metadataXml = ZipHelper.GetEntryString(archivePath, QuarantineOperations.MetadataEntry);
+            var metadataXml = RemediationCommon.Helper.ZipHelper.GetEntryString(archivePath, QuarantineOperations.MetadataEntry);
             if (metadataXml == null)
                 throw new InvalidDataException("Not a quarantine archive: " + archivePath);
             var metadata = XMLHelper.XMLDeserializeObject<FileMetadata>(metadataXml);

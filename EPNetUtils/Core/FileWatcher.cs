@@ -1,6 +1,6 @@
 using System.IO;
 
-namespace EPNetUtils.Core
+namespace EPNetUtils
 {
     /// <summary>
     /// A FileSystemWatcher that the caller sets up through Instance and turns on with Start.

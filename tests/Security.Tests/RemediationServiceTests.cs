@@ -183,8 +183,6 @@ namespace Security.Tests
         [TestMethod]
         public void ProxyQuarantinesAndRestoresWithTheResultInTheCallback()
         {
-            // This test machine runs unsigned builds: the product's own SkipSignatureCheck value.
-            TestEnvironment.SetSoftwareValue(RemediationCommon.Constants.RemediationInstallDirRegistryPath, RemediationCommon.Constants.SkipSignatureRegistryName, "1");
             var results = new BlockingCollection<RequestInfo>();
             RemediationProxyLib.RemediationProxy.Initialize(ClientIdentifier.TEST);
             {

@@ -22,6 +22,8 @@ namespace Security.Tests
                 Environment.SetEnvironmentVariable("ProgramData", Path.Combine(Root, "ProgramData"));
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH")))
                 Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+            // This test machine runs unsigned builds: the product's own SkipSignatureCheck value.
+            SetSoftwareValue(RemediationCommon.Constants.RemediationInstallDirRegistryPath, RemediationCommon.Constants.SkipSignatureRegistryName, "1");
             // Telemetry goes to this machine only: a closed port until a test starts the collector.
             SetSoftwareValue(@"WeldeVelRW\Endpoint Security\Telemetry", "URL", "http://127.0.0.1:" + TestPorts.Free() + "/");
         }

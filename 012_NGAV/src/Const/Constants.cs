@@ -14,7 +14,7 @@ namespace NGAV.Const
         public static readonly string EfrLogName = "EFRService.log";
 
         public static readonly string LogFileName = "NGAV.log";
-        public static readonly string NGAVLogWorkingDirectory = @"C:\ProgramData\WeldeVel\Logs";
+        public static readonly string NGAVLogWorkingDirectory = Environment.ExpandEnvironmentVariables(@"%ProgramData%\WeldeVel\Logs");
         public const string Log4netFile = "NGAV.Log4net.config";
 
         public const int DefaultTimeout = 5000;
@@ -44,11 +44,11 @@ namespace NGAV.Const
         public static readonly double EngineVersion = 10;
         public static readonly string EPRegKey = @"WeldeVel\Endpoint Security";
         public static readonly string CPRegKey = "WeldeVel";
-        public static readonly string NgavProgramData = @"C:\programData\WeldeVel\Endpoint Security\NGAV";
-        public static readonly string TreeMatchingRuleDirecotry = @"tree_matching\protections";
+        public static readonly string NgavProgramData = Environment.ExpandEnvironmentVariables(@"%ProgramData%\WeldeVel\Endpoint Security\NGAV");
+        public static readonly string TreeMatchingRuleDirecotry = Path.Combine("tree_matching", "protections");
         public static readonly string TreeMatchingIndicatorsDirecotry = @"indicators";
-        public static readonly string YaraDirecotry = @"yara\protections";
-        public static readonly string ForensicsEventDirecotry = @"C:\ProgramData\WeldeVel\DBStore\Events";
+        public static readonly string YaraDirecotry = Path.Combine("yara", "protections");
+        public static readonly string ForensicsEventDirecotry = Environment.ExpandEnvironmentVariables(@"%ProgramData%\WeldeVel\DBStore\Events");
         /// <summary>
         /// Despite its name, this is the path of the zip file itself.
         /// </summary>
@@ -69,6 +69,7 @@ namespace NGAV.Const
         public static readonly string CPsigner = "WeldeVel Software Technologies Ltd.";
         public static readonly string MetadataPattren = "*_info.json";
         public static readonly string JsonExtention = ".json";
+        public static readonly string YaraExtention = ".yar";
         public static readonly string ClassifierConfig = "ClassifierConfig.xml";
         public static readonly string NgavPolicy = "NgavPolicy.xml";
         public static readonly string SignaturesSE = "SignaturesSE.xml";

@@ -6,6 +6,7 @@ namespace NGAV.Const
     public enum DiffToolType
     {
         Success = 0,
-        Failure
+        Failure,
+        Info
     }
 }

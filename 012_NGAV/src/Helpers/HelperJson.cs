@@ -6,7 +6,6 @@ using NGAV.Core.Signatures.Parser;
 using NGAV.Core.Signatures.ParserUnsharedFormat;
 using NGAV.Logging;
 using NGAV.Const;
-using NGAV.Core.Policy;
 
 namespace NGAV.Helpers
 {

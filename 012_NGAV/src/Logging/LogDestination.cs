@@ -9,6 +9,7 @@ namespace NGAV.Logging
     {
         None = 0,
         LocalFile = 1, 
-        Console = 2
+        Console = 2,
+        Disable = None
     };
 }

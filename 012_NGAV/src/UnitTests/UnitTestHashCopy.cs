@@ -26,7 +26,7 @@ namespace NGAV.UnitTests
             // the same process do not add to this one.
             TreeExecution.Instance.Clean();
             Signatures.Instance.RuleMatchCount = 0;
-            Engine.Instance.Start();
+            Core.Engine.Instance.Start();
 
             // Only one of these events is expected to match; shifting paths, signers or md5 values
             // between entries changes the expected count.
@@ -49,7 +49,7 @@ namespace NGAV.UnitTests
 
 
             // Enqueue all events... 
-            psRecords.ForEach(recPs => Engine.Instance.RecordsQueue.Enqueue(recPs));
+            psRecords.ForEach(recPs => Core.Engine.Instance.RecordsQueue.Enqueue(recPs));
             // The engine drains RecordsQueue on its own, so the test waits a fixed time before
             // reading the counter; a slower machine could fail here.
             Thread.Sleep(TimeSpan.FromSeconds(7));

@@ -6,6 +6,7 @@ using NGAV.Core.DataAggregation.Records;
 using NGAV.Core.Signatures;
 using NGAV.Core.Signatures.ParserUnsharedFormat;
 using System.Threading;
+using NGAV.Core.Settings.Types.Specific;
 
 
 namespace NGAV.UnitTests

@@ -18,7 +18,7 @@ namespace NGAV.UnitTests
         {
             // The policy must be loaded before IsExcluded is asked, or both asserts would run
             // against whatever policy was already in place.
-            Engine.Instance.ApplyPolicy();
+            Core.Engine.Instance.ApplyPolicy();
 
             // "system" with empty second and third arguments must be excluded while "Check" must
             // not, so a policy change that alters either breaks this test.

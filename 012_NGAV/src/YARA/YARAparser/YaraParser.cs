@@ -150,7 +150,7 @@ namespace NGAV.YARA.YARAparser
             };
         }
 
-        public static void ParseFile(string path, Rule rule, List<ParserBaseIndocator> indicators) 
+        public static void ParseFile(string path, out Rule rule, out List<ParserBaseIndocator> indicators) 
         {
             var content = File.ReadAllText(path);
             // Tabs and line breaks become spaces so the rule pattern can match across what were
@@ -169,8 +169,7 @@ namespace NGAV.YARA.YARAparser
             var condition = match.Groups[2].Value.ToLower();
             Logger.Instance.Log(LogLevel.Info, _source, "Starting parse yara File: {0}, RuleName: {1}, Condition: {2}", path, ruleName, condition);
 
-            // indicators and rule are reassigned locally and are not ref parameters. The caller's
-            // list and rule object do not receive these results.
+            // Both results go back to the caller through the out parameters.
             indicators= CreateIndicators(ref condition);
             rule = CreateRule(ruleName, condition);
 

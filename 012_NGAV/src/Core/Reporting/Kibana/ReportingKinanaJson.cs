@@ -30,13 +30,12 @@ namespace NGAV.Core.Reporting.Kibana
 
             var sb = new StringBuilder();
             sb.Append(processExecutionTree.Print());
-            // Drops the final two characters, the line break left by Print, before splitting into
-            // lines. A printed tree shorter than two characters makes ToString throw.
-            this.detectionTree = sb.ToString(0, sb.Length - 2).Replace("\r", string.Empty).Split('\n');
+            // Drops the line break left by Print before splitting into lines.
+            this.detectionTree = sb.ToString().TrimEnd('\r', '\n').Replace("\r", string.Empty).Split('\n');
 
             sb.Clear();
             sb.Append(detectedRule.Root.Print());
-            this.ruleTree = sb.ToString(0, sb.Length - 2).Replace("\r", string.Empty).Split('\n');
+            this.ruleTree = sb.ToString().TrimEnd('\r', '\n').Replace("\r", string.Empty).Split('\n');
         }
 
         public string uid { get; set; }

@@ -13,7 +13,6 @@ using NGAV.Core.Reporting;
 using EPNetUtils.Helper;
 using System.Linq;
 using NGAV.Tool;
-using SignatureParser.Parsers;
 using NGAV.YARA.YARAparser;
 using NGAV.YARA.Reader;
 
@@ -162,7 +161,7 @@ namespace NGAV.Core.Signatures.ParserUnsharedFormat
                     // from the previous file.
                     fileYaraIndicators = null;
                     yaraRule = null;
-                    YaraParser.ParseFile(metadataFile, out yaraRule, out fileYaraIndicators);
+                    YaraParser.ParseFile(Path.Combine(yaraDir, HelperJson.DeserializeRuleMetadata(metadataFile).uid + Constants.YaraExtention), out yaraRule, out fileYaraIndicators);
                     // The indicators are added before the rule is built. If GenerateRule throws,
                     // these indicators stay in the list, and later they fail for lack of a rule,
                     // unless another rule uses the same name.
@@ -375,17 +374,17 @@ namespace NGAV.Core.Signatures.ParserUnsharedFormat
             return root;
         }
 
-        private void GenerateTreeRec(SignatureParser.Parsers.Process jsonProc, TreeNode<ProcessRuleTree> node)
+        private void GenerateTreeRec(Process jsonProc, TreeNode<ProcessRuleTree> node)
         {
             // The recursion stops at processes with an empty child list.
-            foreach (SignatureParser.Parsers.Process subJsonProc in jsonProc.process)
+            foreach (Process subJsonProc in jsonProc.process)
             {
                 var subNode = node.AddChild(SetRuleInfo(subJsonProc));
                 GenerateTreeRec(subJsonProc, subNode);
             }
         }
 
-        private ProcessRuleTree SetRuleInfo(SignatureParser.Parsers.Process jsonProc)
+        private ProcessRuleTree SetRuleInfo(Process jsonProc)
         {
             ProcessRuleTree nodeRuleInfo = new ProcessRuleTree();
             nodeRuleInfo.SetRule(jsonProc.condition);

@@ -1,0 +1,10 @@
+namespace NGAV.Core.Settings.Types.Specific
+{
+    /// <summary>
+    /// Process operation codes of the native feed.
+    /// </summary>
+    public enum OperationTypes
+    {
+        PsCreate = 17
+    }
+}
