@@ -145,7 +145,11 @@ namespace Security.Tests
             }
             finally
             {
+                // Waits for the reload of the restored file, so that no reload is under way at Stop.
                 File.WriteAllText(policy, _policy);
+                for (int i = 0; i < 100 && Policy.Instance.ExcludedRules.Contains("shadow_copy_deletion"); i++)
+                    Thread.Sleep(100);
+                Thread.Sleep(500);
             }
         }
     }
