@@ -141,7 +141,7 @@ namespace BackupAndRestoration.Helpers
         {
             try
             {
-                Directory.Delete(path, true);
+                EPNetUtils.Helper.DirectoryHelper.ForceDeleteDirectory(path, true);
                 return true;
             }
             catch (Exception)
@@ -157,11 +157,7 @@ namespace BackupAndRestoration.Helpers
         {
             try
             {
-                if (File.Exists(path))
-                {
-                    File.SetAttributes(path, FileAttributes.Normal);
-                    File.Delete(path);
-                }
+                EPNetUtils.Helper.FileHelper.DeleteFile(path);
                 return true;
             }
             catch (Exception)

@@ -39,18 +39,7 @@ namespace ReputationCloud
 
         public void Start()
         {
-            _listener.Start();
-            new Thread(() =>
-            {
-                while (_listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = _listener.GetContext(); }
-                    catch (Exception) { return; }
-                    try { Handle(context); }
-                    catch (Exception ex) { Console.Error.WriteLine(ex); }
-                }
-            }) { IsBackground = true }.Start();
+            Stubs.LocalHttp.Serve(_listener, Handle);
         }
 
         private void Handle(HttpListenerContext context)

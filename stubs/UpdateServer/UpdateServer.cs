@@ -8,7 +8,6 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 
 namespace UpdateServer
 {
@@ -35,18 +34,7 @@ namespace UpdateServer
 
         public void Start()
         {
-            _listener.Start();
-            new Thread(() =>
-            {
-                while (_listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = _listener.GetContext(); }
-                    catch (Exception) { return; }
-                    try { Handle(context); }
-                    catch (Exception ex) { Console.Error.WriteLine(ex); }
-                }
-            }) { IsBackground = true }.Start();
+            Stubs.LocalHttp.Serve(_listener, Handle);
         }
 
         private void Handle(HttpListenerContext context)
@@ -58,7 +46,7 @@ namespace UpdateServer
                 var product = request.QueryString["product"] ?? "";
                 var version = request.QueryString["version"] ?? "";
                 var folder = Path.Combine(_folder, product, version);
-                var lines = Directory.Exists(folder) && IsName(product) && IsName(version)
+                var lines = Directory.Exists(folder)
                     ? Directory.GetFiles(folder).Select(file => string.Format("{0}\t{1}\tfiles/{2}/{3}/{0}\n", Path.GetFileName(file), Sha1(file), Uri.EscapeDataString(product), Uri.EscapeDataString(version)))
                     : Enumerable.Empty<string>();
                 body = Encoding.UTF8.GetBytes(string.Concat(lines));
@@ -66,7 +54,7 @@ namespace UpdateServer
             else if (request.Url.AbsolutePath.StartsWith("/files/"))
             {
                 var parts = request.Url.AbsolutePath.Substring(7).Split('/').Select(Uri.UnescapeDataString).ToArray();
-                var file = parts.Length == 3 && parts.All(IsName) ? Path.Combine(_folder, parts[0], parts[1], parts[2]) : null;
+                var file = parts.Length == 3 ? Path.Combine(_folder, parts[0], parts[1], parts[2]) : null;
                 if (file != null && File.Exists(file))
                     body = File.ReadAllBytes(file);
             }
@@ -74,14 +62,6 @@ namespace UpdateServer
             if (body != null)
                 context.Response.OutputStream.Write(body, 0, body.Length);
             context.Response.Close();
-        }
-
-        /// <summary>
-        /// A plain file or folder name, so that no request leaves the served folder.
-        /// </summary>
-        private static bool IsName(string name)
-        {
-            return name.Length > 0 && name != "." && name != ".." && name.IndexOfAny(new[] { '/', '\\' }) < 0;
         }
 
         private static string Sha1(string file)

@@ -6,7 +6,6 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
-using System.Threading;
 
 namespace UploadServer
 {
@@ -33,18 +32,7 @@ namespace UploadServer
 
         public void Start()
         {
-            _listener.Start();
-            new Thread(() =>
-            {
-                while (_listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = _listener.GetContext(); }
-                    catch (Exception) { return; }
-                    try { Handle(context); }
-                    catch (Exception ex) { Console.Error.WriteLine(ex); }
-                }
-            }) { IsBackground = true }.Start();
+            Stubs.LocalHttp.Serve(_listener, Handle);
         }
 
         private void Handle(HttpListenerContext context)

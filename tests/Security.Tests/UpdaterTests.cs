@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Xml.Linq;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
@@ -36,12 +35,6 @@ namespace Security.Tests
             _server.Dispose();
         }
 
-        static string Sha1(string file)
-        {
-            using (var sha1 = SHA1.Create())
-                return BitConverter.ToString(sha1.ComputeHash(File.ReadAllBytes(file))).Replace("-", "");
-        }
-
         /// <summary>
         /// Serves UpdateDefinition_&lt;version&gt;.cab for product version r80 with one archive
         /// holding app.txt and extra.txt; the tasks' SrcPath are relative to it.
@@ -59,7 +52,7 @@ namespace Security.Tests
             var definition = Path.Combine(_root, "UpdateDefinition.xml");
             File.WriteAllText(definition, string.Format("<Update Version=\"{0}\"><Archives><Archive Name=\"content\" SHA1=\"{1}\">{2}</Archive></Archives>" +
                 "<Registries><RegistryTask TaskAction=\"Add\" Key=\"Test\\Updated\" Value=\"Setting\" Data=\"{0}\" /></Registries></Update>",
-                version, archiveSha1 ?? Sha1(zip), tasks.Replace("TARGET", _target)));
+                version, archiveSha1 ?? EPNetUtils.Helper.HashHelper.ComputeSHA1(zip), tasks.Replace("TARGET", _target)));
             using (var gcab = Process.Start(new ProcessStartInfo("gcab", string.Format("-c \"{0}\" UpdateDefinition.xml", Path.Combine(served, "UpdateDefinition_" + version + ".cab"))) { WorkingDirectory = _root, UseShellExecute = false }))
                 gcab.WaitForExit();
         }
