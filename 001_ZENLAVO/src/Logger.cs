@@ -61,6 +61,12 @@ namespace ZENLAVO
         public static void Event(string Message) { Event(log, Message); }
         public static void Event(string MessageFmt, params object[] Params) { EventFormat(log, MessageFmt, Params); }
 
+        // The *Once forms write a message the first time it is seen in the process only.
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, bool> m_Once = new System.Collections.Concurrent.ConcurrentDictionary<string, bool>();
+        public static void InfoOnce(string MessageFmt, params object[] Params) { if (m_Once.TryAdd(MessageFmt, true)) Info(MessageFmt, Params); }
+        public static void ErrorOnce(string MessageFmt, params object[] Params) { if (m_Once.TryAdd(MessageFmt, true)) Error(MessageFmt, Params); }
+        public static void WarningOnce(string MessageFmt, params object[] Params) { if (m_Once.TryAdd(MessageFmt, true)) Warning(MessageFmt, Params); }
+
         public static void Fatal(string Message) { log.Fatal(GeneratePrefix() + Message); }
         public static void Fatal(string MessageFmt, params object[] Params)  { log.FatalFormat(GeneratePrefix() + MessageFmt, Params); }
 

@@ -14,6 +14,8 @@ using ZENLAVO.Toast;
 using ZENLAVO.Utils;
 using ZACSCommon;
 using ZAData;
+using Key = CmnTelem.Key;
+using LicenseManager = License.LicenseManager;
 
 namespace ZENLAVO
 {

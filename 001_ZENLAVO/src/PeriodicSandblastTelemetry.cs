@@ -1,6 +1,7 @@
 using System;
 using System.Timers;
 using ZACSCommon;
+using EnvironmentSettings = ZENLAVO.Utils.EnvironmentSettings;
 using System.Collections.Generic;
 using CmnTelem;
 using License;

@@ -4,6 +4,7 @@ using System.ServiceProcess;
 using ZENLAVO.Utils;
 using ZAData;
 using ZACSCommon;
+using EnvironmentSettings = ZENLAVO.Utils.EnvironmentSettings;
 
 namespace ZENLAVO
 {

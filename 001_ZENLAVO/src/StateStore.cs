@@ -52,14 +52,14 @@ namespace ZENLAVO
         public Version EngineVersion
         {
             // The engine executable sits two directories above the app's base directory.
-            get { return OSUtils.GetProductVersion(AppDomain.CurrentDomain.BaseDirectory + "..\\..\\EFR\\EFRService.exe"); }
+            get { return Utils.OSUtils.GetProductVersion(AppDomain.CurrentDomain.BaseDirectory + "..\\..\\EFR\\EFRService.exe"); }
         }
 
         public Version CposfwVersionStr
         {
             // Sysnative lets a 32-bit process reach the real System32 drivers folder instead of
             // the redirected path.
-            get { return OSUtils.GetProductVersion(Environment.ExpandEnvironmentVariables(@"%windir%\Sysnative\drivers\cposfw.sys")); }
+            get { return Utils.OSUtils.GetProductVersion(Environment.ExpandEnvironmentVariables(@"%windir%\Sysnative\drivers\cposfw.sys")); }
         }
 
         public Version CurrentVersion => System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;

@@ -35,7 +35,7 @@ namespace ZENLAVO
 		protected static Datastore _Data = null;
 		protected static Registrystore _Reg = null;
 		protected static Resourcestore _Rezx = null;
-		protected static EnvironmentSettings _ZENLAVO = null;
+		protected static ZENLAVO.Utils.EnvironmentSettings _ZENLAVO = null;
 		protected static StateStore _State = null;
 		protected static ICMRegistry _ICM = null;
 
@@ -436,14 +436,14 @@ namespace ZENLAVO
 				return _Rezx;
 			}
 		}
-		protected static EnvironmentSettings ZENLAVO
+		protected static ZENLAVO.Utils.EnvironmentSettings ZENLAVO
 		{
 			get
 			{
 				// Not constructed here; it takes the shared EnvironmentSettings.ZENLAVO value, so a
 				// null there is fetched again on each read.
 				if (_ZENLAVO == null)
-					_ZENLAVO = EnvironmentSettings.ZENLAVO;
+					_ZENLAVO = Utils.EnvironmentSettings.ZENLAVO;
 				return _ZENLAVO;
 			}
 		}

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;
-using ToastManager = SBAStub.ToastManager;
 
 namespace ZENLAVO
 {
@@ -144,7 +143,7 @@ namespace ZENLAVO
             int ExitCode = ZACSCommon.ProcessExecutor.ExecuteProcess(ZupPath, CommandLine,
                                                         ZACSCommon.EnvironmentSettings.Common.ApplicationExcecutionPath,
                                                         ZACSCommon.EnvironmentSettings.Common.PE_ProcessingTimeout,
-                                                        ref StdOut, ref StdError);
+                                                        out StdOut, out StdError);
             if (!string.IsNullOrWhiteSpace(StdError))
             {
                 ZACSCommon.Logger.Info("Zup.exe stderr was:\r\n{0}", StdError);

@@ -13,6 +13,33 @@ using WcfSecuredHelper;
 
 namespace Security.Tests
 {
+    /// <summary>
+    /// The hub at the addresses of this assembly's config, opened once for the tests that need it.
+    /// </summary>
+    static class TestHub
+    {
+        public static readonly NetTcpBinding Binding = new NetTcpBinding(SecurityMode.None) { SendTimeout = TimeSpan.FromSeconds(5) };
+        public static readonly Uri RootAddress = new Uri("net.tcp://127.0.0.1:8096/CipollaRoot");
+        static ServiceHost _blades, _roots;
+
+        public static void Start()
+        {
+            lock (Binding)
+            {
+                if (_blades != null)
+                    return;
+                _blades = new ServiceHost(typeof(Cipolla));
+                _blades.AddServiceEndpoint(typeof(ICipolla), Binding, "net.tcp://127.0.0.1:8095/Cipolla");
+                SecureWcfBehaviourExtension.AddSecureWcfBehaviour(_blades);
+                _blades.Open();
+                _roots = new ServiceHost(typeof(CipollaRoot));
+                _roots.AddServiceEndpoint(typeof(ICipollaRoot), Binding, RootAddress);
+                SecureWcfBehaviourExtension.AddSecureWcfBehaviour(_roots);
+                _roots.Open();
+            }
+        }
+    }
+
     [TestClass]
     public class CipollaTests
     {
@@ -32,33 +59,15 @@ namespace Security.Tests
             public void OnStatusReceived(string statusXml) { Status.Add(statusXml); }
         }
 
-        static readonly NetTcpBinding Binding = new NetTcpBinding(SecurityMode.None) { SendTimeout = TimeSpan.FromSeconds(5) };
-        static ServiceHost _blades, _roots;
-        static readonly Uri RootAddress = new Uri("net.tcp://127.0.0.1:" + TestPorts.Free() + "/CipollaRoot");
-
         [ClassInitialize]
         public static void StartHub(TestContext context)
         {
-            _blades = new ServiceHost(typeof(Cipolla));
-            _blades.AddServiceEndpoint(typeof(ICipolla), Binding, "net.tcp://127.0.0.1:8095/Cipolla");
-            SecureWcfBehaviourExtension.AddSecureWcfBehaviour(_blades);
-            _blades.Open();
-            _roots = new ServiceHost(typeof(CipollaRoot));
-            _roots.AddServiceEndpoint(typeof(ICipollaRoot), Binding, RootAddress);
-            SecureWcfBehaviourExtension.AddSecureWcfBehaviour(_roots);
-            _roots.Open();
-        }
-
-        [ClassCleanup]
-        public static void StopHub()
-        {
-            _blades.Abort();
-            _roots.Abort();
+            TestHub.Start();
         }
 
         static ICipollaRoot ConnectUi(Ui ui, bool withToken = true)
         {
-            var factory = new DuplexChannelFactory<ICipollaRoot>(new InstanceContext(ui), Binding, new EndpointAddress(RootAddress));
+            var factory = new DuplexChannelFactory<ICipollaRoot>(new InstanceContext(ui), TestHub.Binding, new EndpointAddress(TestHub.RootAddress));
             var secured = new ChannelFactoryEx<ICipollaRoot>(factory);
             if (withToken)
                 secured.AddSecureWcfBehaviour();

@@ -31,7 +31,7 @@ namespace ZENLAVO.AR
 
 			// The tracking request is sent only after the browser launch succeeds, since an
 			// exception there skips it.
-			TrackingPixel.SendGetRequest(TrackingPixel.eTrackingPixelType.BUTTON);
+			Utils.TrackingPixel.SendGetRequest(Utils.TrackingPixel.eTrackingPixelType.eBUY_NOW);
 		}
 
 		public event EventHandler CanExecuteChanged = delegate { };

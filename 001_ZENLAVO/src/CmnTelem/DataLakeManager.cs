@@ -1,5 +1,6 @@
 using CmnTelem;
 using Newtonsoft.Json;
+using Telemetry.Core;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -8,6 +9,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 using ZENLAVO;
 using ZACSCommon;
+using Logger = ZENLAVO.Logger;
+using Registrystore = ZENLAVO.Registrystore;
 
 namespace CmnTelem
 {

@@ -130,7 +130,7 @@ namespace CmnTelem
                         // later read retries the web request synchronously.
                         try
                         {
-                            if (Net.GetWebStringSynchronous("https://api.ipdata.co", out var result, out _))
+                            if (ZENLAVO.Utils.Net.GetWebStringSynchronous("https://api.ipdata.co", out var result, out _))
                             {
                                 try
                                 {

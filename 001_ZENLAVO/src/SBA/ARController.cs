@@ -308,7 +308,7 @@ namespace ZENLAVO.SBA
                 Logger.Error("IncidentID empty.");
                 return null;
             }
-            FileOperationFileList list = this.api.GetAffectedFiles(IncidentID);
+            AffectedDataFilesStatus list = this.api.GetAffectedFiles(IncidentID);
             if (list == null)
             {
                 return null;
@@ -334,7 +334,7 @@ namespace ZENLAVO.SBA
                 Logger.Error("IncidentID empty.");
                 return null;
             }
-            FileOperationQuarantineList list = this.api.GetQuarantinedFiles(IncidentID);
+            IncidentQuarantinedFilesStatus list = this.api.GetQuarantinedFiles(IncidentID);
             if (list == null)
             {
                 return null;

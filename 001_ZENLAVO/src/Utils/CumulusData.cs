@@ -5,7 +5,7 @@ namespace ZENLAVO.Utils
   /// <summary>
   /// Persists license state as key/value rows in the settings table.
   /// </summary>
-  public class CumulusData : ZACSCommon.Datastore, ICumulusData
+  public class CumulusData : Datastore, ICumulusData
   {
     //  Settings
     private const string SQL_LIC_CHECK_SETTING = "lic_LastChecked";
@@ -22,8 +22,8 @@ namespace ZENLAVO.Utils
     /// <summary>
     /// Typed null constants let Get infer the value type and return null when the key is absent.
     /// </summary>
-    private const CumulusAPI.UserCredentials NullCredentials = null;
-    private const CumulusAPI.License NullLicense = null;
+    private const License.CumulusAPI.UserCredentials NullCredentials = null;
+    private const License.CumulusAPI.License NullLicense = null;
     public double LastSuccessfulCheck {
       // Returns 0 when no check has been recorded yet.
       get { return Get(SETTINGS_TABLE, SQL_LIC_CHECK_SETTING, (double)0).Value; }
@@ -46,16 +46,16 @@ namespace ZENLAVO.Utils
       get { return Get(SETTINGS_TABLE, CumulusActivatingEmail); }
       set { Set(SETTINGS_TABLE, CumulusActivatingEmail, value);  }
     }
-    public CUMULUS_RETURN_CODE LastCheckErrorCode {
+    public License.CUMULUS_RETURN_CODE LastCheckErrorCode {
       // An absent key reads as SUCCESS, not as an error.
-      get { return Get(SETTINGS_TABLE, CumulusCheckErrorCode , CUMULUS_RETURN_CODE.SUCCESS); }
+      get { return Get(SETTINGS_TABLE, CumulusCheckErrorCode , License.CUMULUS_RETURN_CODE.SUCCESS); }
       set { Set(SETTINGS_TABLE, CumulusCheckErrorCode, value);  }
     }
-    public CumulusAPI.UserCredentials CredentialData {
+    public License.CumulusAPI.UserCredentials CredentialData {
       get { return Get(SETTINGS_TABLE, CumulusCredentials, NullCredentials);  }
       set { Set(SETTINGS_TABLE, CumulusCredentials, value);  }
     }
-    public CumulusAPI.License LicenseData {
+    public License.CumulusAPI.License LicenseData {
       get { return Get(SETTINGS_TABLE, CumulusLicense, NullLicense); }
       set { Set(SETTINGS_TABLE, CumulusLicense, value);  }
     }

@@ -188,8 +188,8 @@ namespace ZENLAVO.Utils
             }
 
             product.ExpirationFilePath = ExpirationFilePath;
-            product.IsBundle = ZENLAVO.Backup.StateManager.Instance.Settings.IsBundle;
-            product.IsTelco = ZENLAVO.Backup.StateManager.Instance.Settings.IsBundleForTelco;
+            product.IsBundle = StateManager.Instance.Settings.IsBundle;
+            product.IsTelco = StateManager.Instance.Settings.IsBundleForTelco;
 
             return product;
         }

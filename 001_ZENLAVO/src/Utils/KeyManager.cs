@@ -4,8 +4,19 @@ using System.Text;
 
 namespace ZENLAVO.Utils
 {
-    class KeyManager
+    class KeyManager : ZACSCommon.IDatastoreKey
     {
+        /// <summary>
+        /// The key of the database of this device and brand: hex SHA-256 of brand and device.
+        /// </summary>
+        public KeyManager(string deviceGUID, string brandID)
+        {
+            byte[] hash = new SHA256Managed().ComputeHash(Encoding.UTF8.GetBytes(brandID + deviceGUID));
+            Password = string.Concat(Array.ConvertAll(hash, b => b.ToString("x2")));
+        }
+
+        public string Password { get; private set; }
+
         private static string appPw;
 
         public static String GetAppPw()

@@ -33,6 +33,7 @@ namespace ZENLAVO.Utils
         public static uint WM_ACTIVATE = 0x0006;
         public static uint WM_UPGRADE = 0x1006;
         public static uint WM_SHUTDOWN = 0x2006;
+        public static readonly Version VERSION_NONE = new Version(0, 0, 0, 0);
 
         [DllImport("user32", EntryPoint = "PostMessage")]
         static extern bool PostMessage(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam);
