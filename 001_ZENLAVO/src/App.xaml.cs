@@ -95,6 +95,8 @@ namespace ZENLAVO
             ICM.HandleICMPackage();
             ICM.UpdateICMConfig();
             PeriodicSandblastTelemetry.Start();
+            if (StateManager.Instance.Settings.NewVersionAvailable)
+                mainWindow.ShowUpdateToast();
         }
 
         protected override void OnExit(ExitEventArgs e)

@@ -34,6 +34,12 @@ namespace ZENLAVO
 				// window can then exist without its XAML content.
 				FlowDirection = (CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft ? FlowDirection.RightToLeft : FlowDirection.LeftToRight);
 				InitializeComponent();
+				DataContextChanged += (s, e) =>
+				{
+					var settings = e.NewValue as INotifyPropertyChanged;
+					if (settings != null)
+						settings.PropertyChanged += Settings_PropertyChanged;
+				};
 			}
 			catch (Exception e)
 			{
@@ -45,6 +51,37 @@ namespace ZENLAVO
 		/// Dispatcher.Invoke is synchronous and ShowDialog is modal, so a caller on any thread
 		/// blocks until the user dismisses the error.
 		/// </summary>
+		/// <summary>
+		/// Activation asks for the key in its dialog; a cancelled dialog leaves activation.
+		/// </summary>
+		private void Settings_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			if (e.PropertyName != "ApplicationState" || ((IStateSettings)DataContext).ApplicationState != smApplicationState.eAS_ActivateStart)
+				return;
+			Dispatcher.BeginInvoke(new Action(() =>
+			{
+				var dialog = new ActivateDialog { DataContext = DataContext, Owner = this };
+				if (dialog.ShowDialog() != true)
+					StateManager.Instance.SetInitialState(false);
+			}));
+		}
+
+		/// <summary>
+		/// A newer version is offered in a toast; taking it runs the update (check-for-update dialog).
+		/// </summary>
+		public void ShowUpdateToast()
+		{
+			App.TelemSrc.Submit(TelemSubType.Update_Manual_ToastShown);
+			var toast = new UpdateToast { DataContext = DataContext };
+			if (toast.ShowDialog() == true)
+			{
+				App.TelemSrc.Submit(TelemSubType.Update_Manual_ClickedUpdate);
+				new CheckForUpdate { DataContext = DataContext, Owner = this }.ShowDialog();
+			}
+			else
+				App.TelemSrc.Submit(TelemSubType.Update_Manual_ClickedClose);
+		}
+
 		public void PopErrorDialog(string Message)
 		{
 			Dispatcher.Invoke(
@@ -84,7 +121,7 @@ namespace ZENLAVO
 			// Each private message counts only when wParam and lParam both equal WM_SECRET_WPARAM.
 			// The hook never sets handled and always returns zero, so WPF still processes every
 			// message.
-			if (msg == WindowUtils.WM_ACTIVATE && wParam == WindowUtils.WM_SECRET_WPARAM && lParam == WindowUtils.WM_SECRET_WPARAM)
+			if (msg == WindowUtils.WM_ACTIVATE && wParam == WindowUtils.WM_SECRET_WPARAM && lParam == WindowUtils.WM_SECRET_LPARAM)
 			{
 				Logger.Info("Received activate message.");
 				// Bundle and telco-bundle builds never show the window on this message.
@@ -95,14 +132,14 @@ namespace ZENLAVO
 				}
 
 			}
-			else if (msg == WindowUtils.WM_SHUTDOWN && wParam == WindowUtils.WM_SECRET_WPARAM && lParam == WindowUtils.WM_SECRET_WPARAM)
+			else if (msg == WindowUtils.WM_SHUTDOWN && wParam == WindowUtils.WM_SECRET_WPARAM && lParam == WindowUtils.WM_SECRET_LPARAM)
 			{
 				Logger.Info("Received shutdown message. Shutting down ZENLAVO.");
 				// Close runs OnClosing, so the shutdown only happens when ShutdownPermitted
 				// returns true. Otherwise the window just minimizes.
 				Close();
 			}
-			else if (msg == WindowUtils.WM_ENTER_KEY && wParam == WindowUtils.WM_SECRET_WPARAM && lParam == WindowUtils.WM_SECRET_WPARAM)
+			else if (msg == WindowUtils.WM_ENTER_KEY && wParam == WindowUtils.WM_SECRET_WPARAM && lParam == WindowUtils.WM_SECRET_LPARAM)
 			{
 				Logger.Info("Received enter key message, indicating ARStatus has updated license.");
 				Dispatcher.Invoke(() =>

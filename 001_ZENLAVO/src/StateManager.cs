@@ -238,7 +238,7 @@ namespace ZENLAVO
             CurrentIncident = e.incident;
             var affected = ARController.GetAffectedFiles(e.incident.IncidentID) ?? new AffectedFile[0];
             var quarantined = ARController.GetQuarantinedFiles(e.incident.IncidentID) ?? new QuarantinedFile[0];
-            AffectedFiles = ToFileData(affected.Select(f => f.OriginalFileName), affected.Select(f => f.Status.ToString()));
+            AffectedFiles = ToFileData(affected.Select(f => f.OriginalFileName), affected.Select(f => f.Status == FileStatus.Restored ? "_restored" : f.Status == FileStatus.RestoreFailed ? "_restoreFailed" : "_changed"));
             IncidentFiles = AffectedFiles;
             QuarantinedFiles = ToFileData(quarantined.Select(f => f.OriginalFileName), quarantined.Select(f => f.IsRestored ? "_restored" : f.IsDeleted ? "_deleted" : "_quarantined"));
             App.TelemSrc.Submit(TelemSubType.Quarantine_Success);

@@ -32,7 +32,7 @@ namespace ZENLAVO.Utils
         public static IntPtr lParam = new IntPtr(0xdd00);
         public static uint WM_ACTIVATE = 0x0006;
         public static uint WM_UPGRADE = 0x1006;
-        public static uint WM_SHUTDOWN = 0x2006;
+        public static uint WM_SHUTDOWN = 0x8000 + 0x1007; // WM_APP + 0x1007, as the window checks it
         public static readonly Version VERSION_NONE = new Version(0, 0, 0, 0);
 
         [DllImport("user32", EntryPoint = "PostMessage")]
