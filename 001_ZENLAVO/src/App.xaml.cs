@@ -81,6 +81,7 @@ namespace ZENLAVO
             var settings = EnvironmentSettings.ZENLAVO;
             settings.Configure();
             var product = new ProductData();
+            // A database that cannot be used is deleted by the set-up; the second one starts anew.
             if (!EnvironmentSettings.EnsureDBSetup(product.DeviceGUID, product.BrandID))
                 EnvironmentSettings.EnsureDBSetup(product.DeviceGUID, product.BrandID);
             settings.SetLicenseManager();

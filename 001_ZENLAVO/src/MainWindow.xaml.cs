@@ -373,7 +373,9 @@ namespace ZENLAVO
 			FileListForm.DataContext = this.DataContext;
 			FileListForm.Owner = this;
 
-			FileListForm.ShowDialog();
+			// Confirmed twice as no ransomware: the incident's files are restored.
+			if (FileListForm.ShowDialog() == true)
+				StateManager.Instance.Settings.ARController.RollbackIncident(((IStateSettings)DataContext).CurrentIncident);
 		}
 	}
 }
