@@ -77,9 +77,9 @@ namespace ZENLAVO
             }
 
             log4net.Config.XmlConfigurator.Configure();
-            Logger.Info("ZENLAVO STARTUP: {0}", ZACSCommon.EnvironmentSettings.Common?.ApplicationVersionStr);
             var settings = EnvironmentSettings.ZENLAVO;
             settings.Configure();
+            Logger.Info("ZENLAVO STARTUP: {0}", settings.ApplicationVersionStr);
             var product = new ProductData();
             // A database that cannot be used is deleted by the set-up; the second one starts anew.
             if (!EnvironmentSettings.EnsureDBSetup(product.DeviceGUID, product.BrandID))
