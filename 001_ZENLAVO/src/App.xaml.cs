@@ -90,9 +90,9 @@ namespace ZENLAVO
             var controller = new ARController();
             mainWindow = new MainWindow { DataContext = StateManager.Instance };
             TrayModel.Instance.GenerateTray(StateManager.Instance, mainWindow);
+            controller.StartAR();
             StateManager.Instance.Start(controller);
             TrayModel.Instance.HideIcon = false;
-            controller.StartAR();
             ICM.HandleICMPackage();
             ICM.UpdateICMConfig();
             PeriodicSandblastTelemetry.Start();
