@@ -83,7 +83,7 @@ namespace CmnTelem
                 if (!GetSubmitGate(SubType).IsOpen)
                     return;
                 values[Key.EventType] = SubType.ToString();
-                values[Key.MessageSentTime] = EnvironmentSettings.Common.UtcNow.ToString("o", CultureInfo.InvariantCulture);
+                values[Key.MessageSentTime] = (EnvironmentSettings.Common?.UtcNow ?? DateTime.UtcNow).ToString("o", CultureInfo.InvariantCulture);
                 values[Key.UserName] = UserName;
                 values[Key.DeviceId] = DeviceId;
                 values[Key.SKU] = SKU;
