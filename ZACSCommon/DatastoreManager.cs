@@ -43,8 +43,6 @@ namespace ZACSCommon
         private string _file;
         private IDatastoreKey _key;
 
-        public string DBFile { get { return _file; } }
-
         public void Setup(string directory, string fileName, IDatastoreKey key)
         {
             Directory.CreateDirectory(directory);

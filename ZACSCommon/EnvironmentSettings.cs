@@ -26,22 +26,12 @@ namespace ZACSCommon
             get { return (bool)this["TestPaths"]; }
         }
 
-        [ConfigurationProperty("RootDirectory", IsRequired = false, DefaultValue = @"%ProgramData%\WeldeVel\Zenlavo")]
-        protected string RootDirectorySetting
-        {
-            get { return (string)this["RootDirectory"]; }
-        }
-
         /// <summary>
         /// Milliseconds a helper program may run.
         /// </summary>
-        [ConfigurationProperty("PE_ProcessingTimeout", IsRequired = false, DefaultValue = 10 * 60 * 1000)]
-        public int PE_ProcessingTimeout
-        {
-            get { return (int)this["PE_ProcessingTimeout"]; }
-        }
+        public int PE_ProcessingTimeout { get { return 10 * 60 * 1000; } }
 
-        public string RootDirectory { get { return StripTrailingPathDelimiter(Environment.ExpandEnvironmentVariables(RootDirectorySetting)); } }
+        public string RootDirectory { get { return Environment.ExpandEnvironmentVariables(@"%ProgramData%\WeldeVel\Zenlavo"); } }
         public string DataDirectory { get { return RootDirectory + "\\Data"; } }
         public string LogsDirectory { get { return RootDirectory + "\\Logs"; } }
 

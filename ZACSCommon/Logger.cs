@@ -22,7 +22,6 @@ namespace ZACSCommon
 
         public static void InfoOnce(string MessageFmt, params object[] Params) { if (First(MessageFmt)) Info(MessageFmt, Params); }
         public static void ErrorOnce(string MessageFmt, params object[] Params) { if (First(MessageFmt)) Error(MessageFmt, Params); }
-        public static void WarningOnce(string MessageFmt, params object[] Params) { if (First(MessageFmt)) Warning(MessageFmt, Params); }
 
         private static bool First(string message) { return logged.TryAdd(message, true); }
     }

@@ -1,6 +1,6 @@
 // Stand-in for the analytics SDK (an analytics service, not rebuilt): trackers build each hit
-// as the SDK's parameter dictionary and hand it to the manager, which keeps the hits sent
-// (Sent) and writes each to the trace. Nothing leaves the machine.
+// as the SDK's parameter dictionary and hand it to the manager, which writes it to the trace.
+// Nothing leaves the machine.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -33,7 +33,6 @@ namespace GoogleAnalytics
     public class TrackerManager
     {
         private readonly IPlatformInfoProvider _platform;
-        private readonly List<IDictionary<string, string>> _sent = new List<IDictionary<string, string>>();
 
         public TrackerManager(IPlatformInfoProvider platformInfoProvider) { _platform = platformInfoProvider; }
 
@@ -41,8 +40,6 @@ namespace GoogleAnalytics
         public TimeSpan DispatchPeriod { get; set; }
         public bool AppOptOut { get; set; }
         public bool BustCache { get; set; }
-
-        public IList<IDictionary<string, string>> Sent { get { lock (_sent) return _sent.ToList(); } }
 
         public virtual Tracker CreateTracker(string propertyId) { return new Tracker(this, propertyId); }
 
@@ -56,8 +53,6 @@ namespace GoogleAnalytics
                 ["tid"] = tracker.PropertyId, ["cid"] = _platform.AnonymousClientId, ["an"] = tracker.AppName,
                 ["av"] = tracker.AppVersion, ["aiid"] = tracker.AppInstallerId, ["ul"] = _platform.UserLanguage, ["ds"] = _platform.DataSource,
             };
-            lock (_sent)
-                _sent.Add(full);
             Trace.WriteLine("analytics hit: " + string.Join("&", full.Select(p => p.Key + "=" + p.Value)));
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in for the Windows toast notification API (the operating system's notification
 // service, not rebuilt): the toast templates are XML documents as on Windows; a notifier
-// "shows" a toast by writing its texts to the trace and keeps the toasts shown (Shown).
+// "shows" a toast by writing its texts to the trace.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -19,7 +19,6 @@ namespace Windows.Data.Xml.Dom
 
         public XmlNodeList GetElementsByTagName(string name) { return new XmlNodeList(Inner.GetElementsByTagName(name)); }
         public XmlText CreateTextNode(string data) { return new XmlText(Inner.CreateTextNode(data)); }
-        public string GetXml() { return Inner.OuterXml; }
     }
 
     public class XmlNode
@@ -50,7 +49,6 @@ namespace Windows.Data.Xml.Dom
         internal XmlNodeList(System.Xml.XmlNodeList nodes) { _nodes = nodes; }
 
         public XmlNode this[int index] { get { return new XmlElement(_nodes[index]); } }
-        public int Length { get { return _nodes.Count; } }
     }
 }
 
@@ -81,25 +79,18 @@ namespace Windows.UI.Notifications
 
     public class ToastNotifier
     {
-        private readonly List<ToastNotification> _shown = new List<ToastNotification>();
+        private readonly string ApplicationId;
 
         internal ToastNotifier(string applicationId) { ApplicationId = applicationId; }
 
-        public string ApplicationId { get; }
-        public IList<ToastNotification> Shown { get { lock (_shown) return _shown.ToList(); } }
-
         public void Show(ToastNotification toast)
         {
-            lock (_shown)
-                _shown.Add(toast);
             var texts = toast.Content.Inner.GetElementsByTagName("text").Cast<System.Xml.XmlNode>().Select(t => t.InnerText);
             Trace.WriteLine(ApplicationId + " toast: " + string.Join(" / ", texts));
         }
 
         public void Hide(ToastNotification toast)
         {
-            lock (_shown)
-                _shown.Remove(toast);
             toast.Dismiss(ToastDismissalReason.ApplicationHidden);
         }
     }
