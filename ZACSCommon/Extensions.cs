@@ -26,7 +26,8 @@ namespace ZACSCommon
     }
 
     /// <summary>
-    /// A timer that runs its action every interval, logging what the action throws.
+    /// A timer, running from its creation, that runs its action every interval, logging what the
+    /// action throws.
     /// </summary>
     public class PeriodicTask : System.Timers.Timer
     {
@@ -38,6 +39,7 @@ namespace ZACSCommon
                 try { action(); }
                 catch (Exception ex) { Logger.Error("Periodic task " + name + " failed", ex); }
             };
+            Start();
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Windows;
+using System.Windows.Interop;
 using ZENLAVO.SBA;
 using ZENLAVO.Utils;
 
@@ -86,9 +87,20 @@ namespace ZENLAVO
                 EnvironmentSettings.EnsureDBSetup(product.DeviceGUID, product.BrandID);
             settings.SetLicenseManager();
             TelemSrc = new CTelemetry();
+            AppDomain.CurrentDomain.UnhandledException += (sender, args) => CmnTelem.DataLakeManager.SubmitCrash("UnhandledException", args.ExceptionObject as Exception);
+            TelemSrc.Submit(TelemSubType.Client_Start);
+            // The version that last ran tells a first start (none yet) or an upgrade.
+            var stateSettings = StateManager.Instance.Settings;
+            if (stateSettings.LastLoadedVersion == null)
+                TelemSrc.Submit(TelemSubType.Client_NewInstall);
+            else if (stateSettings.CurrentVersion > stateSettings.LastLoadedVersion)
+                TelemSrc.Submit(TelemSubType.Client_NewVersion);
+            stateSettings.LastLoadedVersion = stateSettings.CurrentVersion;
 
             var controller = new ARController();
             mainWindow = new MainWindow { DataContext = StateManager.Instance };
+            // The window gets its handle, and so its message hook, while it is still hidden.
+            new WindowInteropHelper(mainWindow).EnsureHandle();
             TrayModel.Instance.GenerateTray(StateManager.Instance, mainWindow);
             controller.StartAR();
             StateManager.Instance.Start(controller);

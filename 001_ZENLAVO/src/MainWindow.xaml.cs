@@ -48,10 +48,6 @@ namespace ZENLAVO
 		}
 
 		/// <summary>
-		/// Dispatcher.Invoke is synchronous and ShowDialog is modal, so a caller on any thread
-		/// blocks until the user dismisses the error.
-		/// </summary>
-		/// <summary>
 		/// Activation asks for the key in its dialog; a cancelled dialog leaves activation.
 		/// </summary>
 		private void Settings_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -82,6 +78,10 @@ namespace ZENLAVO
 				App.TelemSrc.Submit(TelemSubType.Update_Manual_ClickedClose);
 		}
 
+		/// <summary>
+		/// Dispatcher.Invoke is synchronous and ShowDialog is modal, so a caller on any thread
+		/// blocks until the user dismisses the error.
+		/// </summary>
 		public void PopErrorDialog(string Message)
 		{
 			Dispatcher.Invoke(
@@ -118,7 +118,8 @@ namespace ZENLAVO
 				Logger.Info("Window message recieved {0} {1} {2}", msg, wParam, lParam);
 			}
 
-			// Each private message counts only when wParam and lParam both equal WM_SECRET_WPARAM.
+			// Each private message counts only when wParam equals WM_SECRET_WPARAM and lParam
+			// WM_SECRET_LPARAM.
 			// The hook never sets handled and always returns zero, so WPF still processes every
 			// message.
 			if (msg == WindowUtils.WM_ACTIVATE && wParam == WindowUtils.WM_SECRET_WPARAM && lParam == WindowUtils.WM_SECRET_LPARAM)

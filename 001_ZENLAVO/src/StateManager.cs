@@ -133,7 +133,6 @@ namespace ZENLAVO
         #region Activation
         public void ActivateStart()
         {
-            App.TelemSrc.Submit(TelemSubType.Usr_Main_Activate);
             Settings.ApplicationState = smApplicationState.eAS_ActivateStart;
         }
 
@@ -144,7 +143,6 @@ namespace ZENLAVO
         {
             var key = Settings.ActivationKey;
             Settings.ApplicationState = smApplicationState.eAS_ActivateProcessing;
-            App.TelemSrc.Submit(TelemSubType.Usr_Activation_Activate);
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 Settings.ActivateStatus = LicenseManager.Manager.Activate(key);

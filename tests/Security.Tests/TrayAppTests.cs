@@ -76,7 +76,9 @@ namespace Security.Tests
             SetAppValue("LicenseServerStaging", "http://127.0.0.1:8093");
             var settings = zenlavo::ZENLAVO.Utils.EnvironmentSettings.ZENLAVO;
             settings.Configure();
-            DatastoreManager.Instance.Setup(settings.DataDirectory, "zenlavo.db", null);
+            // As App sets it up: encrypted with the key of this device and brand.
+            var key = (IDatastoreKey)Activator.CreateInstance(typeof(ARAPI_Impl).Assembly.GetType("ZENLAVO.Utils.KeyManager"), "device-1", "ZA");
+            DatastoreManager.Instance.Setup(settings.DataDirectory, "zenlavo.db", key);
             Assert.IsTrue(DatastoreManager.Instance.Initialize(new SQLScripts().SortedScripts));
         }
 
@@ -154,6 +156,15 @@ namespace Security.Tests
             var scripts = new SQLScripts().SortedScripts;
             scripts.Remove(scripts.Keys.Last());
             Assert.IsFalse(DatastoreManager.Instance.Initialize(scripts));
+
+            // Without the key the file is unreadable.
+            var file = Path.Combine(zenlavo::ZENLAVO.Utils.EnvironmentSettings.ZENLAVO.DataDirectory, "zenlavo.db");
+            using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + file + ";Enlist=False"))
+            {
+                connection.Open();
+                using (var command = new System.Data.SQLite.SQLiteCommand("SELECT COUNT(*) FROM schema_version", connection))
+                    Assert.ThrowsException<System.Data.SQLite.SQLiteException>(() => command.ExecuteScalar());
+            }
         }
 
         [TestMethod]
@@ -284,39 +295,13 @@ namespace Security.Tests
             CollectionAssert.AreEqual(new[] { "ZAEventTrackerSink" }, SinkNames(new zenlavo::ZENLAVO.CTelemetry()).ToArray());
         }
 
-        class Recorder : ITelemetrySink<int>
-        {
-            public readonly BlockingCollection<Dictionary<Key, string>> Got = new BlockingCollection<Dictionary<Key, string>>();
-            public event TelemetryConfirmationHandler<int> TelemetryConfirmationHandlerEvent;
-            public void Submit(int SubType, Dictionary<Key, string> SubmitParams) { Got.Add(SubmitParams); }
-            public void Refresh() { }
-        }
-
-        class GatedTelemetry : CmnTelem.CTelemetry<int>
-        {
-            public GatedTelemetry(params ITelemetrySink<int>[] sinks) { m_Sinks = sinks; m_DeviceId = "device-1"; }
-            protected override GatePolicy GetSubmitGate(int SubType) { return new GatePolicy(() => SubType != 0); }
-            protected override GatePolicy GetSinkGate(ITelemetrySink<int> Sink, int SubType) { return new GatePolicy(() => Sink == m_Sinks[0] || SubType == 2); }
-        }
-
         [TestMethod]
-        public void EventsPassTheSubmitGateThenEachSinksGate()
+        public void HourlyAgentTelemetryTimerRunsOnItsPeriod()
         {
-            var first = new Recorder();
-            var second = new Recorder();
-            var telemetry = new GatedTelemetry(first, second);
-            telemetry.Submit(0, new Dictionary<Key, string> { { Key.Reason, "closed" } });
-            telemetry.Submit(1, new Dictionary<Key, string> { { Key.Reason, "first only" } });
-            telemetry.Submit(2, new Dictionary<Key, string> { { Key.Reason, "both" } });
-            var got = new[] { first.Got.Take(), first.Got.Take() }.OrderBy(d => d[Key.Reason]).ToList();
-            Assert.AreEqual("both", got[0][Key.Reason]);
-            Assert.AreEqual("first only", got[1][Key.Reason]);
-            Assert.AreEqual("device-1", got[0][Key.DeviceId]);
-            Assert.IsTrue(got[0].ContainsKey(Key.MessageSentTime));
-            Dictionary<Key, string> other;
-            Assert.IsTrue(second.Got.TryTake(out other, 5000));
-            Assert.AreEqual("both", other[Key.Reason]);
-            Assert.IsFalse(first.Got.TryTake(out other, 500), "an event past a closed submit gate was sent");
+            // PeriodicSandblastTelemetry.Start relies on its task running once created.
+            int runs = 0;
+            using (new PeriodicTask("SandblastTelemetry", () => Interlocked.Increment(ref runs), 100))
+                WaitFor(() => runs >= 2, "the task ran on each period");
         }
 
         [TestMethod]

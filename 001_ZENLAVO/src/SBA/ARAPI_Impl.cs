@@ -38,6 +38,7 @@ namespace ZENLAVO.SBA
         private readonly List<AREventListener> _listeners = new List<AREventListener>();
         private readonly Dictionary<Tuple<Guid, MessageType>, object> _frames = new Dictionary<Tuple<Guid, MessageType>, object>();
         private volatile bool _connected;
+        private Timer _reconnect;
 
         public event ARAPIConnectionEventHandler ARAPIConnectionCompleteEvent;
 
@@ -73,7 +74,7 @@ namespace ZENLAVO.SBA
         /// </summary>
         public void ReloadConnection()
         {
-            new Timer(_ => Connect(), null, ReconnectDelay, Timeout.InfiniteTimeSpan);
+            _reconnect = new Timer(_ => Connect(), null, ReconnectDelay, Timeout.InfiniteTimeSpan);
         }
 
         public bool RegisterEventListener(AREventListener eventListener)
