@@ -3,23 +3,10 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Threading;
+using ZENLAVO.SBA;
 
 namespace ZENLAVO.Utils
 {
-    class BackupExtension
-    {
-        public string Extension { get; set; }
-        public string IgnoreApps { get; set; }
-        public string MaxSize { get; set; }
-    }
-
-    class FalsePositiveExe
-    {
-        public string Hash { get; set; }
-        public string Name { get; set; }
-        public string Signer { get; set; }
-    }
-
     class SQLiteWrapper
     {
         /// <summary>
@@ -562,7 +549,7 @@ namespace ZENLAVO.Utils
                     tags.Add("Description", e.Message);
                 }
 
-                Telemetry.Submit(Telemetry.ClientEventSubtype.DB_Error, tags);
+                App.TelemSrc.Submit(TelemSubType.DB_Error, new Dictionary<CmnTelem.Key, string> { { CmnTelem.Key.Reason, tags["Reason"] }, { CmnTelem.Key.Message, tags["Description"] } });
             }
         }
 

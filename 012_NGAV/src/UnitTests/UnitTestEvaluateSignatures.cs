@@ -34,7 +34,7 @@ namespace NGAV.UnitTests
 			// test run.
 			TreeExecution.Instance.Clean();
             Signatures.Instance.RuleMatchCount = 0;
-            Engine.Instance.Start();
+            Core.Engine.Instance.Start();
 
             List<RecordPs> psRecords = new List<RecordPs>();
             List<RecordFile> fileRecords = new List<RecordFile>();
@@ -83,12 +83,12 @@ namespace NGAV.UnitTests
             fileRecords.Add(EfrFileRecord(777, 777, 2, 2, @"c:\users\jdoe\appdata\roaming\us8da-a8ftz-tztrt-rzztk", ""));
 
             //Enqueue all events... 
-            regRecords.ForEach(recReg => Engine.Instance.RecordsQueue.Enqueue(recReg));
+            regRecords.ForEach(recReg => Core.Engine.Instance.RecordsQueue.Enqueue(recReg));
             // Queue order is registry, then process, then network, then file; changing it changes
             // what the engine has seen when each record arrives.
-            psRecords.ForEach(recPs => Engine.Instance.RecordsQueue.Enqueue(recPs));
-            netwokrRecords.ForEach(recNet => Engine.Instance.RecordsQueue.Enqueue(recNet));
-            fileRecords.ForEach(recFile => Engine.Instance.RecordsQueue.Enqueue(recFile));
+            psRecords.ForEach(recPs => Core.Engine.Instance.RecordsQueue.Enqueue(recPs));
+            netwokrRecords.ForEach(recNet => Core.Engine.Instance.RecordsQueue.Enqueue(recNet));
+            fileRecords.ForEach(recFile => Core.Engine.Instance.RecordsQueue.Enqueue(recFile));
 
             // The engine works through the queue on its own, so the test waits a fixed ten seconds
             // before reading the counter.

@@ -6,7 +6,6 @@ using System.IO;
 using System.Threading;
 using System.Diagnostics;
 using System.Collections.Generic;
-using ZENLAVO;
 using ZENLAVO.Utils;
 using System.Management;
 using System.Linq;
@@ -139,15 +138,15 @@ namespace ZENLAVOUpdateService {
             if (Environment.OSVersion.Platform != PlatformID.Win32NT)
                 PipeStream = new NamedPipeServerStream(PIPE_NAME, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, BUFFER_SIZE, BUFFER_SIZE);
             else
-            PipeStream = new NamedPipeServerStream(
-                PIPE_NAME,
-                PipeDirection.InOut,
-                1,
-                PipeTransmissionMode.Message,
-                PipeOptions.Asynchronous,
-                BUFFER_SIZE,
-                BUFFER_SIZE,
-                pipeSecurity);
+                PipeStream = new NamedPipeServerStream(
+                    PIPE_NAME,
+                    PipeDirection.InOut,
+                    1,
+                    PipeTransmissionMode.Message,
+                    PipeOptions.Asynchronous,
+                    BUFFER_SIZE,
+                    BUFFER_SIZE,
+                    pipeSecurity);
 
             // Each iteration handles one connection; updates run on this thread, so no new request
             // is accepted until ExecuteUpdate returns.

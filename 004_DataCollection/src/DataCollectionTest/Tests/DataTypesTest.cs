@@ -6,7 +6,6 @@ using DataCollection.Entities.DataCollectionTypes;
 using DataCollection.Helper;
 using DataCollection.Parsers;
 using DataCollection.Settings;
-using EPNetUtils.JsonSerializer;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System;
 using System.Collections.Generic;
