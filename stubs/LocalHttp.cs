@@ -1,4 +1,5 @@
-// Shared by the HTTP stand-ins: serves a listener on a background thread until it is closed.
+// Shared by the HTTP stand-ins: serves a listener on a background thread until it is closed,
+// and keeps the program serving until Enter (or, started in the background, until it is killed).
 using System;
 using System.Net;
 using System.Threading;
@@ -25,6 +26,15 @@ namespace Stubs
                     catch (Exception ex) { Console.Error.WriteLine(ex); }
                 }
             }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Returns on Enter; where there is no input (a start in the background) it never returns.
+        /// </summary>
+        public static void WaitForEnter()
+        {
+            if (Console.In.ReadLine() == null)
+                Thread.Sleep(Timeout.Infinite);
         }
     }
 }

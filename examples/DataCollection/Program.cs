@@ -1,6 +1,7 @@
 // Plays the part of the native host of data collection: it creates the entry class, starts it
 // (policy files beside DataCollection.dll), pushes a policy file if one is given and a CLI
-// command, stops (which waits for the collection), and prints what the upload server got.
+// command, stays started until its input ends (Enter), so the on-event tasks collect what is
+// written meanwhile, stops (which waits for the collection), and prints what the upload server got.
 //
 //   mono DataCollectionExample.exe <upload folder> <cli command> [policy file]
 //
@@ -23,6 +24,7 @@ namespace DataCollectionExample
             if (args.Length > 2)
                 entryPoint.PushPolicy(File.ReadAllText(args[2]));
             entryPoint.PushCliCommand(args[1]);
+            Console.ReadLine();
             entryPoint.Stop();
 
             foreach (var upload in Directory.Exists(args[0]) ? Directory.GetFiles(args[0], "*.zip", SearchOption.AllDirectories) : new string[0])

@@ -27,7 +27,7 @@ namespace LicenseServer
             {
                 server.Start();
                 Console.WriteLine("Refusing licence requests; press Enter to stop");
-                Console.ReadLine();
+                Stubs.LocalHttp.WaitForEnter();
             }
         }
 

@@ -105,7 +105,7 @@ namespace ReputationCloud
         }
 
         /// <summary>
-        /// ReputationCloud.exe [port] [client key]: serves until Enter or end of input.
+        /// ReputationCloud.exe [port] [client key]: serves until Enter (without input, until killed).
         /// </summary>
         public static void Main(string[] args)
         {
@@ -114,8 +114,7 @@ namespace ReputationCloud
             {
                 cloud.Start();
                 Console.WriteLine("Reputation cloud stand-in on http://127.0.0.1:{0}/", port);
-                if (Console.In.ReadLine() == null)
-                    Thread.Sleep(Timeout.Infinite);
+                Stubs.LocalHttp.WaitForEnter();
             }
         }
     }

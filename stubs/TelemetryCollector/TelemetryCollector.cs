@@ -35,20 +35,7 @@ namespace TelemetryCollector
 
         public void Start()
         {
-            _listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-        }
-
-        private void Serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try { context = _listener.GetContext(); }
-                catch (Exception) { return; }
-                try { Handle(context); }
-                catch (Exception ex) { Console.Error.WriteLine(ex); }
-            }
+            Stubs.LocalHttp.Serve(_listener, Handle);
         }
 
         private void Handle(HttpListenerContext context)
@@ -112,7 +99,7 @@ namespace TelemetryCollector
         }
 
         /// <summary>
-        /// TelemetryCollector.exe [port] [folder]: serves until Enter or end of input.
+        /// TelemetryCollector.exe [port] [folder]: serves until Enter (without input, until killed).
         /// </summary>
         public static void Main(string[] args)
         {
@@ -122,8 +109,7 @@ namespace TelemetryCollector
             {
                 collector.Start();
                 Console.WriteLine("Telemetry collector stand-in on {0}, keeping requests in {1}", collector.Url, Path.GetFullPath(folder));
-                if (Console.In.ReadLine() == null)
-                    Thread.Sleep(Timeout.Infinite);
+                Stubs.LocalHttp.WaitForEnter();
             }
         }
     }

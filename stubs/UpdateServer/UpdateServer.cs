@@ -28,7 +28,7 @@ namespace UpdateServer
             {
                 server.Start();
                 Console.WriteLine("Serving {0}; press Enter to stop", args[0]);
-                Console.ReadLine();
+                Stubs.LocalHttp.WaitForEnter();
             }
         }
 

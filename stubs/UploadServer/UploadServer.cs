@@ -26,7 +26,7 @@ namespace UploadServer
             {
                 server.Start();
                 Console.WriteLine("Keeping uploads in {0}; press Enter to stop", args[0]);
-                Console.ReadLine();
+                Stubs.LocalHttp.WaitForEnter();
             }
         }
 

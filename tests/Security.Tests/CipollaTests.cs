@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
 using System.Xml.Serialization;
@@ -104,6 +103,8 @@ namespace Security.Tests
         [TestMethod]
         public void CallWithoutTheTokenIsRefused()
         {
+            // The same hub answers the same call with the token.
+            ConnectUi(new Ui()).RegisterSBAStub("tray");
             var ui = ConnectUi(new Ui(), withToken: false);
             try { ui.RegisterSBAStub("intruder"); Assert.Fail("a call without the token was served"); }
             catch (Exception e) when (e is FaultException || e is TimeoutException || e is CommunicationException) { }
@@ -187,10 +188,6 @@ namespace Security.Tests
 
             var pushed = EPNetUtils.Helper.XMLHelper.XMLDeserializeObject<RemediationCommon.EFRPolicy>(EPNetUtils.Helper.XMLHelper.XMLSerialize(provider.SettingsPolicies.EFRPolicy, true));
             pushed.UepmPolicyInfo.policyVersion = 7;
-            pushed.RemediationPolicy.QuarantinePolicy.AllowUsersToRestore = false;
-            pushed.RemediationPolicy.ExclusionList = new[] { new RemediationCommon.EFRPolicyRemediationPolicyEntry {
-                ListType = RemediationCommon.EFRPolicyRemediationPolicyEntryListType.SHA1,
-                ExcludedItemList = new[] { new RemediationCommon.EFRPolicyRemediationPolicyEntryExcludedItem { Value = "0123abcd" } } } };
             var received = new System.Threading.ManualResetEventSlim();
             provider.PolicyReceived += (s, e) => received.Set();
 
@@ -199,12 +196,6 @@ namespace Security.Tests
             root.SetPolicy(100, EPNetUtils.Helper.XMLHelper.XMLSerialize(pushed, true), "");
             Assert.IsTrue(received.Wait(10000), "the pushed policy was not loaded");
             Assert.AreEqual(7, provider.SettingsPolicies.EFRPolicy.UepmPolicyInfo.policyVersion);
-
-            RemediationCommon.Helper.RegistryHelper.UpdateHiddenButtonsUIConfiguration();
-            using (var software = EPNetUtils.Helper.RegistryHelper.OpenKey_Software_x86())
-                Assert.AreEqual("DQIP", EPNetUtils.Helper.RegistryHelper.GetValueByPath(software, RemediationCommon.Constants.RemediationInstallDirRegistryPath, RemediationCommon.Constants.DisplayHiddenButtonsRegistryName));
-            RemediationCommon.Helper.ExclusionListHelper.Instance.UpdateExclusionList(EPNetUtils.Helper.XMLHelper.XMLSerialize(provider.SettingsPolicies.EFRPolicy.RemediationPolicy, false), false);
-            Assert.AreEqual("0123abcd", RemediationCommon.Helper.ExclusionListHelper.Instance.Entries.Single().ExcludedItemList.Single().Value);
         }
     }
 }

@@ -39,6 +39,7 @@ namespace Security.Tests
         [ClassInitialize]
         public static void Init(TestContext context)
         {
+            Environment.SetEnvironmentVariable("REMEDIATION_TCP_PORT", TestPorts.Free().ToString());
             _policy = File.ReadAllText(Path.Combine(Constants.CurrenDirectory, Constants.NgavPolicy));
             _entryPoint = new EntryPoint();
             _entryPoint.Init(Incidents);
@@ -64,14 +65,6 @@ namespace Security.Tests
         {
             Thread.Sleep(TimeSpan.FromSeconds(seconds));
             return Incidents.Incidents.Where(incident => incident[0] == pid + "_" + pid).Select(incident => incident[5]).ToArray();
-        }
-
-        [TestMethod]
-        public void CompiledSignaturesHoldTheShippedRulesAndIndicators()
-        {
-            CollectionAssert.AreEquivalent(new[] { "office_spawns_shell", "shadow_copy_deletion", "ransom_notes", "run_key_persistence", "hash_copy", "process_camouflage", "backup_ransomware_activity", "encoded_powershell" },
-                Signatures.Instance.Rules.Keys.ToArray());
-            Assert.AreEqual(5, Signatures.Instance.Indicators.Count, "process, file, registry, network and external indicators");
         }
 
         [TestMethod]

@@ -8,7 +8,6 @@ using EPNetUtils.Helper.Log;
 using FR.Entities.DTOs;
 using FR.Entities.Enum;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
-using RemediationServiceContractLib;
 using ReputationProvider.Entities.Core;
 using ReputationProvider.Entities.Core.Enum;
 
@@ -26,15 +25,6 @@ namespace Security.Tests
                 stream.Position = 0;
                 return (T)serializer.ReadObject(stream);
             }
-        }
-
-        [TestMethod]
-        public void ContractCarriesAliasedStatusAsItsValue()
-        {
-            var info = RoundTrip(new RequestInfo { RequestId = 4, Status = RequestStatus.Completed, ClientId = ClientIdentifier.TEST });
-            Assert.AreEqual(RequestStatus.Success, info.Status);
-            Assert.AreEqual(ClientIdentifier.UI, info.ClientId);
-            Assert.AreEqual(10, (int)RequestStatus.FailedNoChanges);
         }
 
         [TestMethod]

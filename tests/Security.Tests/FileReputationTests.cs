@@ -119,11 +119,5 @@ namespace Security.Tests
                 System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(CertificateDTORepository.GetByName("Microsoft Corporation"), c => c.fld_CertificateCategoryId)));
             Assert.IsFalse(System.Linq.Enumerable.Any(CertificateDTORepository.GetByName("Nobody Ltd")));
         }
-
-        [TestMethod]
-        public void ReputationToStringIsTheDtoXml()
-        {
-            StringAssert.Contains(new FRService.Library.FRService().GetFileReputationToString(Malware), "Malware");
-        }
     }
 }

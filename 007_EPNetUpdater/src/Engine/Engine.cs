@@ -86,12 +86,12 @@ namespace EPNetUpdater.Engine
             EngineSettings settings;
             if (!ParserHelper.ParseCmdArgs(args, out settings) || (!settings.Reset && string.IsNullOrEmpty(settings.CertificateKey)))
             {
-                CallbackLogManager.Instance.ErrorFormat(_source, "Wrong arguments: {0}", string.Join(" ", args.Where(arg => arg != settings.CertificateKey)));
+                CallbackLogManager.Instance.ErrorFormat(_source, "Wrong arguments: {0}", string.Join(" ", args));
                 Console.WriteLine(settings.GetUsage());
                 return false;
             }
             _settings = settings;
-            CallbackLogManager.Instance.InfoFormat(_source, "Settings: {0}", settings.ToString().Replace("CertificateKey=" + settings.CertificateKey + ",", "CertificateKey=***,"));
+            CallbackLogManager.Instance.InfoFormat(_source, "Settings: {0}", settings);
             return true;
         }
 

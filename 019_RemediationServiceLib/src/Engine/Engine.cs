@@ -120,9 +120,9 @@ namespace RemediationServiceLib.Engine
 			}
 			else
 			{
-			_host = new ServiceHost(typeof(RemediationService), new Uri(RemediationServiceContrac.RemediationPipeUri));
-			_host.AddServiceEndpoint(typeof(IRemediationService), new NetNamedPipeBinding {ReceiveTimeout = TimeSpan.MaxValue},
-				"");
+				_host = new ServiceHost(typeof(RemediationService), new Uri(RemediationServiceContrac.RemediationPipeUri));
+				_host.AddServiceEndpoint(typeof(IRemediationService), new NetNamedPipeBinding {ReceiveTimeout = TimeSpan.MaxValue},
+					"");
 			}
 			_host.Open();
 		}
