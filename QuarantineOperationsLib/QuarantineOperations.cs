@@ -81,13 +81,16 @@ namespace QuarantineOperationsLib
 
         /// <summary>
         /// Decrypts the archive's file to target; an existing file there is replaced only when
-        /// overwrite is set.
+        /// overwrite is set. A target without a folder (the name an upload was sent under) is the
+        /// metadata's original path, which the caller places in the streams folder. The file gets
+        /// the modification time kept at quarantine, where one is known.
         /// </summary>
         public void RestoreFile(string target, FileMetadata metadata, bool overwrite)
         {
-            target = string.IsNullOrEmpty(target) ? metadata.OriginalPath : target;
+            target = string.IsNullOrEmpty(target) || string.IsNullOrEmpty(Path.GetDirectoryName(target)) ? metadata.OriginalPath : target;
             if (File.Exists(target) && !overwrite)
                 throw new IOException("The file already exists: " + target);
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
             var temporary = target + ".restoring";
             ZipCryptoHelper.DecryptAndExtract(metadata.QuarantinePath, temporary, FileEntry, _password);
             if (!File.Exists(temporary))
@@ -95,7 +98,8 @@ namespace QuarantineOperationsLib
             if (File.Exists(target))
                 File.Delete(target);
             File.Move(temporary, target);
-            File.SetLastWriteTime(target, metadata.LastModificationTime);
+            if (metadata.LastModificationTime != default(DateTime))
+                File.SetLastWriteTime(target, metadata.LastModificationTime);
             File.SetAttributes(target, metadata.Attributes == 0 ? FileAttributes.Normal : metadata.Attributes);
             if (metadata.FileSecurity != null && Environment.OSVersion.Platform == PlatformID.Win32NT)
                 File.SetAccessControl(target, metadata.FileSecurity);

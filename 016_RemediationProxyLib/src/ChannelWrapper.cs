@@ -29,6 +29,22 @@ namespace RemediationProxyLib
         /// </summary>
         public void Close()
         {
+            // Mono's duplex channel ignores its close timeout: there the close is given that long,
+            // then the channel is aborted. It runs outside the lock, which its events take.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                IContextChannel closing;
+                lock (lock_)
+                    closing = channel_;
+                if (closing == null)
+                    return;
+                if (!System.Threading.Tasks.Task.Run(() => { try { closing.Close(); } catch { closing.Abort(); } }).Wait(FactoryWrapper.CloseTimeout))
+                    closing.Abort();
+                lock (lock_)
+                    if (channel_ == closing)
+                        channel_ = null;
+                return;
+            }
             lock (lock_)
             {
                 if (channel_ != null)
@@ -58,9 +74,17 @@ namespace RemediationProxyLib
             
         }
 
+        /// <summary>
+        /// Under Mono a duplex channel connects when it is created, so with the service down its
+        /// creation throws; the channel counts as closed then, as an unopened one on Windows does.
+        /// </summary>
         public CommunicationState State
         {
-            get { return ((IContextChannel)RemediationChannel).State; }
+            get
+            {
+                try { return GetChannel(false).State; }
+                catch (System.Net.Sockets.SocketException) { return CommunicationState.Closed; }
+            }
         }
 
         public event EventHandler Closed;
@@ -73,18 +97,31 @@ namespace RemediationProxyLib
         /// </summary>
         public IRemediationService RemediationChannel
         {
-            get
-            {
-                lock (lock_)
-                {
-                    if (channel_ == null)
-                    {
-                        channel_ = (IContextChannel)factory_.CreateChannel();
-                        SetCahnnelStateChangedEvent(ref channel_);    
-                    }
+            get { return (IRemediationService)GetChannel(true); }
+        }
 
-                    return (IRemediationService)channel_;
+        private IContextChannel GetChannel(bool forCall)
+        {
+            lock (lock_)
+            {
+                if (channel_ != null && channelGeneration_ != generation_)
+                {
+                    channel_.Abort();
+                    channel_ = null;
                 }
+                if (channel_ == null)
+                {
+                    channelGeneration_ = generation_;
+                    channel_ = (IContextChannel)factory_.CreateChannel();
+                    SetCahnnelStateChangedEvent(ref channel_);    
+                }
+                // Mono's channel opens on its first call but not for a second call made
+                // meanwhile, which then fails ("not at created state") and a one-way request
+                // is lost: there a call opens it here, under the lock.
+                if (forCall && Environment.OSVersion.Platform != PlatformID.Win32NT && channel_.State == CommunicationState.Created)
+                    channel_.Open();
+
+                return channel_;
             }
         }
 
@@ -143,6 +180,18 @@ namespace RemediationProxyLib
             }
         }
 
+        /// <summary>
+        /// Under Mono the channels of a service that has gone stay open and raise no event: once
+        /// the reconnect loop finds it gone, each channel made before is dropped on its next use,
+        /// as its fault drops it on Windows.
+        /// </summary>
+        internal static void ServiceHasGone()
+        {
+            System.Threading.Interlocked.Increment(ref generation_);
+        }
+
+        private static int generation_;
+        private int channelGeneration_;
         private IContextChannel channel_;
         private FactoryWrapper factory_;
     }

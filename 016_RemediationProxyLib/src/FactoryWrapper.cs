@@ -15,6 +15,11 @@ namespace RemediationProxyLib
     {
         private object lock_ = new object();
 
+        /// <summary>
+        /// How long a channel of the net.tcp binding (used under Mono) is given to close.
+        /// </summary>
+        public static readonly TimeSpan CloseTimeout = TimeSpan.FromSeconds(2);
+
         public FactoryWrapper(IRemediationClientCallback callback)
         {
             callback_ = callback;
@@ -29,10 +34,10 @@ namespace RemediationProxyLib
                     if (factory_ == null)
                     {
                         var context = new InstanceContext(callback_);
-                        // Under Mono (no net.pipe client) the service is reached on net.tcp; a short
-                        // close timeout keeps a closing duplex channel from hanging.
+                        // Under Mono (no net.pipe client) the service is reached on net.tcp, with a
+                        // short close timeout (ChannelWrapper enforces it there).
                         System.ServiceModel.Channels.Binding binding = RemediationServiceContrac.UseTcp
-                            ? (System.ServiceModel.Channels.Binding)new NetTcpBinding(SecurityMode.None) { CloseTimeout = TimeSpan.FromSeconds(2) }
+                            ? (System.ServiceModel.Channels.Binding)new NetTcpBinding(SecurityMode.None) { CloseTimeout = CloseTimeout }
                             : new NetNamedPipeBinding();
                         // An infinite receive timeout keeps the idle callback session from being
                         // dropped between notifications.
@@ -58,7 +63,29 @@ namespace RemediationProxyLib
             // Mono opens the factory on its first CreateChannel; two threads doing that at once
             // make the second Open throw.
             lock (lock_)
-                return Factory.CreateChannel();
+            {
+                try
+                {
+                    try
+                    {
+                        return Factory.CreateChannel();
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // Under Mono closing or aborting a channel disposes what its factory made
+                        // it with: the next channel comes from a new factory.
+                        factory_ = null;
+                        return Factory.CreateChannel();
+                    }
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                    // Mono connects a channel when it makes it; a refused connection leaves the
+                    // factory disposed too.
+                    factory_ = null;
+                    throw;
+                }
+            }
         }
 
         

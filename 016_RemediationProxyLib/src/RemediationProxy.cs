@@ -608,9 +608,24 @@ namespace RemediationProxyLib
                         Log(@"Connect to the Remediation Service");
                         isConnected = true;
                     }
+                    bool woken;
                     lock (channelStateChanged)
                     {
-                        Monitor.Wait(channelStateChanged);
+                        woken = Monitor.Wait(channelStateChanged, Environment.OSVersion.Platform == PlatformID.Win32NT ? Timeout.InfiniteTimeSpan : new TimeSpan(0, 0, 5));
+                    }
+                    // Under Mono the channel of a service that has gone stays open and raises no
+                    // event: there the service is asked every 5 seconds, with as long to answer
+                    // (a call that changes nothing), and a call that fails drops the service's
+                    // channels, as their fault does on Windows.
+                    if (!woken)
+                    {
+                        long[] ids;
+                        try
+                        {
+                            ((IContextChannel)callbackChannel_.RemediationChannel).OperationTimeout = new TimeSpan(0, 0, 5);
+                            callbackChannel_.RemediationChannel.GetRequestsList(out ids);
+                        }
+                        catch { ChannelWrapper.ServiceHasGone(); }
                     }
                 }
             }

@@ -88,10 +88,13 @@ namespace RemediationServiceLib
 					CallbackLogManager.Instance.DebugFormat(source, "Notification: [{0}] (of {1}) - {2} {3}", requestInfo.RequestId, requestInfo.ClientId, requestInfo.Status, requestInfo.Status == RequestStatus.InProgress ? requestInfo.Value.ToString() : requestInfo.ErrorMessage);
 					try
 					{
-						// The multicast call stops at the first client that throws, and later
-						// clients miss this notification. It runs under the lock, so registration
-						// waits until delivery ends.
-						NotifyClient(requestInfo);
+						// On Windows the multicast call stops at the first client that throws, and
+						// later clients miss this notification. It runs under the lock, so
+						// registration waits until delivery ends.
+						if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+							NotifyEachClient(requestInfo);
+						else
+							NotifyClient(requestInfo);
 					}
 					catch(Exception ex)
 					{
@@ -100,6 +103,27 @@ namespace RemediationServiceLib
 				}
 			}
 
+		}
+
+		/// <summary>
+		/// Under Mono the channel of a client that has gone raises none of Closing, Closed or
+		/// Faulted: the call that fails at it unregisters it, as Faulted does on Windows, and the
+		/// other clients still get the notification.
+		/// </summary>
+		private static void NotifyEachClient(RequestInfo requestInfo)
+		{
+			foreach (NotifyClientDel notify in NotifyClient.GetInvocationList())
+			{
+				try
+				{
+					notify(requestInfo);
+				}
+				catch (Exception ex) when (ex is CommunicationException || ex is ObjectDisposedException || ex is TimeoutException)
+				{
+					CallbackLogManager.Instance.Warn(source, "A client has gone: " + ex.Message);
+					UnregisterClient(notify.Target, EventArgs.Empty);
+				}
+			}
 		}
 
 		/// <summary>

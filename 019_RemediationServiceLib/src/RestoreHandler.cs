@@ -72,6 +72,7 @@ namespace RemediationServiceLib
                     : FileSecurityConverter.MakeFileSecurity(quarantine.ExplicitDACL, quarantine.InheritsDACL, quarantine.ExplicitSACL, quarantine.InheritsSACL, quarantine.Owner),
                 InheritsAccess = quarantine.InheritsDACL,
                 InheritsAudit = quarantine.InheritsSACL,
+                LastModificationTime = quarantine.LastModificationTime,
                 MD5HashString = StringHelper.ByteArrayToHexString(quarantine.MD5.ToArray())
             };
 

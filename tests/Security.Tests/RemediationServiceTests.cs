@@ -76,6 +76,8 @@ namespace Security.Tests
         public void QuarantineListThenRestoreToAnotherPath()
         {
             var path = NewFile("suspect.txt", "suspect content");
+            var written = new DateTime(2020, 5, 4, 3, 2, 1);
+            File.SetLastWriteTime(path, written);
             var quarantineId = Quarantine(path, RemediationType.Quarantine);
             Assert.IsTrue(File.Exists(path), "plain quarantine keeps the original");
 
@@ -95,10 +97,49 @@ namespace Security.Tests
             _service.RestoreFileFromQuarantine(quarantineId, request, target, FileRestoreFlags.None);
             Assert.AreEqual(RequestStatus.Success, Result(request).Status);
             Assert.AreEqual("suspect content", File.ReadAllText(target));
+            Assert.AreEqual(written, File.GetLastWriteTime(target), "the restored file keeps its time");
 
             request = NewRequestId();
             _service.RestoreFileFromQuarantine(quarantineId, request, target, FileRestoreFlags.None);
             Assert.AreNotEqual(RequestStatus.Success, Result(request).Status, "an existing file is kept without OverwriteIfExists");
+        }
+
+        static DuplexChannelFactory<IRemediationService> Connect(Client client)
+        {
+            var factory = new DuplexChannelFactory<IRemediationService>(new InstanceContext(client), new NetTcpBinding(SecurityMode.None), RemediationServiceContrac.RemediationTcpUri);
+            factory.CreateChannel().Subscribe();
+            return factory;
+        }
+
+        /// <summary>
+        /// Mono's WCF leaves an ambient transaction on a thread that makes a channel; the channels
+        /// of these tests are made on a thread of their own, not on the one the other tests use.
+        /// </summary>
+        static void OnAThreadOfItsOwn(Action test)
+        {
+            Exception error = null;
+            var thread = new System.Threading.Thread(() => { try { test(); } catch (Exception e) { error = e; } });
+            thread.Start();
+            thread.Join();
+            if (error != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        [TestMethod]
+        public void ClientThatConnectsAfterOneHasLeftGetsItsCallback()
+        {
+            OnAThreadOfItsOwn(() =>
+            {
+                Connect(new Client()).Abort();
+                var later = new Client();
+                var factory = Connect(later);
+                var request = NewRequestId();
+                factory.CreateChannel().RemediateFile(request, NewFile("later.txt", "later"), RemediationType.Quarantine, "incident-5");
+                RequestInfo info;
+                do Assert.IsTrue(later.Results.TryTake(out info, 30000), "the later client got no callback");
+                while (info.RequestId != request);
+                factory.Abort();
+            });
         }
 
         [TestMethod]
@@ -159,6 +200,13 @@ namespace Security.Tests
             var uploaded = Result(request);
             Assert.AreEqual(RequestStatus.Success, uploaded.Status, uploaded.ErrorMessage);
 
+            // Restored to its place: the name it was sent under, in the streams folder.
+            request = NewRequestId();
+            _service.RestoreFileFromQuarantine(uploaded.QuarantineId, request, null, FileRestoreFlags.None);
+            var restored = Result(request);
+            Assert.AreEqual(RequestStatus.Success, restored.Status, restored.ErrorMessage);
+            Assert.AreEqual("uploaded", File.ReadAllText(Path.Combine(RemediationCommon.SettingsPolicyProvider.Instance.SettingsPolicies.Settings.FolderToRestoreFileStreams, "uploaded.bin")));
+
             Quarantine quarantine;
             _service.GetQuarantineById(uploaded.QuarantineId, out quarantine);
             var exported = Path.Combine(TestEnvironment.Root, "exported.zip");
@@ -207,6 +255,46 @@ namespace Security.Tests
             }
         }
     
+        [TestMethod]
+        public void ProxyRefusesAnUnsignedBuildWithoutTheProductsValue()
+        {
+            using (var software = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32).OpenSubKey(@"SOFTWARE\" + RemediationCommon.Constants.RemediationInstallDirRegistryPath, true))
+                software.DeleteValue(RemediationCommon.Constants.SkipSignatureRegistryName);
+            try { Assert.IsFalse(RemediationCommon.Helper.CertificateHelper.IsSignedByCP(null)); }
+            finally { TestEnvironment.SetSoftwareValue(RemediationCommon.Constants.RemediationInstallDirRegistryPath, RemediationCommon.Constants.SkipSignatureRegistryName, "1"); }
+            Assert.IsTrue(RemediationCommon.Helper.CertificateHelper.IsSignedByCP(null));
+        }
+
+        [TestMethod]
+        public void ProxyWaitsForALateServiceKeepsAOneWayRequestSentWhileItsChannelOpensAndClosesInTime()
+        {
+            OnAThreadOfItsOwn(() =>
+            {
+                var port = Environment.GetEnvironmentVariable("REMEDIATION_TCP_PORT");
+                Environment.SetEnvironmentVariable("REMEDIATION_TCP_PORT", TestPorts.Free().ToString());
+                RemediationProxyLib.RemediationProxy.Initialize(ClientIdentifier.TEST);
+                Assert.IsFalse(RemediationProxyLib.RemediationProxy.IsServiceAlive(), "no service listens there yet");
+                Environment.SetEnvironmentVariable("REMEDIATION_TCP_PORT", port);
+                var deadline = DateTime.Now.AddSeconds(20);
+                while (!RemediationProxyLib.RemediationProxy.IsServiceAlive() && DateTime.Now < deadline) { }
+                Assert.IsTrue(RemediationProxyLib.RemediationProxy.IsServiceAlive(), "the proxy did not connect once the service was there");
+
+                var proxy = new RemediationProxyLib.RemediationProxy();
+                var results = new BlockingCollection<RequestInfo>();
+                var request = proxy.RemediateFile(NewFile("concurrent.txt", "concurrent"), RemediationType.Quarantine, "incident-6", false, info => { if (info.Status != RequestStatus.InProgress) results.Add(info); });
+                long[] ids;
+                proxy.GetQuarantineList(out ids);
+                RequestInfo result;
+                Assert.IsTrue(results.TryTake(out result, 30000), "the request sent while the channel opened was lost");
+                Assert.AreEqual(request, result.RequestId);
+
+                var watch = Stopwatch.StartNew();
+                proxy.Dispose();
+                RemediationProxyLib.RemediationProxy.Deinitialize();
+                Assert.IsTrue(watch.Elapsed < TimeSpan.FromSeconds(10), "closing took " + watch.Elapsed);
+            });
+        }
+
         [TestMethod]
         public void ManagementWindowListsTheQuarantine()
         {
