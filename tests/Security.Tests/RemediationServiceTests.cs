@@ -243,13 +243,15 @@ namespace Security.Tests
                 var path = NewFile("proxy.txt", "through the proxy");
                 var request = proxy.RemediateFile(path, RemediationType.QuarantineAndDelete, "incident-4", false, callback);
                 RequestInfo result;
-                Assert.IsTrue(results.TryTake(out result, 30000));
-                Assert.AreEqual(request, result.RequestId);
+                do Assert.IsTrue(results.TryTake(out result, 30000));
+                while (result.RequestId != request);
                 Assert.AreEqual(RequestStatus.Success, result.Status, result.ErrorMessage);
                 Assert.IsFalse(File.Exists(path));
 
                 request = proxy.RestoreFileFromQuarantine(result.QuarantineId, FileRestoreFlags.RemoveFromQuarantine, callback);
-                Assert.IsTrue(results.TryTake(out result, 30000));
+                // Under Mono a result can come twice: each is matched to its request.
+                do Assert.IsTrue(results.TryTake(out result, 30000));
+                while (result.RequestId != request);
                 Assert.AreEqual(RequestStatus.Success, result.Status, result.ErrorMessage);
                 Assert.AreEqual("through the proxy", File.ReadAllText(path));
             }
