@@ -235,7 +235,7 @@ namespace ZENLAVO.SBA
             {
                 foreach (var item in fplist)
                 {
-                    fpSysPolicyItems += string.Format(FALSE_POSITIVE_FMT, item.Signer, item.Name, item.Hash);
+                    fpSysPolicyItems += string.Format(FALSE_POSITIVE_FMT, System.Security.SecurityElement.Escape(item.Signer), System.Security.SecurityElement.Escape(item.Name), item.Hash);
                 }
 
                 if (fpSysPolicyItems.EndsWith(FALSE_POSITIVE_EOL))
