@@ -12,9 +12,9 @@ namespace ZENLAVO.SBA
     {
         private string CurrentPolicyXML;
         /// <summary>
-        /// Static, so every new instance replaces the mutex shared by all instances.
+        /// One mutex per instance, guarding that instance's policy value.
         /// </summary>
-        private static Mutex mut;
+        private Mutex mut;
 
         // c_tor--
         public PolicyGuard()
