@@ -106,9 +106,9 @@ namespace ZENLAVO.SBA
         // Instance Members
         private Dictionary<WaitingFor, WaitContents> map;
         /// <summary>
-        /// Static, so a new WaitingList replaces the mutex used by earlier instances.
+        /// One per instance, guarding this instance's map.
         /// </summary>
-        private static Mutex mut;
+        private Mutex mut;
 
         public WaitingList()
         {
@@ -186,14 +186,15 @@ namespace ZENLAVO.SBA
             WaitingFor wf = new WaitingFor(id, mt); // interface requires ID & mt
 
             WaitContents value;
-            // The lookup is done before taking the mutex.
+            // The lookup is done while holding the mutex.
+            mut.WaitOne();
             if (map.TryGetValue(wf, out value) == false)
             {
+                mut.ReleaseMutex();
                 Logger.Info("[WaitingList][Remove] Failed to find key. ID: {0}. MT: {1}", id, mt);
                 return false;
             }
 
-            mut.WaitOne();
             value.DecreaseReferenceCount();
             
             // destoyable?
@@ -280,7 +281,10 @@ namespace ZENLAVO.SBA
             WaitingFor wf = new WaitingFor(id, mt); // interface requires ID & mt
 
             WaitContents value;
-            if (map.TryGetValue(wf, out value) == false)
+            mut.WaitOne();
+            bool found = map.TryGetValue(wf, out value);
+            mut.ReleaseMutex();
+            if (found == false)
             {
                 return null;
             }
