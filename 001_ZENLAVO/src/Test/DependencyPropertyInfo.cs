@@ -26,6 +26,7 @@ namespace ZENLAVO.Test
 
         public DependencyPropertyInfo(string name, string value, ResourceDictionary model)
         {
+            this._value = value;
             this._model = model;
             this._name = name;
         }
