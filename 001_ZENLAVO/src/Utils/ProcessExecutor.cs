@@ -78,6 +78,7 @@ namespace ZENLAVO.Utils
                     proc.BeginErrorReadLine();
                     if (proc.WaitForExit(Timeout))
                     {
+                        proc.WaitForExit();
                         this.ExitCode = proc.ExitCode;
                     }
                     else
