@@ -293,7 +293,7 @@ namespace ZENLAVO.Utils
                     {
                         using (SQLiteDataReader reader = cmd.ExecuteReader())
                         {
-                            FalsePositiveList = new List<FalsePositiveExe>();
+                            var loadedList = new List<FalsePositiveExe>();
                             while (reader.Read())
                             {
                                 FalsePositiveExe fp = new FalsePositiveExe();
@@ -301,8 +301,9 @@ namespace ZENLAVO.Utils
                                 fp.Name = (string) reader["fileName"];
                                 fp.Signer = (string) reader["signer"];
 
-                                FalsePositiveList.Add(fp);
+                                loadedList.Add(fp);
                             }
+                            FalsePositiveList = loadedList;
                         }
                     }
                 }
@@ -340,7 +341,7 @@ namespace ZENLAVO.Utils
                     {
                         using (SQLiteDataReader reader = cmd.ExecuteReader())
                         {
-                            BackupExtensions = new List<BackupExtension>();
+                            var loadedList = new List<BackupExtension>();
                             while (reader.Read())
                             {
                                 BackupExtension ext = new BackupExtension();
@@ -350,8 +351,9 @@ namespace ZENLAVO.Utils
                                 ext.MaxSize = (string)reader["maxSize"];
                                 ext.IgnoreApps = (string)reader["ignoreApps"];
 
-                                BackupExtensions.Add(ext);
+                                loadedList.Add(ext);
                             }
+                            BackupExtensions = loadedList;
                         }
                     }
                 }
