@@ -25,7 +25,7 @@ namespace ZENLAVO.Utils
 				Logger.Debug("Adding the installer backup log path");
 				// Paths is a semicolon-separated list, so the extra folder is joined with ";" and
 				// only when it exists.
-				path = path + ";" + path2;
+				path = path + ";%tmp%\\ZenlavoLogs";
 			}
 			ArchiveName = null;
 			string archiveFullFile = GetArchiveFullFile(reason);
