@@ -267,10 +267,10 @@ namespace ARActivityDetection
             if (trackProcesses.Count < MaxProcessesStartClear)
                 return;
 
-            // Removes 30% of the entries, ordered by Time descending, so the highest Time values
+            // Removes 30% of the entries, ordered by Time ascending, so the lowest Time values
             // are removed. Example: 850 entries remove 255. The list is copied first so removal
             // does not modify the collection being enumerated.
-            var items = trackProcesses.ToList().OrderByDescending(item => item.Key.Time).Take((int)(trackProcesses.Count * 0.3));
+            var items = trackProcesses.ToList().OrderBy(item => item.Key.Time).Take((int)(trackProcesses.Count * 0.3));
             int countRemoved = 0;
             foreach (var item in items)
             {
