@@ -113,8 +113,8 @@ namespace ARActivityDetection.Detections
             }
 
             // Once MaxProcessesStartClear is reached, 30% of the entries are dropped, ordered by
-            // Key.Time descending, the same as in the decoy detector.
-            var pidDel = processes.ToList().OrderByDescending(item => item.Key.Time).Take((int)(processes.Count * 0.3));
+            // Key.Time ascending, so the oldest go first.
+            var pidDel = processes.ToList().OrderBy(item => item.Key.Time).Take((int)(processes.Count * 0.3));
             int counter = 0;
             foreach (var pid in pidDel)
             {
