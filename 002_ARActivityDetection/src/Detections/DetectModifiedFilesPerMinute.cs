@@ -104,10 +104,10 @@ namespace ARActivityDetection.Detections
             // Nothing is pruned until the dictionary reaches the base class threshold.
             if (dictionary.Count < MaxProcessesStartClear) return;
 
-            // Ordering by descending creation time removes the newest 30 percent of processes;
+            // Ordering by ascending creation time removes the oldest 30 percent of processes;
             // with 1000 entries, 300 go. The list copy lets the loop remove from the dictionary
             // while iterating.
-            var itemsToRemove = dictionary.ToList().OrderByDescending(f => f.Key.Time).Take((int)(dictionary.Count * .3));
+            var itemsToRemove = dictionary.ToList().OrderBy(f => f.Key.Time).Take((int)(dictionary.Count * .3));
             int removeCount = 0;
             foreach (var item in itemsToRemove)
             {
