@@ -121,9 +121,9 @@ namespace ARActivityDetection.Detections
             // Pruning starts only once the dictionary reaches the base class threshold.
             if (dictionary.Count < MaxProcessesStartClear) return;
 
-            // Removes the newest 30 percent by process creation time; the list copy allows removal
+            // Removes the oldest 30 percent by process creation time; the list copy allows removal
             // during the loop.
-            var itemsToRemove = dictionary.ToList().OrderByDescending(f => f.Key.Time).Take((int)(dictionary.Count * .3));
+            var itemsToRemove = dictionary.ToList().OrderBy(f => f.Key.Time).Take((int)(dictionary.Count * .3));
             int removeCount = 0;
             foreach (var item in itemsToRemove)
             {
