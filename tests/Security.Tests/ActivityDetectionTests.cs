@@ -39,12 +39,12 @@ namespace Security.Tests
             ARPolicy.Instance.SetPolicy(ARPolicy.DefaultDetections(), ARPolicy.DefaultSilentDetections(), true);
         }
 
-        static void Feed(string process, string file, double seconds = 0)
+        static void Feed(string process, string file, double seconds = 0, long created = 1)
         {
             var change = new BackupEntity
             {
                 ProcessID = process,
-                ProcessCreationTimeStamp = 1,
+                ProcessCreationTimeStamp = created,
                 ProccessPath = process + ".exe",
                 BackupFileName = file == "MBR" ? "MBR" : Guid.NewGuid().ToString("N"),
                 OriginalPath = file == "MBR" ? "" : Path.GetDirectoryName(file),
@@ -55,10 +55,10 @@ namespace Security.Tests
             ManageBackupSilentActivities.Instance.Detection(null, change);
         }
 
-        static void FeedMany(string process, int count, Func<int, string> file, Func<int, double> seconds = null)
+        static void FeedMany(string process, int count, Func<int, string> file, Func<int, double> seconds = null, long created = 1)
         {
             for (int i = 0; i < count; i++)
-                Feed(process, file(i), seconds == null ? 0 : seconds(i));
+                Feed(process, file(i), seconds == null ? 0 : seconds(i), created);
         }
 
         string[] Reported(string process)
@@ -154,6 +154,18 @@ namespace Security.Tests
 
             Feed("total-1", Path.Combine(folder, "same.dat"), 1000);
             Assert.IsTrue(Reported("total-1", TriggerType.TotalModifiedFiles));
+        }
+
+        [TestMethod]
+        public void ManyTrackedProcessesForgetTheOldestFirst()
+        {
+            var folder = Folder("many");
+            FeedMany("recent", 499, i => Path.Combine(folder, "same.dat"), i => i * 2, created: 2);
+            for (int i = 0; i < ManageBackupActivities.MaxProcessesStartClear; i++)
+                Feed("earlier-" + i, Path.Combine(folder, "other.dat"), created: 0);
+
+            Feed("recent", Path.Combine(folder, "same.dat"), 1000, created: 2);
+            Assert.IsTrue(Reported("recent", TriggerType.TotalModifiedFiles));
         }
 
         [TestMethod]

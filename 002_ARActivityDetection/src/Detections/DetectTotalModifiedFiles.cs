@@ -89,9 +89,9 @@ namespace ARActivityDetection.Detections
             // No pruning until the dictionary reaches the base class threshold.
             if (dictionary.Count < MaxProcessesStartClear) return;
 
-            // Drops the newest 30 percent by creation time; 500 entries remove 150. The list copy
+            // Drops the oldest 30 percent by creation time; 500 entries remove 150. The list copy
             // lets removal run during the loop.
-            var itemsToRemove = dictionary.ToList().OrderByDescending(f => f.Key.Time).Take((int)(dictionary.Count * .3));
+            var itemsToRemove = dictionary.ToList().OrderBy(f => f.Key.Time).Take((int)(dictionary.Count * .3));
             int removeCount = 0;
             foreach (var item in itemsToRemove)
             {
