@@ -133,6 +133,8 @@ namespace ARActivityDetection.SilentDetections
                 return 0;
 
             Folder folder = GetFolderByPath(lowerPath);
+            if (folder == null)
+                return 0;
             var key = new ProcessKey(args.ProcessID, args.ProcessCreationTimeStamp);
             HashSet<Folder> p;
             if(processes.TryGetValue(key, out p))
@@ -236,8 +238,8 @@ namespace ARActivityDetection.SilentDetections
                 return;
 
             // Same trimming rule as the manager: at 850 or more processes, the 30% with the
-            // highest Time values are removed.
-            var items = processes.ToList().OrderByDescending(item => item.Key.Time).Take((int)(processes.Count * 0.3));
+            // lowest Time values are removed.
+            var items = processes.ToList().OrderBy(item => item.Key.Time).Take((int)(processes.Count * 0.3));
             int countRemoved = 0;
             foreach (var item in items)
             {
