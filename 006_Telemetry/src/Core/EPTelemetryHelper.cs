@@ -112,7 +112,7 @@ namespace Telemetry.Core
                     _commonDetaitls.str_field3 = GetLogonUserName();
                     _commonDetaitls.str_field4 = ProcessHelper.GetVersion(System.Diagnostics.Process.GetCurrentProcess());
                 }
-                else if(_commonDetaitls.str_field3 == logonUserNameNotFoundStr) //handle finding username after first TelemetryRequest
+                else if(_commonDetaitls.str_field3 == logonUserNameNotFoundStr || _commonDetaitls.str_field3 == StringHelper.StringToMD5(logonUserNameNotFoundStr)) //handle finding username after first TelemetryRequest
                 {
                     _commonDetaitls.str_field3 = GetLogonUserName();
                 }
@@ -152,7 +152,7 @@ namespace Telemetry.Core
             if (StringHelper.IsNullOrWhiteSpace(loggedUser))
             {
                 // The placeholder goes through the same hashing as a real name, so when names are
-                // hashed the getter's comparison against logonUserNameNotFoundStr never matches.
+                // hashed the getter compares against the hashed logonUserNameNotFoundStr too.
                 loggedUser = logonUserNameNotFoundStr;
             }
             if(ShouldDisclosePrivateInformation())
