@@ -51,7 +51,8 @@ namespace Telemetry.OfflineTelemetry
         static TelemetryDB()
         {
             string installDir = (string)Registry.GetValue(EPTelemetry.InstallDirRegistryPath, EPTelemetry.InstallDirRegistryName,
-                                              AssemblyHelper.GetCallingAssemblyDirectoryPath());
+                                              AssemblyHelper.GetCallingAssemblyDirectoryPath())
+                                ?? AssemblyHelper.GetCallingAssemblyDirectoryPath();
             var sqlCECpuDir = Path.Combine(installDir, @"sqlCe\sqlCE40");
 
             AssemblyResolverHelper.AddDirectory(sqlCECpuDir);
