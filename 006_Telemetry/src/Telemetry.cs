@@ -193,8 +193,8 @@ namespace Telemetry
 
         /// <summary>
         /// Runs until TryDequeue returns false, which is taken here as the queue having been closed
-        /// in Dispose; an exception escaping a send ends the loop and therefore the thread for
-        /// good.
+        /// in Dispose; an exception escaping a send is logged and the loop moves on to the next
+        /// item.
         /// </summary>
         private void TelemetryThread()
         {
@@ -204,7 +204,14 @@ namespace Telemetry
 
                 while (_telemetryQueue.TryDequeue(out data))
                 {
-                    InternalPostTelemetry(data);
+                    try
+                    {
+                        InternalPostTelemetry(data);
+                    }
+                    catch (Exception exception)
+                    {
+                        logger.WriteLog(source, LogLevel.Error, "Unhandled exception occurred in the telemetry thread", exception);
+                    }
                 }
             }
             catch (Exception exception)
