@@ -9,7 +9,7 @@ namespace EPNetUpdater.Helper
         private static Type _source = typeof(ProcessHelper);
 
         /// <summary>
-        /// Accepts a file only if its certificate subject begins with the expected name and the
+        /// Accepts a file only if its certificate common name equals the expected name and the
         /// built chain has none of the unwanted status flags.
         /// </summary>
         public static bool IsSignedByCP(string path)
@@ -20,9 +20,8 @@ namespace EPNetUpdater.Helper
                 CallbackLogManager.Instance.ErrorFormat(_source, "Failed to get cartificate from {0}", path);
                 return false;
             }
-            // The subject is matched by prefix, case-sensitively, so any certificate whose subject
-            // starts with this text passes this check.
-            if (!cert.SubjectName.Name.StartsWith("CN=Contoso Corp."))
+            // The common name is matched exactly, case-sensitively.
+            if (!string.Equals(cert.GetNameInfo(X509NameType.SimpleName, false), "Contoso Corp.", StringComparison.Ordinal))
             {
                 CallbackLogManager.Instance.ErrorFormat(_source, "Wrong certificate subject name {0}", cert.SubjectName.Name);
                 return false;
@@ -31,10 +30,11 @@ namespace EPNetUpdater.Helper
             var chainStatusFlags = EPNetUtils.Helper.CertificateHelper.BuildChain(cert);
             CallbackLogManager.Instance.DebugFormat(_source, "Certificate attributes after buildChain {0}", chainStatusFlags.Value);
 
-            // Revocation and other status flags are not in this set, so they do not fail
-            // validation.
+            // Status flags that are not in this set do not fail validation.
             var unwantedCertAttribs =
                   X509ChainStatusFlags.NotTimeValid
+                | X509ChainStatusFlags.Revoked
+                | X509ChainStatusFlags.NotValidForUsage
                 | X509ChainStatusFlags.NotSignatureValid
                 | X509ChainStatusFlags.UntrustedRoot
                 | X509ChainStatusFlags.PartialChain
