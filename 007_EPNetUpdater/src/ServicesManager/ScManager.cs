@@ -222,9 +222,8 @@ namespace EPNetUpdater.ServicesManager
                     // A service with no blade mask entry adds 0, because TryGetValue leaves
                     // bladeMask at its default.
                     ConfigurationManager.Instance.BladeMask.TryGetValue(service.Key, out bladeMask);
-                    // Masks are summed, not OR-ed, so two services sharing a bit would carry into
-                    // the next bit.
-                    _bladesMask += bladeMask;
+                    // Masks are OR-ed, so two services sharing a bit set that bit only once.
+                    _bladesMask |= bladeMask;
                     ServicesToRestart.Add(service.Key, procName);
                 }
                 else if (service.Value == ServiceActionXml.Reload)
