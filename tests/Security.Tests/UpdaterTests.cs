@@ -130,6 +130,14 @@ namespace Security.Tests
             Assert.AreEqual(0, Run("-k CK -v r80"));
             Assert.AreEqual("new 2", Target("app.txt"));
             Assert.AreEqual("2", RegistryValue(@"TPCommon\Updater", "UpdateVersion"));
+
+            Publish("9", UpdateAndAdd);
+            Publish("10", UpdateAndAdd);
+            Assert.AreEqual(0, Run("-k CK -v r80"));
+            Assert.AreEqual("new 10", Target("app.txt"), "10 is newer than 9");
+            File.WriteAllText(Path.Combine(_target, "app.txt"), "changed since");
+            Assert.AreEqual(0, Run("-k CK -v r80"));
+            Assert.AreEqual("changed since", Target("app.txt"), "10 is up to date");
         }
 
         [TestMethod]

@@ -103,7 +103,7 @@ namespace EPNetUpdater.WAL
             string protocolarVersion = UpdaterDefinitionMetadata[DCFileProperties.ContentVersion];
             string updateVersion = ("UpdateDefinition_" + version + ".cab");
 
-            int result = string.Compare(updateVersion, protocolarVersion, true);
+            int result = CompareDefinitionVersions(updateVersion, protocolarVersion);
 
             //localVersion < cloudVersion
             if (result < 0)
@@ -150,9 +150,46 @@ namespace EPNetUpdater.WAL
                 .Where(
                     Metadata => Metadata[DCFileProperties.ContentVersion].StartsWith("UpdateDefinition_",
                         StringComparison.OrdinalIgnoreCase))
-                .OrderBy(Metadata => Metadata[DCFileProperties.ContentVersion])
-                .ToList()
-                .LastOrDefault();
+                .Aggregate((DCFileMetadata) null,
+                    (latest, Metadata) => latest == null ||
+                                          CompareDefinitionVersions(Metadata[DCFileProperties.ContentVersion],
+                                              latest[DCFileProperties.ContentVersion]) >= 0
+                        ? Metadata
+                        : latest);
+        }
+
+        private static int CompareDefinitionVersions(string left, string right)
+        {
+            string[] leftParts = DefinitionVersionParts(left);
+            string[] rightParts = DefinitionVersionParts(right);
+
+            for (int i = 0; i < Math.Min(leftParts.Length, rightParts.Length); i++)
+            {
+                long l, r;
+                int result = long.TryParse(leftParts[i], out l) && long.TryParse(rightParts[i], out r)
+                    ? l.CompareTo(r)
+                    : string.Compare(leftParts[i], rightParts[i], true);
+                if (result != 0)
+                {
+                    return result;
+                }
+            }
+
+            return leftParts.Length.CompareTo(rightParts.Length);
+        }
+
+        private static string[] DefinitionVersionParts(string name)
+        {
+            string value = name ?? string.Empty;
+            if (value.StartsWith("UpdateDefinition_", StringComparison.OrdinalIgnoreCase))
+            {
+                value = value.Substring("UpdateDefinition_".Length);
+            }
+            if (value.EndsWith(".cab", StringComparison.OrdinalIgnoreCase))
+            {
+                value = value.Substring(0, value.Length - ".cab".Length);
+            }
+            return value.Split('.');
         }
 
 
