@@ -77,6 +77,7 @@ namespace FR.DAL.Entities
 				// Attach only starts tracking the entity; it throws if an entity with the same key
 				// is already tracked.
 				Table.Attach(entity);
+				_context.Refresh(RefreshMode.KeepCurrentValues, entity);
 			}
 		}
 
@@ -85,7 +86,9 @@ namespace FR.DAL.Entities
 		{
 			if (entities != null)
 			{
-				Table.AttachAll(entities);
+				List<T> items = entities.ToList();
+				Table.AttachAll(items);
+				_context.Refresh(RefreshMode.KeepCurrentValues, items);
 			}
 		}
 
