@@ -38,6 +38,7 @@ namespace Security.Tests
             };
             var xml = result.ToString(false);
             StringAssert.Contains(xml, "ThumbprintFoundLocalDB");
+            StringAssert.Contains(RoundTrip(result).ToString(false), "ThumbprintFoundLocalDB", "a received result writes its flags back");
 
             var copy = RoundTrip(result);
             Assert.AreEqual(CertificateProcessFlags.Verified | CertificateProcessFlags.ThumbprintFoundLocalDB, copy.ProcessFlags);

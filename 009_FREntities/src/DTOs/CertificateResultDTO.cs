@@ -53,9 +53,9 @@ namespace FR.Entities.DTOs
         [DataMember(Name = "ProcessFlags")]
         public ProcessFlagCollection ProcessFlagsSerialized 
         {
-            // Serialization always reads the live enum value, never the received collection, so a
-            // round trip writes back the flags as currently combined.
-            get { return new ProcessFlagCollection(_ProcessFlags.ToIEnumerableString()); }
+            // Serialization reads the enum value through the ProcessFlags getter, so a received
+            // list is converted first and a round trip writes back the flags as currently combined.
+            get { return new ProcessFlagCollection(ProcessFlags.ToIEnumerableString()); }
             // Only stores the received names; they become enum values lazily, on the first
             // ProcessFlags read while _ProcessFlags is still null.
             set { _ProcessFlagsColl = value; }
@@ -69,7 +69,7 @@ namespace FR.Entities.DTOs
         {
             // Same as ProcessFlagsSerialized: the outgoing list always comes from the current
             // ChainStatusFlags value.
-            get { return new ChainStatusFlagCollection(_ChainStatusFlags.ToIEnumerableString()); }
+            get { return new ChainStatusFlagCollection(ChainStatusFlags.ToIEnumerableString()); }
             set { _ChainStatusFlagsColl = value; }
         }
 
