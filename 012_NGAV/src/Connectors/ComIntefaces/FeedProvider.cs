@@ -31,7 +31,7 @@ namespace NGAV.Connectors.ComIntefaces
             {
                 // A null signer throws here and the event is logged and dropped; processes signed
                 // by the vendor are never queued.
-                var isSignedByVendor = signer.Contains(Constants.CPsigner.ToLower());
+                var isSignedByVendor = signer.ToLower().Contains(Constants.CPsigner.ToLower());
                 if(record.IsValid() && !isSignedByVendor)
                 {
                     Core.Engine.Instance.RecordsQueue.Enqueue(record);
