@@ -54,9 +54,10 @@ namespace NGAV.Core.DataAggregation.Process
             }
             if (_diff >= TimeSpan.FromSeconds(interval))
             {
-                // HitsInfo is not cleared, so in unique mode the next new string sets Count back
-                // to the full distinct total, and a repeated one leaves Count at 0.
+                // HitsInfo is cleared as well, so in unique mode distinct strings are counted
+                // again from this hit.
                 Count = 0;
+                HitsInfo.Clear();
             }
         }
 
