@@ -114,13 +114,17 @@ namespace NGAV.Core.DataAggregation.Process
 
         private bool CheckCondition()
         {
-            string conditionStr = Condition;
-            foreach (var token in _indicatorsTokens)
+            string[] parts = Condition.Split(' ');
+            for (int i = 0; i < parts.Length; i++)
             {
-                // Plain substring replacement in dictionary order: a token that is a substring of
-                // another token also rewrites part of the longer one.
-                conditionStr = conditionStr.Replace(token.Key, token.Value.ToString());
+                // Each space-separated part that is a whole token is replaced by True or False.
+                bool tokenValue;
+                if (_indicatorsTokens.TryGetValue(parts[i].Trim(), out tokenValue))
+                {
+                    parts[i] = tokenValue.ToString();
+                }
             }
+            string conditionStr = string.Join(" ", parts);
             Logger.Instance.Log(LogLevel.Info, _source, @"           Evalute Condition: {0} vs original Condition: {1}", conditionStr, Condition);
             // Compute returns an object; the cast throws if the expression is not boolean, and a
             // malformed expression throws from Compute.
