@@ -56,10 +56,11 @@ namespace NGAV.Core.Signatures.ParserUnsharedFormat
                 // clears the raw list.
                 ValidateRegexs();
                 // Check if to do to lower
+                RegexOptions options = RegexOptions.Compiled;
                 if (this.ToLower.ToLower() != "false")
                 {
-                    // Convert pattern to lower                
-                    _patterns = _patterns.ConvertAll<string>(pattern => pattern.ToLower());
+                    // Match case-insensitively so escapes and classes in the pattern keep their meaning
+                    options |= RegexOptions.IgnoreCase;
                 }
 
                 // Check if pattern need to be unique alone or multy one with |(or)
@@ -67,14 +68,14 @@ namespace NGAV.Core.Signatures.ParserUnsharedFormat
                 {
                     // Unique mode keeps one regex per pattern so hits can be told apart; otherwise
                     // all patterns become one alternation.
-                    _patterns.ForEach(pattern => RegexPattens.Add(new Regex(pattern, RegexOptions.Compiled)));
+                    _patterns.ForEach(pattern => RegexPattens.Add(new Regex(pattern, options)));
                 }
                 else
                 {
                     string unitePatternStr = string.Join("|", _patterns);
                     // Joining a single string returns it unchanged, so this is just the
                     // alternation built above.
-                    RegexPattens.Add(new Regex(string.Join("|", unitePatternStr), RegexOptions.Compiled));
+                    RegexPattens.Add(new Regex(string.Join("|", unitePatternStr), options));
                 }
             }
             finally
@@ -122,13 +123,14 @@ namespace NGAV.Core.Signatures.ParserUnsharedFormat
         // This method will happen only once - when constructing the indicators
         public void CheckForEnvVars()
         {
-            // Declared outside the pattern loop: an unmatched '%' in one pattern carries its
-            // position into the next pattern.
+            // Declared outside the pattern loop and reset for each pattern, so an unmatched '%'
+            // does not carry its position into the next pattern.
             int firstPosition = -1;
             for (int j = 0; j < _patterns.Count; j++)
             {
                 if (_patterns[j].Contains("%"))
                 {
+                    firstPosition = -1;
                     string temp_str = _patterns[j];
                     // going over all regex
                     for (int k = 0; k < temp_str.Length; k++)
@@ -145,9 +147,9 @@ namespace NGAV.Core.Signatures.ParserUnsharedFormat
                             {
                                 // if this is the second one found
                                 string env_str = temp_str.Substring(firstPosition, k - firstPosition + 1);
-                                // Backslashes are doubled so the expanded path stays literal
+                                // The expanded path is escaped so it stays literal
                                 // inside a regex; an unknown variable is left as written.
-                                string new_str = Environment.ExpandEnvironmentVariables(env_str).Replace("\\", "\\\\");
+                                string new_str = Regex.Escape(Environment.ExpandEnvironmentVariables(env_str));
                                 // Replaces every occurrence of the same %name% in the string, not
                                 // just this one.
                                 temp_str = temp_str.Replace(env_str, new_str);
