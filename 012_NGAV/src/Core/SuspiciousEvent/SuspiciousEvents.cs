@@ -31,16 +31,17 @@ namespace NGAV.Core.SuspiciousEvent
         #region Public Members
         /// <summary>
         /// True only when both images are unsigned and share neither directory nor file name, and
-        /// neither path is the temp directory.
+        /// neither path lies in the temp directory.
         /// </summary>
         public bool CheckHashCopy(RecordPs recPs, HashCount hashData)
         {
-            // Lowercased temp path, so the comparison only matches paths already lowercased.
+            // Lowercased temp path; the prefix comparison below ignores case.
             var tempDir = Path.GetTempPath().ToLower();
             var checkHashCopy =
                     !(Path.GetDirectoryName(hashData.Path) == Path.GetDirectoryName(recPs.Path) ||
                       Path.GetFileName(hashData.Path) == Path.GetFileName(recPs.Path)
-                      || hashData.Path == tempDir || recPs.Path == tempDir) &&
+                      || (hashData.Path ?? string.Empty).StartsWith(tempDir, StringComparison.OrdinalIgnoreCase)
+                      || (recPs.Path ?? string.Empty).StartsWith(tempDir, StringComparison.OrdinalIgnoreCase)) &&
                      recPs.Signer == Constants.ImageNotSigned && hashData.Signer == Constants.ImageNotSigned;
             return checkHashCopy;
         }
