@@ -106,6 +106,26 @@ namespace Security.Tests
         }
 
         [TestMethod]
+        public void ARecordThatFailsDoesNotStopTheRecordsAfterIt()
+        {
+            var processed = new BlockingCollection<string>();
+            var queue = new NGAV.FeedManager.RecordsBlockingQueue<string>(record =>
+            {
+                if (record == "failing")
+                    throw new InvalidOperationException(record);
+                processed.Add(record);
+            });
+            queue.Start();
+            queue.Enqueue("failing");
+            queue.Enqueue("next");
+
+            string taken;
+            Assert.IsTrue(processed.TryTake(out taken, 5000));
+            Assert.AreEqual("next", taken);
+            queue.Dispose();
+        }
+
+        [TestMethod]
         public void BackupComponentTriggerIsMatchedOnItsProcess()
         {
             Process(1400, 4, @"C:\Users\me\AppData\Local\Temp\crypt.exe");

@@ -54,7 +54,7 @@ namespace NGAV.FeedManager
                         if (_started)
                             _recordProcessing(rec);
                     }
-                    catch (InvalidOperationException)
+                    catch (InvalidOperationException) when (_queue.IsAddingCompleted)
                     {
                         break;
                     }
