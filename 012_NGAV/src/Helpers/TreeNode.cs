@@ -53,7 +53,7 @@ namespace NGAV.Helpers
                 return null;
             }
 
-            // The Depth of moved nodes and of their subtrees is not recalculated. MoveNode appends
+            // The Depth of moved nodes and of their subtrees is recalculated. MoveNode appends
             // to the end, while AddChild inserts at the front.
             return nodes.Select(MoveNode).ToArray();
         }
@@ -177,12 +177,26 @@ namespace NGAV.Helpers
             {
                 return null;
             }
+            if (ReferenceEquals(node, this))
+            {
+                return node;
+            }
 
             // Delete needs a parent, so moving a parentless root node throws.
             node.Delete();
             node.Parent = this;
+            SetDepth(node, Depth + 1);
             Children.Add(node);
             return node;
+        }
+
+        private static void SetDepth(TreeNode<T> node, int depth)
+        {
+            node.Depth = depth;
+            foreach (TreeNode<T> child in node.Children)
+            {
+                SetDepth(child, depth + 1);
+            }
         }
         /// <summary>
         /// Flatten all the object to IEnumrator - remove levels of hierachy
