@@ -89,7 +89,7 @@ namespace NGAV.Logging
                 Process.GetCurrentProcess().Id.ToString("x"),
                 ThreadId.ToString("x"),
                 Level,
-                Source.ToString(),
+                Source,
                 formattedMessage);
 
             // The round-trip removes characters that cannot be encoded before the text is written.
