@@ -12,16 +12,17 @@ namespace NGAV.Reputation
 {
     /// <summary>
     /// Singleton that asks the reputation service about MD5s on a background queue. Verdicts go
-    /// into an in-memory dictionary that is read without blocking.
+    /// into an in-memory dictionary that is read under a short lock.
     /// </summary>
     public class ReputationConnector
     {
         private static readonly ReputationConnector _instance = new ReputationConnector();
         private static Type _source = typeof(ReputationConnector);
         /// <summary>
-        /// The dictionary is written by the queue handler and read by callers without any lock.
+        /// The dictionary is written by the queue handler and read by callers under _cacheLock.
         /// </summary>
         private Dictionary<string, ReputationDecision> _repuationCash;
+        private readonly object _cacheLock = new object();
         public RecordsBlockingQueue<string> _requestQueue;
         private IFRService _fr { get; set; }
 
@@ -51,7 +52,7 @@ namespace NGAV.Reputation
             }
             if(_repuationCash != null)
             {
-                _repuationCash.Clear();
+                lock (_cacheLock) { _repuationCash.Clear(); }
             }
            
             Logger.Instance.Log(LogLevel.Info, _source, "Reputation deinitialized");
@@ -66,16 +67,19 @@ namespace NGAV.Reputation
             {
                 return;
             }
-            if (_repuationCash.ContainsKey(recPs.MD5))
+            lock (_cacheLock)
             {
-                return;
+                if (_repuationCash.ContainsKey(recPs.MD5))
+                {
+                    return;
+                }
             }
             _requestQueue.Enqueue(recPs.MD5);
         }
 
 
         /// <summary>
-        /// Never blocks. NoExistYet means either still pending or no verdict will ever come,
+        /// Never waits on the service. NoExistYet means either still pending or no verdict will ever come,
         /// because errors and unknown hashes are never cached.
         /// </summary>
         public ReputationDecision GetReputation(RecordPs recPs)
@@ -85,9 +89,12 @@ namespace NGAV.Reputation
                 return ReputationDecision.Error;
             }
             ReputationDecision repuationDec;
-            if(_repuationCash.TryGetValue(recPs.MD5, out repuationDec))
+            lock (_cacheLock)
             {
-                return repuationDec;
+                if(_repuationCash.TryGetValue(recPs.MD5, out repuationDec))
+                {
+                    return repuationDec;
+                }
             }
             return ReputationDecision.NoExistYet;
         }
@@ -105,21 +112,14 @@ namespace NGAV.Reputation
                     Logger.Instance.Log(LogLevel.Trace,_source, "Reputation return errorc code: {0} for MDS: {1}", fileReputationInfoDto.ResponseCode.ToString(), md5);
                     return; 
                 }
-                // Success is checked before Classification, so a Success response is stored as
-                // Unknown whatever its classification.
-                if (fileReputationInfoDto.ResponseCode == ReputationProvider.Entities.Core.ResponseCode.Success)
-                {
-                    _repuationCash[md5] = ReputationDecision.Unknown;
-                    return;
-                }
                 if (fileReputationInfoDto.Classification == FileClassification.Benign)
                 {
-                    _repuationCash[md5] = ReputationDecision.Trusted;
+                    lock (_cacheLock) { _repuationCash[md5] = ReputationDecision.Trusted; }
                     return;
                 }
                 if (fileReputationInfoDto.Classification == FileClassification.Malicious)
                 {
-                    _repuationCash[md5] = ReputationDecision.Malicious;
+                    lock (_cacheLock) { _repuationCash[md5] = ReputationDecision.Malicious; }
                     return;
                 }
                 // Malware and Suspicious both map to Suspicious, and only Malicious maps to
@@ -127,7 +127,14 @@ namespace NGAV.Reputation
                 if (fileReputationInfoDto.Classification == FileClassification.Malware ||
                     fileReputationInfoDto.Classification == FileClassification.Suspicious)
                 {
-                    _repuationCash[md5] = ReputationDecision.Suspicious;
+                    lock (_cacheLock) { _repuationCash[md5] = ReputationDecision.Suspicious; }
+                    return;
+                }
+                // Success is checked after Classification, so a Success response is stored as
+                // Unknown only when its classification matched none of the above.
+                if (fileReputationInfoDto.ResponseCode == ReputationProvider.Entities.Core.ResponseCode.Success)
+                {
+                    lock (_cacheLock) { _repuationCash[md5] = ReputationDecision.Unknown; }
                     return;
                 }
             }
