@@ -70,24 +70,27 @@ namespace RemediationCommon.Helper
             foreach (XmlNode node in _nodes)
             {
                 path = node.Attributes["value"].Value;
-                path = ReplaceSpecialFolders(path);
                 if (path.Contains("WINSYSDIR"))
-                    path = ReplaceSpecialFolders(path.Replace("WINSYSDIR", "SYSWOWDIR")).Trim();
+                    AddSelfProtectionPath(node, ReplaceSpecialFolders(path.Replace("WINSYSDIR", "SYSWOWDIR")).Trim());
+                AddSelfProtectionPath(node, ReplaceSpecialFolders(path));
+            }
+        }
 
-                if (IsDirectory(node))
+        private void AddSelfProtectionPath(XmlNode node, string path)
+        {
+            if (IsDirectory(node))
+            {
+                if (!path.EndsWith("\\"))
                 {
-                    if (!path.EndsWith("\\"))
-                    {
-                        path += @"\";
-                    }
-                    if (!SelfProtectionFolders.Contains(path))
-                        SelfProtectionFolders.Add(path);
+                    path += @"\";
                 }
-                else
-                {
-                    if (!SelfProtectionFiles.Contains(path))
-                        SelfProtectionFiles.Add(path);
-                }
+                if (!SelfProtectionFolders.Contains(path))
+                    SelfProtectionFolders.Add(path);
+            }
+            else
+            {
+                if (!SelfProtectionFiles.Contains(path))
+                    SelfProtectionFiles.Add(path);
             }
         }
 
