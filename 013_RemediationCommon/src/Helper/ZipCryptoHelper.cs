@@ -42,7 +42,7 @@ namespace RemediationCommon.Helper
             var passwordBytes = ByteHelper.GetBytes(password);
             Directory.CreateDirectory(Path.GetDirectoryName(destZipFile));
 
-            using (var fs = new FileStream(destZipFile, FileMode.OpenOrCreate))
+            using (var fs = new FileStream(destZipFile, FileMode.Create))
             using (var archive = new ZipArchive(fs, ZipArchiveMode.Create, false))
             {
                 var entryFile = archive.CreateEntry(fileEntryName, CompressionLevel.Fastest);
