@@ -50,6 +50,10 @@ namespace RemediationDBLib
 						if (localVersion == 0) // Assuming the first version didn't have Metadata table and process termination tables
 						{
 							var dbCeConnection = new SqlCeConnection(_connection);
+							if (!SQLDBHelper.TableExists<MetaDataInfo>(dbCeConnection))
+							{
+								SQLDBHelper.CreateTable<MetaDataInfo>(dbCeConnection);
+							}
 							if (!SQLDBHelper.TableExists<ProcessTerminationRequest>(dbCeConnection))
 							{
 								SQLDBHelper.CreateTable<ProcessTerminationRequest>(dbCeConnection);
@@ -82,6 +86,10 @@ namespace RemediationDBLib
 
 		private static int GetDBVersion(RemediationDBContext context)
 		{
+			if (!SQLDBHelper.TableExists<MetaDataInfo>(new SqlCeConnection(_connection)))
+			{
+				return 0;
+			}
 			var dbVersion = context.GetTable<MetaDataInfo>().Where(r => r.Key == MetadataInfoType.DbVersion).Select(r => r.Value).SingleOrDefault();
 			return StringHelper.ToSafeInt(dbVersion, 0);
 		}
@@ -105,7 +113,7 @@ namespace RemediationDBLib
 		internal static void SetDbFullControlToUsers(string path = null)
 		{
 			bool hasFullControl = false;
-			string usersName = @"BUILTIN\Users"; // on english OS only
+			string usersName = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null).Translate(typeof(NTAccount)).Value; // localized name of the builtin users group
 
 			if (path == null)
 			{
