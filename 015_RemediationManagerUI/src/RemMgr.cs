@@ -256,6 +256,7 @@ namespace RemediationManagerUI {
                     var internalRequest = new InternalRequest(
                         drv["OriginalPath"].ToString(), RequestType.Restore);
                     try {
+                        lock (this._locker) {
                         // An empty or blank folder means restore to the original full path.
                         if (String.IsNullOrWhiteSpace(e.Text)) {
                             _requests.Add(
@@ -272,6 +273,7 @@ namespace RemediationManagerUI {
                                 long.Parse(drv["Id"].ToString()), path,
                                 FileRestoreFlags.FullPath | FileRestoreFlags.RemoveFromQuarantine,
                                 this.RemCallbackHandler), internalRequest);
+                        }
                         }
                     } catch {
                         throw;
@@ -292,9 +294,11 @@ namespace RemediationManagerUI {
                 if (drv["Status"].ToString() == SerializedQuarantine.SerializedQuarantineStatus.Quarantined.ToString()) {
                     var internalRequest = new InternalRequest(drv["OriginalPath"].ToString(), RequestType.PermanentDelete);
                     try {
-                        _requests.Add(
-                        _proxy.DeleteQuarantinedFileById(
-                            long.Parse(drv["Id"].ToString()), this.RemCallbackHandler), internalRequest);
+                        lock (this._locker) {
+                            _requests.Add(
+                            _proxy.DeleteQuarantinedFileById(
+                                long.Parse(drv["Id"].ToString()), this.RemCallbackHandler), internalRequest);
+                        }
                     } catch (Exception ex) {
                         MessageBox.Show(
                             String.Format("Failed to Delete File {0}, error: {1}", internalRequest.Path, ex.Message));
@@ -311,7 +315,10 @@ namespace RemediationManagerUI {
             if (this.isListLoading) {
                 return;
             }
-            lock (this._listLocker) {
+            if (!Monitor.TryEnter(this._listLocker)) {
+                return;
+            }
+            try {
                 var isRestoreEnabled = false;
                 foreach (DataGridViewRow row in this.grdQuarantineFiles.SelectedRows) {
                     var drv = (DataRowView)row.DataBoundItem;
@@ -328,6 +335,8 @@ namespace RemediationManagerUI {
 
                 this.deletePermanentlyToolStripMenuItem.Enabled = isRestoreEnabled;
                 this.restoreToolStripMenuItem.Enabled = isRestoreEnabled;
+            } finally {
+                Monitor.Exit(this._listLocker);
             }
         }
 
@@ -406,6 +415,10 @@ namespace RemediationManagerUI {
                 // not touch rows of a table being cleared.
                 this.isListLoading = true;
                 UpdateStatus("Fetching");
+                try {
+                    this.Invoke(this._dlgUpdateDS, new object[] { null });
+                } catch (InvalidOperationException) {
+                }
                 this._quarantineDB.Clear();
                 var count = ids.Length;
                 if (count > 0) {
@@ -450,11 +463,14 @@ namespace RemediationManagerUI {
             // requests are ignored.
             if (request.ClientId != ClientIdentifier.TEST && request.ClientId != ClientIdentifier.RemediationSvc && request.ClientId != ClientIdentifier.All)
                 return;
+            InternalRequest request2;
             lock (this._locker) {
                 // Ids that were not issued by this window are ignored.
                 if (!_requests.ContainsKey(request.RequestId))
                     return;
-                InternalRequest request2 = _requests[request.RequestId];
+                request2 = _requests[request.RequestId];
+            }
+            {
                 request2.CurrentServiceSideInfo = request;
                 // This takes the text after the last backslash. With no backslash, LastIndexOf
                 // gives -1, and the whole path is used.
