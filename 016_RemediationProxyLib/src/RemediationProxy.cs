@@ -299,8 +299,8 @@ namespace RemediationProxyLib
 
         /// <summary>
         /// The callback is registered before the request is sent, so a notification that arrives
-        /// quickly still finds it. The request runs on the thread pool, so errors raised inside it
-        /// never reach this catch.
+        /// quickly still finds it. The request is sent on the calling thread, so errors raised inside
+        /// it reach this catch.
         /// </summary>
         private static long RegisterAsyncRequest(RemediationCallback callback, Action<long> RequestAction)
         {
@@ -316,15 +316,21 @@ namespace RemediationProxyLib
 
             try
             {
-                // The request id is returned at once, before the service has received the request.
-                Task.Run(() => RequestAction.Invoke(requestId));
+                // The request is sent before its id is returned to the caller.
+                RequestAction.Invoke(requestId);
 
                 return requestId;
 
             }
             catch (EndpointNotFoundException)
             {
+                UnregisterAsyncRequest(requestId);
                 throw new ServiceDownException();
+            }
+            catch
+            {
+                UnregisterAsyncRequest(requestId);
+                throw;
             }
 
         }
