@@ -67,6 +67,7 @@ namespace RemediationServiceLib
 
         public void ProcessIncomingRequest()
         {
+            bool processingStarted = false;
             try
             {
                 // The request row and its details are only queued here. They are written in one
@@ -81,6 +82,7 @@ namespace RemediationServiceLib
 
                 AddRequestDetails();
 
+                processingStarted = true;
                 ProcessRequest();
             }
             catch (Exception ex)
@@ -88,6 +90,10 @@ namespace RemediationServiceLib
                 Log.CallbackLogManager.Instance.Error(_source, "ProcessIncomingRequest failed", ex, TelemetryStability.ExceptionInRemediationService);
                 _requestInfo.Status = RequestStatus.Failed;
                 _requestInfo.ErrorMessage = ex.Message;
+                if (!processingStarted)
+                {
+                    ClientCallback.Notify(_requestInfo);
+                }
             }
         }
 
