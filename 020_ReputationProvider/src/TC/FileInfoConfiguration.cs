@@ -63,9 +63,9 @@ namespace ReputationProvider.TC
 
         public override void SetBodyContent(string resource)
         {
-            // A bool formats as "True" or "False", which gives a capitalised value in the JSON
-            // body, for example "findings": True.
-            _data = String.Format(BodyContent, resource, RetrieveExtendedInformation);
+            // A bool formats as "True" or "False", so the flag is written out in lower case
+            // to give a JSON literal, for example "findings": true.
+            _data = String.Format(BodyContent, resource, RetrieveExtendedInformation ? "true" : "false");
         }
 
         public override void SetQueryParms(string resource)
