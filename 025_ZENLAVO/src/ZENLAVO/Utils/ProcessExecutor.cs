@@ -116,6 +116,8 @@ namespace ZENLAVO.Utils
                         // synchronous mode.
                         if (process.WaitForExit(Timeout)) 
                         {
+                            // The untimed wait lets the async output and error readers finish.
+                            process.WaitForExit();
                             ExitCode = process.ExitCode;
                         }
                         else
