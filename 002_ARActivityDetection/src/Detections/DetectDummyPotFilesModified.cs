@@ -325,8 +325,8 @@ namespace ARActivityDetection.Detections
             }
 
             // Once MaxProcessesStartClear is reached, 30% of the entries are dropped, ordered by
-            // Key.Time descending. For example, 1000 entries remove 300.
-            var pidDel = processes.ToList().OrderByDescending(item => item.Key.Time).Take((int)(processes.Count * 0.3));
+            // Key.Time ascending, so the oldest go first. For example, 1000 entries remove 300.
+            var pidDel = processes.ToList().OrderBy(item => item.Key.Time).Take((int)(processes.Count * 0.3));
             int counter = 0;
             foreach (var pid in pidDel)
             {
