@@ -19,7 +19,7 @@ namespace RemediationCommon.Helper
             }
 
             var certificate = EPNetUtils.Helper.CertificateHelper.GetCertificate(path ?? Assembly.GetExecutingAssembly().Location);
-            if (certificate == null || !certificate.SubjectName.Name.StartsWith("CN=" + Constants.CPsignature))
+            if (certificate == null || certificate.GetNameInfo(X509NameType.SimpleName, false) != Constants.CPsignature)
                 return false;
 
             var flags = EPNetUtils.Helper.CertificateHelper.BuildChain(certificate);

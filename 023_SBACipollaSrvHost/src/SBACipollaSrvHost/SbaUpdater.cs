@@ -348,7 +348,7 @@ namespace SBACipollaSrvHost
             }
 
             //Case1 - Valid new Certificate signed by CP
-            if (!signCertificate.SubjectName.Name.StartsWith("CN=Check Point Software Technologies Ltd."))
+            if (signCertificate.GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.SimpleName, false) != "Check Point Software Technologies Ltd.")
             {
                 SBACipolla.LOG.InfoFormat("Wrong certificate subject name {0}", signCertificate.SubjectName.Name);
                 return false;
