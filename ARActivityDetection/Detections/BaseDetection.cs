@@ -1,5 +1,6 @@
 using BackupAndRestoration.Entities;
 using BackupAndRestoration.Entities.Policy;
+using BackupAndRestoration.Entities.Rank;
 using BackupAndRestoration.Globals;
 using BackupAndRestoration.Helpers;
 using BackupAndRestoration.Helpers.ExecutionInformation;
@@ -87,7 +88,9 @@ namespace ARActivityDetection.Detections
         }
         protected virtual int CalcRankInternal()
         {
-            return 0;
+            // The first count range of the policy that holds the count wins; no match gives rank 0.
+            var range = this.Policy.RangeRanks.OfType<RangRank<int>>().FirstOrDefault(item => item.Range.ContainsValue(this.Count));
+            return range == null ? 0 : range.Rank;
         }
 
         public virtual void PolicyChangedEvent()

@@ -106,6 +106,13 @@ namespace Security.Tests
 
             CollectionAssert.AreEqual(new string[0], Reported("mbr-1"));
             Assert.IsTrue(Reported("mbr-2", TriggerType.MBR_Modified));
+            Assert.IsFalse(Reported("mbr-2", TriggerType.BackupActivitiesDetection));
+
+            var policy = ARPolicy.DefaultDetections();
+            policy.MBR.RangeRanks.Add(new RangRank<int>(1, null, 10));
+            ARPolicy.Instance.SetPolicy(policy, null, true);
+            Feed("mbr-3", "MBR");
+            Assert.IsTrue(Reported("mbr-3", TriggerType.BackupActivitiesDetection), "the rank its policy gives reaches the total");
         }
 
         [TestMethod]
