@@ -180,14 +180,20 @@ namespace DataCollection.Entities.Interfaces
             // Event types other than the two below add no dump or report entries; generic files
             // are still collected.
             EventType eventType = EnumsHelper.FromStringToEventTypeEnum(Archive.Task.Info);
-            switch (eventType)
+            // The list is taken whole under its lock, so a file that an on-event task's watcher
+            // adds meanwhile waits for the next collection.
+            lock (this.filesToCollect)
             {
-                case EventType.AntexDumpGeneration:
-                    this.filesToCollect.ForEach(file => { DataTypes.Add(new AntexDumpFiles(file, Archive.DataToCollect.AntexDump)); });
-                    break;
-                case EventType.EFRreportGeneration:
-                    this.filesToCollect.ForEach(file => { DataTypes.Add(new EFRReport(file, Archive.DataToCollect.ForensicsReport)); });
-                    break;
+                switch (eventType)
+                {
+                    case EventType.AntexDumpGeneration:
+                        this.filesToCollect.ForEach(file => { DataTypes.Add(new AntexDumpFiles(file, Archive.DataToCollect.AntexDump)); });
+                        break;
+                    case EventType.EFRreportGeneration:
+                        this.filesToCollect.ForEach(file => { DataTypes.Add(new EFRReport(file, Archive.DataToCollect.ForensicsReport)); });
+                        break;
+                }
+                this.filesToCollect.Clear();
             }
 
             // Generic files are always added, whatever the event type.

@@ -105,7 +105,7 @@ namespace DataCollection.Entities.Tasks
 
         /// <summary>
         /// Runs on the watcher's thread, not the Run loop's; filesToCollect is shared between the
-        /// two without a lock.
+        /// two under its lock.
         /// </summary>
         private void OnEvent(object sender, FileSystemEventArgs e)
         {
@@ -120,10 +120,9 @@ namespace DataCollection.Entities.Tasks
 
             _fw.Instance.EnableRaisingEvents = true;
 
-            // Only the file that raised this event is collected; earlier entries are dropped.
-            filesToCollect.Clear();
-
-            filesToCollect.Add(e.FullPath);
+            // The file waits in the list until the Run loop's next collection takes it.
+            lock (filesToCollect)
+                filesToCollect.Add(e.FullPath);
 
             Event.Set();
         }      
