@@ -91,6 +91,37 @@ namespace NGAV.UnitTests
             Assert.IsTrue(MatchTrees(GenerateFakeTreeForRemoveOldProcs(), TreeExecution.Instance.Root));
         }
 
+        [TestMethod]
+        public void TreeCapCountsOnlyTheProcessesInTheTree()
+        {
+            TreeExecution.Instance.Clean();
+            Signatures.Instance.RuleMatchCount = 0;
+            Func<int, bool> inTree = pid => { TreeNode<ProcessExecutionTree> node; return TreeExecution.Instance.Root.TryFind(ps => ps.PidCreationTime == pid + "_1", out node); };
+            Action<int, string, int> send = (pid, md5, operation) => TreeExecution.Instance.HandleIndicator(EfrPsRecord(pid, 1, 0, "", "", md5, "", 0, 0, operation));
+
+            // Processes that stopped without being seen to start take nothing off the total.
+            for (int pid = 1; pid <= 100; pid++)
+                send(pid, pid.ToString("x32"), 18);
+            TreeExecution.Instance.RemoveOldProcs(0);
+            for (int pid = 1000; pid <= 6001; pid++)
+                send(pid, pid.ToString("x32"), 17);
+            Assert.IsTrue(inTree(6000), "one process beyond the limit is still accepted");
+            Assert.IsFalse(inTree(6001));
+
+            // Starts that the full tree refuses do not count for their binary's hash.
+            for (int pid = 7000; pid < 7000 + Constants.HashDictionaryCountLimit; pid++)
+                send(pid, "copied", 17);
+            send(1000, 1000.ToString("x32"), 18);
+            TreeExecution.Instance.RemoveOldProcs(0);
+            send(8000, "copied", 17);
+            Assert.IsTrue(inTree(8000));
+
+            // A cleaned tree, full before, takes new processes again.
+            TreeExecution.Instance.Clean();
+            send(8001, "new", 17);
+            Assert.IsTrue(inTree(8001));
+        }
+
         /// <summary>
         /// This is the tree expected after the build test. Children[0] is re-read after each
         /// AddChild, so the order of these lines decides which node each index points at.

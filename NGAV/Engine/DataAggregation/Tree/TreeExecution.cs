@@ -74,13 +74,13 @@ namespace NGAV.Engine.DataAggregation.Tree
                         RecordPs recPs = rec as RecordPs;
                         if (recPs.Op == ProcessOp.Started)
                         {
-                            // The hash check runs first and already counts the process, so if the
-                            // tree cap then rejects it the hash count stays raised.
-                            if (!CheckLimitSizeForProc(recPs))
+                            // The tree cap runs first, so a process that it rejects is not
+                            // counted for its hash.
+                            if (!CheckLimitSize(recPs))
                             {
                                 return;
                             }
-                            if (!CheckLimitSize(recPs))
+                            if (!CheckLimitSizeForProc(recPs))
                             {
                                 return;
                             }
@@ -153,14 +153,13 @@ namespace NGAV.Engine.DataAggregation.Tree
                         }
                     }
 
+                    // The node goes with its subtree, so all of them leave the total.
+                    _totalProcessCount -= nodeToRemove.Flatten().Count();
                     removedList.Append(string.Format("{0} to remove, process PidCreationTime: {1} , Path: {2} | ",nodeToRemove.Delete() ? "Succeed" : "Faild",recPs.PidCreationTime, recPs.Path));
                     removedProcs.Add(recPs);
                 }
 
                 if (removedProcs.Count == 0) return;
-                // Every dropped entry lowers the total, including temp-tree and not-found ones
-                // that were never counted on add.
-                _totalProcessCount -= removedProcs.Count;
                 Logger.Instance.Log(LogLevel.Info, _source, "Removed processes: {0}", removedList.ToString());
                 // Removal from _procsToRemove happens after the loop because the list cannot
                 // change while it is being enumerated.
@@ -179,6 +178,8 @@ namespace NGAV.Engine.DataAggregation.Tree
                     _procsToRemove.Clear();
                     _tempTree.Clear();
                     _hashCount.Clear();
+                    _totalProcessCount = 0;
+                    _totalTempTreeIndicatorsCount = 0;
                 }
                 catch (Exception ex)
                 {
