@@ -35,12 +35,17 @@ namespace Security.Tests
         static readonly Callback Incidents = new Callback();
         static readonly FeedProvider Feed = new FeedProvider();
         static string _policy;
+        static readonly string Yara = Path.Combine(Constants.CurrenDirectory, Constants.YaraDirecotry);
 
         [ClassInitialize]
         public static void Init(TestContext context)
         {
             Environment.SetEnvironmentVariable("REMEDIATION_TCP_PORT", TestPorts.Free().ToString());
             _policy = File.ReadAllText(Path.Combine(Constants.CurrenDirectory, Constants.NgavPolicy));
+            // A rule of the tests' own beside the shipped one: a word in it holds "and", and a
+            // pattern has an upper-case class.
+            File.WriteAllText(Path.Combine(Yara, "y_command.yar"), "rule powershell_command\n{\n    condition:\n        process_ps_path(/powershell\\.exe/) and process_ps_args(/-Command \\S+/)\n}\n");
+            File.WriteAllText(Path.Combine(Yara, "y_command_info.json"), File.ReadAllText(Path.Combine(Yara, "y_encoded_info.json")).Replace("y_encoded", "y_command").Replace("encoded_powershell", "powershell_command"));
             _entryPoint = new EntryPoint();
             _entryPoint.Init(Incidents);
             _entryPoint.Start();
@@ -51,6 +56,8 @@ namespace Security.Tests
         {
             _entryPoint.Stop();
             File.WriteAllText(Path.Combine(Constants.CurrenDirectory, Constants.NgavPolicy), _policy);
+            File.Delete(Path.Combine(Yara, "y_command.yar"));
+            File.Delete(Path.Combine(Yara, "y_command_info.json"));
         }
 
         static void Process(int pid, int parent, string path, string args = "")
@@ -90,6 +97,9 @@ namespace Security.Tests
 
             CollectionAssert.AreEqual(new string[0], Reported(1200));
             CollectionAssert.AreEqual(new[] { "encoded_powershell" }, Reported(1201, 0));
+
+            Process(1202, 4, @"C:\Windows\System32\WindowsPowerShell\v1.0\powershell.exe", "-Command Get-Item");
+            CollectionAssert.AreEqual(new[] { "powershell_command" }, Reported(1202));
         }
 
         [TestMethod]

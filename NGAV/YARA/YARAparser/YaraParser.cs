@@ -163,10 +163,10 @@ namespace NGAV.YARA.YARAparser
                     path, Constants.RegexRule));
             }
 
-            // The rule name and the condition are lowercased, so the prefixes searched for later
-            // must also be lowercase.
+            // The rule name is lowercased. The condition keeps its case, since its signatures are
+            // regular expressions; the prefixes searched for later are lowercase, as written.
             var ruleName = match.Groups[1].Value.ToLower();
-            var condition = match.Groups[2].Value.ToLower();
+            var condition = match.Groups[2].Value;
             Logger.Instance.Log(LogLevel.Info, _source, "Starting parse yara File: {0}, RuleName: {1}, Condition: {2}", path, ruleName, condition);
 
             // Both results go back to the caller through the out parameters.
@@ -231,9 +231,9 @@ namespace NGAV.YARA.YARAparser
 
         private static List<string> GetIndicatorsTokens(string condition)
         {
-            // This pattern matches " or" with leading spaces, or "and" followed by spaces. "and"
-            // also matches inside words such as "command ", which splits a token there.
-            var conditionSpread = Regex.Replace(condition, "[ ]+or|and[ ]+", Environment.NewLine);
+            // This pattern matches "or" or "and" as a word between spaces, so words such as
+            // "command" or "order" stay whole.
+            var conditionSpread = Regex.Replace(condition, "[ ]+(or|and)[ ]+", Environment.NewLine);
             var splitedCondition = conditionSpread.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
             return splitedCondition.ToList();
         }
