@@ -49,15 +49,15 @@ namespace RemediationCommon
 
 		private SettingsPolicyProvider()
 		{
+			// initialize default settings and policy
+			InitializeDefaultSettingsPolicies();
+
 			// start policy mechanism
 			DAFWrapper.Instance.Configure(DAFWrapper.IsSBAStandalone() ? DAFType.StandAeloneSBA : DAFType.Lib);
 			DAFWrapper.Instance.DAFBridge.InitializeDAF(eBladeType.EFR, new HashSet<ePAC>() {ePAC.eEndpointSecurityServer});
-			// Handler is attached before the defaults load, so a policy pushed during startup
-			// finds SettingsPolicies still null and fails in UpdatePolicy.
+			// The defaults are loaded before the policy mechanism starts, so a policy pushed
+			// during startup finds SettingsPolicies set.
 			DAFWrapper.Instance.DAFBridge.PolicyReceived += DAFBridge_PolicyReceived;
-
-			// initialize default settings and policy
-			InitializeDefaultSettingsPolicies();
 		}
 
 		/// <summary>
