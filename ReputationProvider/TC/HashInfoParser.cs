@@ -31,8 +31,15 @@ namespace ReputationProvider.TC
                 // On récupère le code de réponse de l'API
                 ResponseCodeTC responseCode = ResponseCodeTC.MLEngineError;
                 // If the code is missing or unknown, TryParse sets out to default(ResponseCodeTC),
-                // not MLEngineError. responseCode is not used afterwards.
+                // not MLEngineError; either way the answer holds no reputation.
                 EnumHelper.TryParse<ResponseCodeTC>(obj.SelectToken("response[0].status.code").ToSafeString(), out responseCode);
+                dto.ResponseCode = responseCode;
+                if (responseCode != ResponseCodeTC.Success && responseCode != ResponseCodeTC.PartialSucess)
+                {
+                    // The service failed to generate a reputation, so the answer counts as a failure.
+                    dto.StatusCode = HttpStatusCode.ServiceUnavailable;
+                    return dto;
+                }
 
                 #region Basic information
                 dto.Resource = obj.SelectToken("response[0].resource").ToSafeString();

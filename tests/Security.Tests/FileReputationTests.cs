@@ -68,6 +68,15 @@ namespace Security.Tests
         }
 
         [TestMethod]
+        public void AnAnswerWhoseOwnStatusFailedIsAFailure()
+        {
+            var answer = new JRepObject(Newtonsoft.Json.Linq.JObject.Parse("{\"response\":[{\"status\":{\"code\":2003,\"label\":\"FAILED\"},\"resource\":\"" + Malware + "\"}]}"),
+                ReputationProvider.Entities.Core.Enum.ReputationProviderType.TotalCloud, System.Net.HttpStatusCode.OK, "OK", false);
+            var result = FR.WAL.Calculator.CalculateReputation(Malware, new[] { new ReputationProvider.TC.HashInfoParser().Parse(answer) }, false);
+            Assert.AreEqual(ResponseCode.FAIL, result.ResponseCode);
+        }
+
+        [TestMethod]
         public void IsWhiteOnlyForCleanWithHighOrMediumConfidence()
         {
             Assert.IsTrue(Client.IsWhite(Clean));
