@@ -194,6 +194,10 @@ namespace ZENLAVOUpdateService {
                 Logger.Info("Pipe was closed.");
                 Logger.Debug("We know the pipe was closed because IOException was thrown. IOException message: {0}", e.Message);
                 Telemetry.Submit(Telemetry.ClientEventSubtype.ZAUS_PipeIO_Exception);
+                // A client whose read failed is let go, so that the single pipe instance can
+                // accept the next one.
+                if (PipeStream.IsConnected)
+                    PipeStream.Disconnect();
             } catch (Exception e) {
                 // Some other error
                 Logger.Error("Received exception while handling pipe communication: ", e);
